@@ -1,0 +1,29 @@
+namespace VallaZa.SQLStudio.Commands
+{
+    using VallaZa.Wpf.Common;
+
+    public class ResultsToGrid : RelayCommand
+    {
+        public ResultsToGrid() :
+            base(ExecuteCommand, CanExecuteCommand)
+        {
+        }
+
+        public static void ExecuteCommand(object o)
+        {
+            // The two output modes are kept mutually exclusive.
+            ViewModel.Instance.ResultsToFile = false;
+            ViewModel.Instance.ResultsToGrid = true;
+        }
+
+        public static bool CanExecuteCommand(object o)
+        {
+            var currentTabItem = ViewModel.Instance.SelectedDocument;
+            var currentDocument = currentTabItem as Document;
+
+            return ViewModel.Instance.IExecute != null
+                && currentDocument != null
+                && (currentDocument.ExecutionContext == null || !currentDocument.ExecutionContext.IsExecuting);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace VallaZa.SQLStudio.Connection
+{
+    /// <summary>
+    /// Carries only a message; it has no inner exception or extra data.
+    /// </summary>
+    public class InfoExcepion : Exception
+    {
+        public InfoExcepion(string message)
+            : base(message)
+        { }
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+using VallaZa.SQLStudio.Connection;
+
+namespace VallaZa.SQLStudio.SQLParser.Commands
+{
+    public class Set : IStatement
+    {
+        private string variable;
+        private IExpression expression;
+        public Set(List<string> tokens)
+        {
+            // Removes SET, the variable name and the equals token; the equals token is not
+            // checked.
+            tokens.RemoveAt(0);
+            variable = tokens[0];
+            tokens.RemoveAt(0);
+            tokens.RemoveAt(0);
+            ExpressionParser parser = new ExpressionParser(null);
+            expression = parser.Parse(tokens);
+        }
+        public async Task Execute(IStatementContext context)
+        {
+            // Assigning to an undeclared variable is an error.
+            if (!context.Variables.Contains(variable))
+            {
+                throw new System.NotSupportedException(variable + " must be declared first");
+            }
+            var declarataion = context.Variables[variable];
+            if(declarataion.Type== VariableType.CURSOR)
+            {
+                throw new InfoExcepion("CURSOR's can't be SET");
+            }
+            // The value is evaluated in the declared type and stored directly, with no quoting
+            // applied.
+            var eval = await expression.Evaluate(context, declarataion.Type);
+            if (eval != null)
+            {
+                declarataion.Value = eval;
+            }else
+            {
+                declarataion.Value = null;
+            }
+            
+            await Task.FromResult(true);
+        }
+
+    }
+}

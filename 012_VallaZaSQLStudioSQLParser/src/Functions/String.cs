@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using VallaZa.SQLStudio.Connection;
+
+namespace VallaZa.SQLStudio.SQLParser.Functions
+{
+    public class LEFT : IExpression
+    {
+        public void AddArgument(IExpression arg)
+        {
+            this.args.Add(arg);
+        }
+        List<IExpression> args = new List<IExpression>();
+        public async Task<object> Evaluate(IStatementContext context, VariableType? RequestedType)
+        {
+            if (this.args.Count != 2)
+                throw new InfoExcepion("Wrong Number of arguments for LEFT");
+
+            // The string is required before its length; a null result makes ToString throw.
+            var i = await this.args[0].Evaluate(context,VariableType.String);
+
+            string left = i.ToString();
+
+            int? len = (int?)Connection.ImplicitConverter.Convert(VariableType.Int, await this.args[1].Evaluate(context, VariableType.Int));
+            if (!len.HasValue)
+                throw new InfoExcepion("Needs a length");
+
+
+            // A length longer than the string is capped at the string's length, but a negative
+            // length makes Substring throw.
+            return left.Substring(0, System.Math.Min(len.Value, left.Length));
+
+        }
+    }
+
+    public class LOWER : IExpression
+    {
+        public void AddArgument(IExpression arg)
+        {
+            this.args.Add(arg);
+        }
+        List<IExpression> args = new List<IExpression>();
+        public async Task< object> Evaluate(IStatementContext context, VariableType? RequestedType)
+        {
+            if (this.args.Count != 1)
+                throw new InfoExcepion("Wrong Number of arguments for LOWER");
+
+            // ToLower uses the current culture and throws when the argument evaluates to null.
+            return ( await this.args[0].Evaluate(context, VariableType.String)).ToString().ToLower();
+        }
+    }
+
+    public class REPLACE : IExpression
+    {
+        public void AddArgument(IExpression arg)
+        {
+        }
+
+       
+
+        public async Task<object> Evaluate(IStatementContext context, VariableType? RequestedType)
+        {
+            await Task.FromResult (true);
+            throw new InfoExcepion(GetType().Name + " is not yet supported");
+        }
+    }
+}

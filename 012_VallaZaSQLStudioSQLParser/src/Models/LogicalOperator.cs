@@ -1,0 +1,10 @@
+namespace VallaZa.SQLStudio.SQLParser.Models
+{
+    /// <summary>
+    /// Joins conditions in filter expressions.
+    /// </summary>
+    public enum LogicalOperator
+    {
+        AND, OR
+    }
+}

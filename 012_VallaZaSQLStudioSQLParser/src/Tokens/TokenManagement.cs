@@ -1,0 +1,245 @@
+using System.Collections.Generic;
+
+namespace VallaZa.SQLStudio.SQLParser.Tokens
+{
+    /// <summary>
+    /// Splits script text into statements, each one a list of word tokens.
+    /// </summary>
+    public class TokenManagement
+    {
+        /// <summary>
+        /// Returns the first non-whitespace character at or after start, or null if only whitespace
+        /// remains.
+        /// </summary>
+        public static char? LookAhead(string str, int start)
+        {
+
+                for (int i = start; i < str.Length; i++)
+                {
+                    char c = str[i];
+                    if (!char.IsWhiteSpace(c)) return c;
+                }
+
+            return null;
+        }
+
+        public static List<List<string>> Tokenize(string str)
+        {
+            List<List<string>> outer = new List<List<string>>();
+            List<string> wordlist = new List<string>();
+
+            outer.Add(wordlist);
+            // null outside a comment, true inside a line comment, false inside a block comment.
+            bool? inComment = null;
+            if (str.Length > 0)
+            {
+                string word = "";
+                bool inquote = false;
+
+                // Square-bracket depth. Inside brackets every character, including spaces, joins
+                // one token and the brackets are dropped: "[Order Date]" gives the token Order
+                // Date.
+                int breaktoken = 0;
+                for (int i = 0; i < str.Length; i++)
+                {
+                    char cac = str[i];
+                    char? currentChar = cac;
+                    char? nextChar = str.Length > i + 1 ? (char?)str[i + 1] : null;
+                    char? prevChar = i > 1 ? (char?)str[i - 1] : null;
+                    if (inComment != null)
+                    {
+                        if (nextChar != null && inComment.Value && currentChar == '\r' && nextChar == '\n') { i++; inComment = null; } //chop off nextchar as well
+                        else if (!inComment.Value && currentChar == '*' && nextChar == '/') { i++; inComment = null; } //chop off nextchar as well
+                    }
+                    else if (cac == '[') { if (word.Length > 0 && breaktoken == 0) { wordlist.Add(word); word = string.Empty; } breaktoken++; }
+                    else if (cac == ']') { breaktoken--; if (word.Length > 0 && breaktoken == 0) { wordlist.Add(word); word = string.Empty; } }
+                    else if (breaktoken > 0) word += cac.ToString();
+                    else if (inquote) //if we are in scope of char, add all to buffer, so we can output it without tokenizing it
+                    {
+                        if (cac == '\'')
+                        {
+                            // A doubled quote is an escaped quote and only one of the pair is
+                            // kept: 'it''s' becomes 'it's'.
+                            if (nextChar != null && nextChar == '\'') //skip this and the next
+                            {
+                                word += cac.ToString();
+                                i++;
+                            }
+                            else
+                            {
+                                // The closing quote ends the token, even if letters follow it
+                                // directly.
+                                inquote = false;
+                                word += cac.ToString();
+                                wordlist.Add(word);
+                                word = string.Empty;
+                            }
+                        }
+                        else
+                        {
+                            word += cac.ToString();
+                        }
+                    }
+                    else if (!inquote && !char.IsWhiteSpace(cac))
+                    {
+                        if (cac == '-' && nextChar != null && nextChar == '-') //In line comment
+                        {
+                            // The pending word is flushed first so it does not merge with text
+                            // after the comment.
+                            if (word.Length > 0) { wordlist.Add(word); word = string.Empty; }
+                            inComment = true;
+                        }
+                        else if (cac == '/' && nextChar != null && nextChar == '*') //Start of block comment
+                        {
+                            if (word.Length > 0) { wordlist.Add(word); word = string.Empty; }
+                            inComment = false;
+                        }
+                        else if (cac == ';')  //Statement termination character
+                        {
+                            if (word.Length > 0) { wordlist.Add(word); word = string.Empty; }
+                            // A ';' outside quotes, brackets and comments ends the statement. ";;"
+                            // leaves an empty list between the two semicolons.
+                            wordlist = new List<string>();
+                            outer.Add(wordlist);
+                        }
+                        else
+                        {
+                            // SELECT, UPDATE and INSERT, matched as a prefix at this character,
+                            // start a new statement without needing a ';', unless the current list
+                            // is still empty. More than six characters must remain in the text for
+                            // the match to be tried.
+                            if (str.Length > i + 6 && str.Substring(i, 6).Is("SELECT") || str.Length > i + 6 && str.Substring(i, 6).Is("UPDATE") || str.Length > i + 6 && str.Substring(i, 6).Is("INSERT"))
+                            {
+                                if (word.Length > 0)
+                                {
+                                    wordlist.Add(word);
+                                    word = string.Empty;
+                                }
+
+                                if (wordlist.Count > 0)
+                                {
+                                    wordlist = new List<string>();
+                                    outer.Add(wordlist);
+                                }
+                            }
+
+                            if (cac == '\'')
+                            {
+                                inquote = true;
+                                word += cac.ToString();
+                            }
+                            else
+                            {
+                                // Two-character operators <>, !=, >= and <= are kept as one token.
+                                if (cac == '<' && nextChar != null && nextChar == '>')
+                                {
+                                    if (word.Length > 0)
+                                    {
+                                        wordlist.Add(word);
+                                        word = string.Empty;
+                                    }
+                                    wordlist.Add("<>");
+                                    i++;
+                                }
+                                else if ((cac == '!' || cac == '>' || cac == '<') && nextChar != null && nextChar == '=')
+                                {
+                                    if (word.Length > 0)
+                                    {
+                                        wordlist.Add(word);
+                                        word = string.Empty;
+                                    }
+                                    wordlist.Add(cac.ToString() + "=");
+                                    i++;
+                                }
+                                else if (cac == '(' || cac == ')' || cac == '=' || cac == '>' || cac == '<' || cac == ',' || (cac == '*' && prevChar != null && prevChar != '.') || cac == '/' || cac == '+' || cac == '-')
+                                {
+                                    if (cac == '=')
+                                    {
+                                        if (word == "!" || word == ">" || word == "<")
+                                        {
+                                            wordlist.Add(word + cac.ToString());
+                                            word = string.Empty;
+                                            continue;
+                                        }
+                                    }
+
+                                    // Operators flush the pending word, so "a=1" splits into a, =,
+                                    // 1.
+                                    if (word.Length > 0)
+                                    {
+                                        wordlist.Add(word);
+                                        word = string.Empty;
+                                    }
+
+                                    decimal temp = 0;
+
+                                    // A '-' is a sign rather than subtraction when the previous
+                                    // token is not a number and the next non-space character is a
+                                    // digit. "x = -5" gives the token -5, while "3 -5" gives 3, -,
+                                    // 5.
+                                    if (wordlist.Count == 0 || !decimal.TryParse(wordlist[wordlist.Count - 1], out temp))
+                                    {
+                                        if (cac == '-')
+                                        {
+                                            var ahead = LookAhead(str, i + 1);
+                                            if (char.IsNumber(ahead.GetValueOrDefault()))
+                                            {
+                                                //if it's not the subtractor, but the negation token than please use it
+                                                word += cac.ToString();
+                                                continue;
+                                            }
+                                        }
+                                    }
+
+                                    wordlist.Add(cac.ToString());
+                                }
+                                else
+                                {
+                                    // Any other character extends the current word, which ends at
+                                    // the next whitespace.
+                                    word += cac.ToString();
+                                    if (nextChar != null && char.IsWhiteSpace(nextChar.Value))
+                                    {
+                                        // BEGIN, END or ELSE followed by whitespace gets a list of
+                                        // its own, with a fresh list opened after it. "IF @a = 1
+                                        // BEGIN SET" gives [IF, @a, =, 1], [BEGIN], [SET].
+                                        if (string.Equals(word, "BEGIN", System.StringComparison.InvariantCultureIgnoreCase) ||
+                                            string.Equals(word, "END", System.StringComparison.InvariantCultureIgnoreCase) ||
+                                            string.Equals(word, "ELSE", System.StringComparison.InvariantCultureIgnoreCase))
+                                        {
+                                            //these are the bookend words of a statement block and need to always be in their own top-level scope
+                                            wordlist = new List<string>();
+                                            outer.Add(wordlist);
+                                            wordlist.Add(word);
+                                            wordlist = new List<string>();
+                                            outer.Add(wordlist);
+                                        }
+                                        else
+                                        {
+                                            wordlist.Add(word);
+                                        }
+                                        word = string.Empty;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                // Flushes the text after the last whitespace. END or ELSE at the very end of the
+                // text is placed in a new list.
+                if (word.Length > 0)
+                {
+                    if (string.Equals(word, "END", System.StringComparison.InvariantCultureIgnoreCase) || string.Equals(word, "ELSE", System.StringComparison.InvariantCultureIgnoreCase))
+                    {
+                        //these are the bookend words of a statement block and need to always be in their own top-level scope
+                        wordlist = new List<string>();
+                        outer.Add(wordlist);
+                    }
+
+                    wordlist.Add(word);
+                }
+            }
+            return outer;
+        }
+    }
+}
