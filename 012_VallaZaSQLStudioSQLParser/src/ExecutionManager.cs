@@ -1,3 +1,4 @@
+using System;
 using VallaZa.SQLStudio.Connection;
 using VallaZa.SQLStudio.SQLParser.Commands;
 using VallaZa.SQLStudio.SQLParser.Scopes;
@@ -47,28 +48,28 @@ namespace VallaZa.SQLStudio.SQLParser
                     case "SELECT":
                         {
                             var parsed = RemoteExecutor.Setup(RemoteExecutorCommandType.SELECT, statement);
-                            scope.Add(parsed);
+                            scope.Add(parsed ?? throw new InfoExcepion(statement[0].ToUpper() + " is not supported by this connection"));
                             scopeStack.RemoveAt(0);
                         }
                         break;
                     case "UPDATE":
                         {
                             var parsed = RemoteExecutor.Setup(RemoteExecutorCommandType.UPDATE, statement);
-                            scope.Add(parsed);
+                            scope.Add(parsed ?? throw new InfoExcepion(statement[0].ToUpper() + " is not supported by this connection"));
                             scopeStack.RemoveAt(0);
                         }
                         break;
                     case "INSERT":
                         {
                             var parsed = RemoteExecutor.Setup(RemoteExecutorCommandType.INSERT, statement);
-                            scope.Add(parsed);
+                            scope.Add(parsed ?? throw new InfoExcepion(statement[0].ToUpper() + " is not supported by this connection"));
                             scopeStack.RemoveAt(0);
                         }
                         break;
                     case "DELETE":
                         {
                             var parsed = RemoteExecutor.Setup(RemoteExecutorCommandType.DELETE, statement);
-                            scope.Add(parsed);
+                            scope.Add(parsed ?? throw new InfoExcepion(statement[0].ToUpper() + " is not supported by this connection"));
                             scopeStack.RemoveAt(0);
                         }
                         break;

@@ -12,7 +12,7 @@ namespace VallaZa.SQLStudio.SQLParser
         /// <summary>
         /// A null RequestedType leaves the result type to the expression.
         /// </summary>
-        Task<object> Evaluate(IStatementContext context, VariableType? RequestedType);
+        Task<object> Evaluate(IStatementContext context, VariableType? RequestedType = null);
 
         void AddArgument(IExpression arg);
     }

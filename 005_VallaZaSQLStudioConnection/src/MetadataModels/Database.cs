@@ -75,15 +75,14 @@ namespace VallaZa.SQLStudio.Connection.MetadataModels
 
 
         /// <summary>
-        /// Without an expando source this yields null rather than an empty list, so callers must
-        /// check for null before using the children.
+        /// Without an expando source this yields an empty list.
         /// </summary>
         async Task<List<IMetadataItem>> IMetadataExpando.Expand()
        {
             if (ExpandoSource != null)
                 return await ExpandoSource.Initialize(this).Expand();
             else
-                return null;
+                return new List<IMetadataItem>();
                         
         }
 

@@ -26,7 +26,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             // The amount must convert to an int; a null result is rejected with an error instead
             // of being treated as zero.
             var aa = await this.args[0].Evaluate(context, VariableType.Int);
-            int? len = (int?)Connection.ImplicitConverter.Convert(VariableType.Int,aa);
+            int? len = (int?)ImplicitConverter.Convert(VariableType.Int,aa);
             if (!len.HasValue)
                 throw new InfoExcepion("DATEADD must be supplied with valid number");
 

@@ -257,7 +257,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             {
                 // The exponent is converted to decimal and then to double, so 2 and 0.5 give
                 // Pow(2, 0.5) of about 1.414.
-                decimal decimals = (decimal)Connection.ImplicitConverter.Convert(VariableType.Decimal, await this.length.Evaluate(context, VariableType.Decimal));
+                decimal decimals = (decimal)ImplicitConverter.Convert(VariableType.Decimal, await this.length.Evaluate(context, VariableType.Decimal));
                 var v = await this.value.Evaluate(context);
 
                 if (v != null)
@@ -309,7 +309,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             if (this.value != null && this.length != null)
             {
                 // The cast to int throws if the converter returns null for the length.
-                int decimals = (int)Connection.ImplicitConverter.Convert(VariableType.Int, await this.length.Evaluate(context, VariableType.Int));
+                int decimals = (int)ImplicitConverter.Convert(VariableType.Int, await this.length.Evaluate(context, VariableType.Int));
                 var v = await this.value.Evaluate(context);
 
                 if (v != null)

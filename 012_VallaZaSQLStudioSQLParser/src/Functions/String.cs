@@ -24,7 +24,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
 
             string left = i.ToString();
 
-            int? len = (int?)Connection.ImplicitConverter.Convert(VariableType.Int, await this.args[1].Evaluate(context, VariableType.Int));
+            int? len = (int?)ImplicitConverter.Convert(VariableType.Int, await this.args[1].Evaluate(context, VariableType.Int));
             if (!len.HasValue)
                 throw new InfoExcepion("Needs a length");
 
