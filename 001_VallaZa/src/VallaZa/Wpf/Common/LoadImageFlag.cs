@@ -1,0 +1,8 @@
+namespace VallaZa.Wpf.Common
+{
+    /// <summary>Win32 value used by IconConverter.</summary>
+    enum LoadImageFlag
+    {
+        LR_SHARED = 0x8000
+    }
+}

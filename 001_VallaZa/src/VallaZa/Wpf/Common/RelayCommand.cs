@@ -1,0 +1,41 @@
+using System;
+using System.Windows.Input;
+
+namespace VallaZa.Wpf.Common
+{
+    /// <summary>
+    /// ICommand over delegates. CanExecuteChanged follows CommandManager.RequerySuggested.
+    /// </summary>
+    public class RelayCommand : ICommand, IRaiseCanExecuteChanged
+    {
+        private readonly Action<object> execute;
+        private readonly Predicate<object> canExecute;
+
+        public RelayCommand(Action<object> execute, Predicate<object> canExecute = null)
+        {
+            this.execute = execute;
+            this.canExecute = canExecute;
+        }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            return canExecute == null || canExecute(parameter);
+        }
+
+        public void Execute(object parameter)
+        {
+            execute(parameter);
+        }
+
+        public void RaiseCanExecuteChanged()
+        {
+            CommandManager.InvalidateRequerySuggested();
+        }
+    }
+}
