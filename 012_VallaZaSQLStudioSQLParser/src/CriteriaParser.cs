@@ -26,8 +26,10 @@ namespace VallaZa.SQLStudio.SQLParser
         /// </summary>
         protected CriteriaExpression ParseExpressions(List<string> tokens, IStatementContext context)
         {
-            CriteriaExpression Expression = new CriteriaExpression();
-            var ActiveExpression = Expression;
+            // Each group is an OR of AND children, so AND binds tighter than OR: terms go into the
+            // active AND child.
+            CriteriaExpression Expression = new CriteriaExpression { LogicalOperator = LogicalOperator.OR };
+            var ActiveExpression = Expression.AddChild(LogicalOperator.AND);
             if (tokens.Count > 0)
             {
                 var expressionParser = new ExpressionParser();
@@ -41,53 +43,30 @@ namespace VallaZa.SQLStudio.SQLParser
 
                     if (token == "(")
                     {
-                        // An opening bracket starts a nested group that defaults to AND until an
-                        // OR inside it changes the operator.
-                        ActiveExpression = ActiveExpression.AddChild(LogicalOperator.AND);
+                        // An opening bracket starts a nested OR group with its first AND child.
+                        ActiveExpression = ActiveExpression.AddChild(LogicalOperator.OR).AddChild(LogicalOperator.AND);
                         tokens.RemoveAt(0);
                     }
                     else if (token == ")")
                     {
                         // A closing bracket with no open group is rejected rather than silently
                         // ignored.
-                        if (ActiveExpression.Parent == null)
+                        if (ActiveExpression.Parent.Parent == null)
                         {
                             throw new Exception("Unbalanced Brackets");
                         }
-                        ActiveExpression = ActiveExpression.Parent;
+                        ActiveExpression = ActiveExpression.Parent.Parent;
                         tokens.RemoveAt(0);
                     }
                     else if (string.Equals(token, "AND", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        // Switching from OR to AND after more than one term moves the existing
-                        // terms into a child, so "a OR b AND c" keeps the earlier terms grouped
-                        // apart from the new AND group.
-                        if (ActiveExpression.LogicalOperator == LogicalOperator.OR)
-                        {
-                            if (ActiveExpression.Tokens.Count > 1)
-                            {
-                                // With one or no terms so far, only the operator is changed and no
-                                // child is made.
-                                ActiveExpression.MakeCurrentIntoChild();
-                                ActiveExpression = ActiveExpression.AddChild(LogicalOperator.AND);
-                            }
-                            ActiveExpression.LogicalOperator = LogicalOperator.AND;
-                        }
+                        // Further terms join the active AND child.
                         tokens.RemoveAt(0);
                     }
                     else if (string.Equals(token, "OR", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        // Mirror of the AND case: a change of connective after two or more terms
-                        // pushes the existing terms down a level.
-                        if (ActiveExpression.LogicalOperator == LogicalOperator.AND)
-                        {
-                            if (ActiveExpression.Tokens.Count > 1)
-                            {
-                                ActiveExpression.MakeCurrentIntoChild();
-                                ActiveExpression = ActiveExpression.AddChild(LogicalOperator.AND);
-                            }
-                            ActiveExpression.LogicalOperator = LogicalOperator.OR;
-                        }
+                        // OR starts the next AND child of the enclosing group.
+                        ActiveExpression = ActiveExpression.Parent.AddChild(LogicalOperator.AND);
                         tokens.RemoveAt(0);
                     }
                     else
@@ -106,7 +85,7 @@ namespace VallaZa.SQLStudio.SQLParser
                         {
                             // A prefix equal to the source's alias, or its name when no alias is
                             // set, is dropped so the attribute refers to the main table.
-                            if (split[0] == (Source.Alias ?? Source.Name))
+                            if (split[0].Is(Source.Alias ?? Source.Name))
                             {
                                 currentCriteriaToken.Attribute = split[1];
                             }
@@ -132,7 +111,7 @@ namespace VallaZa.SQLStudio.SQLParser
                             var parsed = expressionParser.Parse(tokens);
                             currentCriteriaToken.Values.Add(parsed);
                         }
-                        else if (nextToken == "!=")
+                        else if (nextToken == "!=" || nextToken == "<>")
                         {
                             currentCriteriaToken.Operator = Operator.NotEqual;
                             tokens.RemoveAt(0);
@@ -174,6 +153,13 @@ namespace VallaZa.SQLStudio.SQLParser
                             tokens.RemoveAt(0);
                             var parsed = expressionParser.Parse(tokens);
                             currentCriteriaToken.Values.Add(parsed);
+                        }
+                        else if (nextToken.Is("NOT") && nextNextToken.Is("LIKE"))
+                        {
+                            currentCriteriaToken.Operator = Operator.NotLike;
+                            tokens.RemoveAt(0);
+                            tokens.RemoveAt(0);
+                            currentCriteriaToken.Values.Add(expressionParser.Parse(tokens));
                         }
                         else if (string.Equals(nextToken, "IS", StringComparison.InvariantCultureIgnoreCase) &&
                                  string.Equals(nextNextToken, "NULL", StringComparison.InvariantCultureIgnoreCase))

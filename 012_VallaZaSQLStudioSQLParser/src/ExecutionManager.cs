@@ -98,9 +98,8 @@ namespace VallaZa.SQLStudio.SQLParser
                         }
                         break;
                     case "WHILE":
-                        // Requires a following group whose first token is BEGIN; a WHILE as the
-                        // last statement makes scopeStack[1] go out of range.
-                        if (!scopeStack[1][0].Is("BEGIN"))
+                        // Requires a following group whose first token is BEGIN.
+                        if (scopeStack.Count < 2 || !scopeStack[1][0].Is("BEGIN"))
                         {
                             throw new InfoExcepion("WHILE Statement must start with a BEGIN");
                         }
@@ -115,7 +114,7 @@ namespace VallaZa.SQLStudio.SQLParser
                         scopeStack.RemoveAt(0);
                         break;
                     case "IF":
-                        if (!scopeStack[1][0].Is("BEGIN"))
+                        if (scopeStack.Count < 2 || !scopeStack[1][0].Is("BEGIN"))
                         {
                             throw new InfoExcepion("IF must start with a BEGIN");
                         }
@@ -142,7 +141,7 @@ namespace VallaZa.SQLStudio.SQLParser
                         break;
                     case "ELSE":
                         // ELSE may be followed by BEGIN or by IF for an else-if chain.
-                        if (!(scopeStack[1][0].Is("IF")) &&
+                        if (scopeStack.Count < 2 || !(scopeStack[1][0].Is("IF")) &&
                             !(scopeStack[1][0].Is("BEGIN")))
                         {
                             throw new InfoExcepion("ELSE must start with a  BEGIN");

@@ -127,42 +127,33 @@ namespace VallaZa.SQLStudio.SQLParser
                         }
                         else if (RequestedType == VariableType.String)
                         {
-                            // Quoted types have their surrounding quotes removed when asked for as
-                            // a string.
-                            if (Cache[key].Type.ShouldHaveQuotes())
-                            {
-                                return Cache[key].Value.ToString().RemoveQuotes();
-                            }
-                            else
-                            {
-                                return Cache[key].Value.ToString();
-                            }
+                            return Cache[key].Value.ToString();
                         }
                         else if (RequestedType == VariableType.Date)
                         {
-                            // Requested types other than String use direct unboxing, so the stored
-                            // object must already be exactly that CLR type or the cast throws.
-                            return (DateTime)Cache[key].Value;
+                            // The stored value is converted to the requested type, so an int
+                            // variable can be read as a decimal.
+                            return Convert.ToDateTime(Cache[key].Value);
                         }
                         else if (RequestedType == VariableType.Decimal)
                         {
-                            return (decimal)Cache[key].Value;
+                            return Convert.ToDecimal(Cache[key].Value);
                         }
                         else if (RequestedType == VariableType.Guid)
                         {
-                            return (Guid)Cache[key].Value;
+                            return Cache[key].Value is Guid g ? g : Guid.Parse(Cache[key].Value.ToString());
                         }
                         else if (RequestedType == VariableType.Int)
                         {
-                            return (int)Cache[key].Value;
+                            return Convert.ToInt32(Cache[key].Value);
                         }
                         else if (RequestedType == VariableType.Long)
                         {
-                            return (long)Cache[key].Value;
+                            return Convert.ToInt64(Cache[key].Value);
                         }
                         else if (RequestedType == VariableType.Bool)
                         {
-                            return (bool)Cache[key].Value;
+                            return Convert.ToBoolean(Cache[key].Value);
                         }
                         else
                         {

@@ -64,7 +64,7 @@ namespace VallaZa.SQLStudio.SQLParser
             return Parse(ParserContext.New(stack));
         }
 
-        public IExpression Parse(ParserContext context)
+        public IExpression Parse(ParserContext context, bool operand = false)
         {
             IExpression current = null;
             var function = this.functions.FirstOrDefault(g => context.Stack[0].Is(g.Name));
@@ -140,8 +140,8 @@ namespace VallaZa.SQLStudio.SQLParser
                 context.Stack.RemoveAt(0);
             }
             // A trailing operator wraps everything parsed so far, making the result left-nested: a
-            // - b - c becomes (a - b) - c.
-            while (context.Stack.Count > 0 && (context.Stack[0] == "+" ||
+            // - b - c becomes (a - b) - c. A comparison takes all that follows as its right side.
+            while (!operand && context.Stack.Count > 0 && (context.Stack[0] == "+" ||
                                                               context.Stack[0] == "-" ||
                                                               context.Stack[0] == "*" ||
                                                               context.Stack[0] == "/" ||
@@ -156,7 +156,7 @@ namespace VallaZa.SQLStudio.SQLParser
 
                 var op = context.Stack[0];
                 context.Stack.RemoveAt(0);
-                var next = Parse(context);
+                var next = Parse(context, op == "+" || op == "-" || op == "*" || op == "/");
                 current = new BASICOPERATION(op, current, next);
             }
 

@@ -21,8 +21,8 @@ namespace VallaZa.SQLStudio.SQLParser
 
                     case VariableType.Int:
                         if (GivenType == typeof(int)) return System.Convert.ToInt32(obj);
-                        if (GivenType == typeof(long)) return System.Convert.ToInt64(obj);
-                        if (GivenType == typeof(decimal)) return System.Convert.ToDecimal(obj);
+                        if (GivenType == typeof(long)) return System.Convert.ToInt32(obj);
+                        if (GivenType == typeof(decimal)) return System.Convert.ToInt32(obj);
                         break;
 
                     case VariableType.Long:

@@ -67,9 +67,8 @@ namespace VallaZa.SQLStudio.SQLParser.Commands
                     context.Variables[name] = new ExecutionVariable { Type = VariableType.String };
                     if (defaultValue != null)
                     {
-                        // String defaults are stored with AddQuotes applied, unlike values
-                        // assigned by SET.
-                        context.Variables[name].Value = (await defaultValue.Evaluate(context, VariableType.String)).ToString().AddQuotes();
+                        // Defaults are stored as the typed value, the same form SET stores.
+                        context.Variables[name].Value = (await defaultValue.Evaluate(context, VariableType.String)).ToString();
                     }
                     break;
                 case "int":
@@ -100,17 +99,15 @@ namespace VallaZa.SQLStudio.SQLParser.Commands
                     context.Variables[name] = new ExecutionVariable { Type = VariableType.Guid };
                     if (defaultValue != null)
                     {
-                        // Parsing the Guid checks its format; the stored value is quoted text, not
-                        // a Guid.
-                        context.Variables[name].Value = Guid.Parse((await defaultValue.Evaluate(context, VariableType.Guid)).ToString()).ToString().AddQuotes();
+                        // Parsing the Guid checks its format.
+                        context.Variables[name].Value = Guid.Parse((await defaultValue.Evaluate(context, VariableType.Guid)).ToString());
                     }
                     break;
                 case "datetime":
                     context.Variables[name] = new ExecutionVariable { Type = VariableType.Date };
                     if (defaultValue != null)
                     {
-                        // Date defaults are stored as text in the current culture's format.
-                        context.Variables[name].Value = Convert.ToDateTime(await defaultValue.Evaluate(context, VariableType.Date)).ToString();
+                        context.Variables[name].Value = Convert.ToDateTime(await defaultValue.Evaluate(context, VariableType.Date));
                     }
                     break;
                 case "bit":

@@ -20,6 +20,10 @@ namespace VallaZa.SQLStudio.SQLParser.Commands
             tokens.RemoveAt(0);
             ExpressionParser parser = new ExpressionParser(null);
             expression = parser.Parse(tokens);
+            if (tokens.Count > 0)
+            {
+                throw new InfoExcepion("Syntax Error near:" + tokens[0]);
+            }
         }
         public async Task Execute(IStatementContext context)
         {

@@ -249,7 +249,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                 case addmode.millisecond:
                     return dt.Millisecond;
                 default:
-                    throw new InfoExcepion("DATEADD does not support " + mode.ToString());
+                    throw new InfoExcepion("DATEPART does not support " + mode.ToString());
             }
         }
     }

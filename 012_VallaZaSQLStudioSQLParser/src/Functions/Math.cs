@@ -152,7 +152,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                 if (v != null)
                 {
 
-                    var r = System.Math.Exp(Convert.ToDouble(v));
+                    var r = Convert.ToDecimal(System.Math.Exp(Convert.ToDouble(v)));
                     return ImplicitConverter.Convert(RequestedType, r);
                 }
             }
@@ -235,7 +235,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             }
             else
             {
-                throw new InfoExcepion("Wrong number of arguments for ROUND");
+                throw new InfoExcepion("Wrong number of arguments for POWER");
             }
         }
 
@@ -262,7 +262,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
 
                 if (v != null)
                 {
-                    var r = System.Math.Pow(Convert.ToDouble(v), Convert.ToDouble(decimals));
+                    var r = Convert.ToDecimal(System.Math.Pow(Convert.ToDouble(v), Convert.ToDouble(decimals)));
                     return ImplicitConverter.Convert(RequestedType, r);
                 }
             }
@@ -373,9 +373,9 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                 {
 
                   
-                        // This is the natural logarithm: 0 gives negative infinity and a negative
-                        // value gives NaN.
-                        var r = System.Math.Log(Convert.ToDouble(v));
+                        // This is the natural logarithm: 0 or a negative value has no decimal
+                        // result and throws.
+                        var r = Convert.ToDecimal(System.Math.Log(Convert.ToDouble(v)));
                         return ImplicitConverter.Convert(RequestedType, r);
                 }
             }
@@ -395,7 +395,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             }
             else
             {
-                throw new InfoExcepion("Wrong number of arguments for EXP");
+                throw new InfoExcepion("Wrong number of arguments for SQRT");
             }
         }
 
@@ -414,8 +414,8 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
 
                 if (v != null)
                 {
-                    // A negative input gives NaN, not an error.
-                    var r = System.Math.Sqrt(Convert.ToDouble(v));
+                    // A negative input has no decimal result and throws.
+                    var r = Convert.ToDecimal(System.Math.Sqrt(Convert.ToDouble(v)));
                     return ImplicitConverter.Convert(RequestedType, r);
                 }
             }

@@ -19,7 +19,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         {
             if (args.Count != 3)
             {
-                throw new InfoExcepion("Wrong Number of arguments for REVERSE");
+                throw new InfoExcepion("Wrong Number of arguments for SUBSTRING");
             }
 
             object eval1 = await args[0].Evaluate(context, VariableType.String);

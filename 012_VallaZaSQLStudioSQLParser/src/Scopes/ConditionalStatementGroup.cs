@@ -58,6 +58,10 @@ namespace VallaZa.SQLStudio.SQLParser.Scopes
             ExpressionParser expr = new ExpressionParser(null);
 
             this.expression = expr.Parse(tokens);
+            if (tokens.Count > 0)
+            {
+                throw new InfoExcepion("Syntax Error near:" + tokens[0]);
+            }
         }
 
         public async Task Execute(IStatementContext context)

@@ -31,6 +31,10 @@ namespace VallaZa.SQLStudio.SQLParser.Scopes
             tokens.RemoveAt(0);
             ExpressionParser parser = new ExpressionParser(null);
             this.Condition = parser.Parse(tokens);
+            if (tokens.Count > 0)
+            {
+                throw new InfoExcepion("Syntax Error near:" + tokens[0]);
+            }
         }
 
         public ICompositeStatement Parent

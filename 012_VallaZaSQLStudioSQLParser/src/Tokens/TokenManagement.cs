@@ -45,10 +45,10 @@ namespace VallaZa.SQLStudio.SQLParser.Tokens
                     char cac = str[i];
                     char? currentChar = cac;
                     char? nextChar = str.Length > i + 1 ? (char?)str[i + 1] : null;
-                    char? prevChar = i > 1 ? (char?)str[i - 1] : null;
+                    char? prevChar = i > 0 ? (char?)str[i - 1] : null;
                     if (inComment != null)
                     {
-                        if (nextChar != null && inComment.Value && currentChar == '\r' && nextChar == '\n') { i++; inComment = null; } //chop off nextchar as well
+                        if (inComment.Value && currentChar == '\n') { inComment = null; } //a line comment ends at the line end
                         else if (!inComment.Value && currentChar == '*' && nextChar == '/') { i++; inComment = null; } //chop off nextchar as well
                     }
                     else if (cac == '[') { if (word.Length > 0 && breaktoken == 0) { wordlist.Add(word); word = string.Empty; } breaktoken++; }
@@ -104,11 +104,11 @@ namespace VallaZa.SQLStudio.SQLParser.Tokens
                         }
                         else
                         {
-                            // SELECT, UPDATE and INSERT, matched as a prefix at this character,
+                            // SELECT, UPDATE and INSERT, matched as a whole word at this character,
                             // start a new statement without needing a ';', unless the current list
                             // is still empty. More than six characters must remain in the text for
                             // the match to be tried.
-                            if (str.Length > i + 6 && str.Substring(i, 6).Is("SELECT") || str.Length > i + 6 && str.Substring(i, 6).Is("UPDATE") || str.Length > i + 6 && str.Substring(i, 6).Is("INSERT"))
+                            if (word.Length == 0 && str.Length > i + 6 && !char.IsLetterOrDigit(str[i + 6]) && str[i + 6] != '_' && (str.Substring(i, 6).Is("SELECT") || str.Substring(i, 6).Is("UPDATE") || str.Substring(i, 6).Is("INSERT")))
                             {
                                 if (word.Length > 0)
                                 {
@@ -198,9 +198,9 @@ namespace VallaZa.SQLStudio.SQLParser.Tokens
                                     // Any other character extends the current word, which ends at
                                     // the next whitespace.
                                     word += cac.ToString();
-                                    if (nextChar != null && char.IsWhiteSpace(nextChar.Value))
+                                    if (nextChar != null && (char.IsWhiteSpace(nextChar.Value) || nextChar == ';'))
                                     {
-                                        // BEGIN, END or ELSE followed by whitespace gets a list of
+                                        // BEGIN, END or ELSE followed by whitespace or ';' gets a list of
                                         // its own, with a fresh list opened after it. "IF @a = 1
                                         // BEGIN SET" gives [IF, @a, =, 1], [BEGIN], [SET].
                                         if (string.Equals(word, "BEGIN", System.StringComparison.InvariantCultureIgnoreCase) ||

@@ -29,10 +29,10 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                     stack.RemoveAt(0);
                     if (stack.Count > 0)
                     {
-                        // Direction words are matched case-sensitively in lower case; anything
-                        // else is left for the caller.
-                        if (stack[0] == "asc") { stack.RemoveAt(0); }
-                        else if (stack[0] == "desc")
+                        // Direction words are matched in any case; anything else is left for the
+                        // caller.
+                        if (stack[0].Is("asc")) { stack.RemoveAt(0); }
+                        else if (stack[0].Is("desc"))
                         {
                             stack.RemoveAt(0);
                             token.Desc = true;
