@@ -8,6 +8,8 @@ if ! command -v pg_ctlcluster >/dev/null || ! command -v mariadbd >/dev/null || 
   apt-get update -qq
   apt-get install -y -qq postgresql mariadb-server unixodbc odbc-postgresql >/dev/null
 fi
+# psqlODBC also registered under the Redshift driver names (stubs/Redshift)
+odbcinst -i -d -f stubs/Redshift/odbcinst.ini >/dev/null
 # PostgreSQL on 127.0.0.1:5432, user postgres / postgres
 PGV=$(ls /usr/lib/postgresql | sort -n | tail -1)
 pg_ctlcluster "$PGV" main status >/dev/null 2>&1 || pg_ctlcluster "$PGV" main start
