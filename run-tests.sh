@@ -21,6 +21,13 @@ if ! mariadb-admin ping >/dev/null 2>&1; then
   for i in $(seq 30); do mariadb-admin ping >/dev/null 2>&1 && break; sleep 1; done
 fi
 mariadb -e "CREATE USER IF NOT EXISTS 'vallaza'@'%' IDENTIFIED BY 'vallaza'; GRANT ALL ON *.* TO 'vallaza'@'%'; FLUSH PRIVILEGES;"
+# moto S3 server on 127.0.0.1:5000 (the stand-in for AWS S3; moto is on these machines)
+S3UP="import urllib.request; urllib.request.urlopen('http://127.0.0.1:5000/')"
+if ! python3 -c "$S3UP" 2>/dev/null; then
+  (python3 -m moto.server -H 127.0.0.1 -p 5000 >/dev/null 2>&1 &)
+  for i in $(seq 30); do python3 -c "$S3UP" 2>/dev/null && break; sleep 1; done
+fi
+export VALLAZA_S3="http://127.0.0.1:5000"
 export VALLAZA_PG="Host=127.0.0.1;Port=5432;Username=postgres;Password=postgres"
 export VALLAZA_MYSQL="Server=127.0.0.1;Port=3306;User Id=vallaza;Password=vallaza"
 dotnet test tests/VallaZa.Tests/VallaZa.Tests.csproj

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using VallaZa.SQLStudio.Connection;
 using VallaZa.SQLStudio.Connection.MetadataModels;
-using VallaZa.SQLStudio.Connection.Factories;
 
 namespace VallaZa.SQLStudio.Connection.AWS.S3
 {

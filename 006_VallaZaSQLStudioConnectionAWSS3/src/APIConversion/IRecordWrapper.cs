@@ -22,7 +22,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion
         {
             if (name.Is("BucketName"))
             {
-                return ContextOf.BucketName;
+                return Source.Name;
             }
             else if (name.Is("ETag"))
             {

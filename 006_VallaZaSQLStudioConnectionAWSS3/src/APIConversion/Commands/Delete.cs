@@ -26,7 +26,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Commands
             tokens.RemoveAt(0); //Remove DELETE
             engine = new SQLParser.ParseEngine();
             engine.AddStep(new SQLParser.Commands.Clauses.TopClauseParser());
-            engine.AddStep(new SQLParser.Commands.Clauses.EntityNameClauseParser("FROM", SQLParser.JoinTypes.None|SQLParser.JoinTypes.Cross));
+            engine.AddStep(new SQLParser.Commands.Clauses.EntityNameClauseParser("FROM", SQLParser.JoinTypes.None));
             engine.AddStep(new SQLParser.Commands.Clauses.WhereClauseParser());
             engine.Parse(tokens);
         }

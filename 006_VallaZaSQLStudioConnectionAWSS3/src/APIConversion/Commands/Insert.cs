@@ -7,6 +7,7 @@ using System.Linq;
 using System.Security.Policy;
 using System.Threading.Tasks;
 using System.Windows.Documents;
+using VallaZa.SQLStudio.SQLParser;
 
 namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Commands
 {
@@ -26,7 +27,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Commands
             engine.AddStep(new SQLParser.Commands.Clauses.EntityNameClauseParser("INTO", SQLParser.JoinTypes.None));
             // FILE is registered as a function taking 2 arguments so it can appear in the
             // assignment list.
-            engine.AddStep(new SQLParser.Commands.Clauses.SetClauseParser(new SQLParser.ExpressionFunction<Functions.File>("FILE",2)));
+            engine.AddStep(new SQLParser.Commands.Clauses.SetClauseParser(new[] { new SQLParser.ExpressionFunction<Functions.File>("FILE",2) }));
             engine.Parse(tokens);
         }
 

@@ -22,9 +22,9 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Commands
             tokens.RemoveAt(0); //Remove SELECT
             engine = new SQLParser.ParseEngine();
             engine.AddStep(new SQLParser.Commands.Clauses.TopClauseParser());
-            engine.AddStep(new SQLParser.Commands.Clauses.SelectClauseParser(
+            engine.AddStep(new SQLParser.Commands.Clauses.SelectClauseParser(new[] {
                 new SQLParser.ExpressionFunction<Functions.Download>("DOWNLOAD", 2)
-                ));
+                }));
             engine.AddStep(new SQLParser.Commands.Clauses.EntityNameClauseParser("FROM", SQLParser.JoinTypes.None));
             engine.AddStep(new SQLParser.Commands.Clauses.WhereClauseParser());
             engine.Parse(tokens);

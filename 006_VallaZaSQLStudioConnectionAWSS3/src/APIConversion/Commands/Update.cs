@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using VallaZa.SQLStudio.SQLParser;
 
 namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Commands
 {
@@ -17,9 +18,9 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Commands
             engine = new SQLParser.ParseEngine();
             // The leading null lets the table name appear directly after UPDATE as well as after
             // FROM.
-            SQLParser.Commands.Clauses.EntityNameClauseParser entityNameClauseParser = new SQLParser.Commands.Clauses.EntityNameClauseParser(new string[] { null, "FROM" }, SQLParser.JoinTypes.None|SQLParser.JoinTypes.Cross);
+            SQLParser.Commands.Clauses.EntityNameClauseParser entityNameClauseParser = new SQLParser.Commands.Clauses.EntityNameClauseParser(new string[] { null, "FROM" }, SQLParser.JoinTypes.None);
             engine.AddStep(entityNameClauseParser);
-            engine.AddStep(new SQLParser.Commands.Clauses.SetClauseParser(new SQLParser.ExpressionFunction<Functions.File>("FILE",2)));
+            engine.AddStep(new SQLParser.Commands.Clauses.SetClauseParser(new[] { new SQLParser.ExpressionFunction<Functions.File>("FILE",2) }));
             // The same entity parser is added twice so the table may come either before SET or
             // after it as a FROM clause.
             engine.AddStep(entityNameClauseParser);

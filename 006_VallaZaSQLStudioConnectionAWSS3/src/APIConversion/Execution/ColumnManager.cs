@@ -122,7 +122,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Execution
                 {
                     var token = selectTokens[i];
                     ExecutionVariable declarataion = context.Variables[token.Variable];
-                    object t = await selectTokens[i].Expression.Evaluate(context, VariableType.varchar);
+                    object t = await selectTokens[i].Expression.Evaluate(context, VariableType.String);
                     if (t != null)
                     {
                         declarataion.Value = t.ToString();
@@ -145,7 +145,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Execution
 
             foreach (var column in columns)
             {
-                dr[column.Key] = await column.Value.Evaluate(context, VariableType.varchar);
+                dr[column.Key] = await column.Value.Evaluate(context, VariableType.String);
             }
         }
 

@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Threading.Tasks;
 using VallaZa.SQLStudio.SQLParser;
-using VallaZa.SQLStudio.SQLParser.Exceptions;
 using VallaZa.SQLStudio.SQLParser.Expressions;
 using VallaZa.SQLStudio.SQLParser.Models;
 using Row = System.Collections.Generic.Dictionary<string, object>;
@@ -42,8 +41,8 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Execution
             }
 
             // Only the first value is used. A null result would throw on ToString.
-            string val = (await exp.Tokens[0].Values[0].Evaluate(context, VariableType.varchar)).ToString();
-            if (exp.Tokens[0].Operator == Operator.Equals)
+            string val = (await exp.Tokens[0].Values[0].Evaluate(context, VariableType.String)).ToString();
+            if (exp.Tokens[0].Operator == Operator.Equal)
             {
                 request.Prefix = val;
             }

@@ -37,7 +37,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Functions
 
             if (args.Count == 1)
             {
-                path = (await args[0].Evaluate(context, VariableType.varchar)).ToString();
+                path = (await args[0].Evaluate(context, VariableType.String)).ToString();
             }
 
             // A path without an extension is treated as a folder, and the key's segments become
@@ -45,7 +45,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Functions
             if (!System.IO.Path.HasExtension(path))
             {
                 string baseFolder = string.IsNullOrEmpty(path) ? "." : path;
-                path = System.IO.Path.Combine(path, key.Replace('/', '\\'));
+                path = System.IO.Path.Combine(path, key.Replace('/', System.IO.Path.DirectorySeparatorChar));
                 // This rejects keys containing ".." or rooted segments that would resolve outside
                 // the target folder.
                 if (!IsInsideFolder(baseFolder, path))

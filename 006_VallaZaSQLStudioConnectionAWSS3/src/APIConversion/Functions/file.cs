@@ -25,7 +25,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Functions
         /// </summary>
         public async Task<string> Path()
         {
-            return (await args[0].Evaluate(context, VariableType.varchar)).ToString();
+            return (await args[0].Evaluate(context, VariableType.String)).ToString();
         }
 
         public async Task<object> Evaluate(IStatementContext context, VariableType? RequestedType)
@@ -38,7 +38,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Functions
 
             foreach (var arg in args)
             {
-                object result = await arg.Evaluate(context, VariableType.varchar);
+                object result = await arg.Evaluate(context, VariableType.String);
                 if (!System.IO.File.Exists(result.ToString()))
                 {
                     throw new InfoExcepion(string.Format("File [{0}] does not exist", result.ToString()));
