@@ -30,7 +30,7 @@ namespace VallaZa.SQLStudio.Connection.Oracle.MetadataItems.Actions
         /// </summary>
         private async System.Threading.Tasks.Task<string> ScriptSelectTop1000(TableWithSchema folder)
         {
-            var columns = await (folder.expandoSource as IMetadataExpando).Expand();
+            var columns = await folder.expandoSource.Initialize(folder).Expand();
             // Columns are joined with a comma and a line break, so each DragText goes on its own
             // line.
             return $@"SELECT TOP 1000 {string.Join(",\r\n", columns.Select(g=> g.DragText))}

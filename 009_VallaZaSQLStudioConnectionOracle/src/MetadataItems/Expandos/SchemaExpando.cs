@@ -32,12 +32,12 @@ namespace VallaZa.SQLStudio.Connection.Oracle.MetadataItems.Expandos
 
         public async Task<List<IMetadataItem>> Expand()
         {
-            // Only the Tables folder gets an action source and an expando source, so the Views
-            // folder has neither.
+            // Only the Tables folder gets an action source, so the Views folder has no script
+            // menu.
             return await Task.FromResult(new List<IMetadataItem>()
             {
                 new Folder(schema.database, "Tables", "Tables", schema.DisplayName, new TableFolderAction(),new TableFolderExpandoSource()),
-                new Folder(schema.database, "Views", "Views", schema.DisplayName, null,null)
+                new Folder(schema.database, "Views", "Views", schema.DisplayName, null,new ViewFolderExpandoSource())
             });
         }
     }
