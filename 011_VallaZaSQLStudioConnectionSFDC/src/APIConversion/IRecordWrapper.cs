@@ -68,7 +68,7 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion
                 {
                     throw new InfoExcepion($"[{name}] is not part of a relationship");
                 }
-                return ContextOf[field.relationshipName]["Name"].ToString();
+                return (ContextOf[field.relationshipName] as JObject)?["Name"]?.ToString();
             }
             string fieldname = null;
             if (string.IsNullOrEmpty(tablealias) || StringExtensions.Is(tablealias, this.Source.Alias ?? this.Source.Name))

@@ -26,18 +26,18 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion
                 case "email":
                 case "masterrecord":
                 case "encryptedstring":
-                    return VariableType.CHAR;
+                    return VariableType.String;
                 case "int":
-                    return VariableType.INT;
+                    return VariableType.Int;
                 case "boolean":
-                    return VariableType.BOOLEAN;
+                    return VariableType.Bool;
                 case "datetime":
                 case "date":
-                    return VariableType.DATETIME;
+                    return VariableType.Date;
                 case "double":
                 case "currency":
                 case "percent":
-                    return VariableType.FLOAT;
+                    return VariableType.Decimal;
                 default:
                     // Any type not listed here cannot be used in a query and raises an error
                     // instead of a guessed type.

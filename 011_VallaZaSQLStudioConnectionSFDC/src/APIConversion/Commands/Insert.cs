@@ -6,14 +6,8 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
 using VallaZa.SQLStudio.Connection.SFDC.APIConversion.Execution;
-using VallaZa.SQLStudio.Connection.SFDC.Clauses;
-using VallaZa.SQLStudio.Connection.SFDC.DataManagement;
 using VallaZa.SQLStudio.SQLParser;
 using VallaZa.SQLStudio.SQLParser.Commands.Clauses;
-using VallaZa.SQLStudio.SQLParser.Commands.Internal;
-using VallaZa.SQLStudio.SQLParser.Commands.Parsers;
-using VallaZa.SQLStudio.SQLParser.Error;
-using InvalidDatatypeException = VallaZa.SQLStudio.SQLParser.Error.InvalidDatatypeException;
 
 namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Commands
 {

@@ -77,21 +77,21 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Execution
             switch (token.Operator)
             {
                 // IS and IS NOT map to SOQL's = NULL and != NULL comparisons.
-                case Operator.Is: return $"{field.name} = NULL";
-                case Operator.IsNot: return $"{field.name} != NULL";
+                case Operator.Null: return $"{field.name} = NULL";
+                case Operator.NotNull: return $"{field.name} != NULL";
 
                 case Operator.Equal: return $"{field.name} = {await ConvertToString(field, token.Values[0], context)}";
                 case Operator.NotEqual: return $"{field.name} != {await ConvertToString(field, token.Values[0], context)}";
 
-                case Operator.LessThan: return $"{field.name} < {await ConvertToString(field, token.Values[0], context)}";
-                case Operator.LessThanOrEqual: return $"{field.name} <= {await ConvertToString(field, token.Values[0], context)}";
+                case Operator.LessThen: return $"{field.name} < {await ConvertToString(field, token.Values[0], context)}";
+                case Operator.LessThenOrEquals: return $"{field.name} <= {await ConvertToString(field, token.Values[0], context)}";
 
-                case Operator.GreaterThan: return $"{field.name} > {await ConvertToString(field, token.Values[0], context)}";
-                case Operator.GreaterThanOrEqual: return $"{field.name} >= {await ConvertToString(field, token.Values[0], context)}";
+                case Operator.GreaterThen: return $"{field.name} > {await ConvertToString(field, token.Values[0], context)}";
+                case Operator.GreaterThenOrEquals: return $"{field.name} >= {await ConvertToString(field, token.Values[0], context)}";
 
                 case Operator.Like: return $"{field.name} LIKE {await ConvertToString(field, token.Values[0], context)}";
                 // NOT LIKE is written as a parenthesised NOT over LIKE.
-                case Operator.NLike: return $"(NOT {field.name} LIKE {await ConvertToString(field, token.Values[0], context)})";
+                case Operator.NotLike: return $"(NOT {field.name} LIKE {await ConvertToString(field, token.Values[0], context)})";
 
                 // Each list value is converted with the field's type, e.g. IN ('a','b') for a text
                 // field.
@@ -123,8 +123,8 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Execution
 
         private async Task<string> ConvertToString(VallaZa.SFDC.Models.fieldmetadata field, IExpression expression,  IStatementContext context )
         { 
-            // Values are evaluated to the field's equivalent type; only string, DateTime, decimal
-            // and bool results can be rendered, anything else throws.
+            // Values are evaluated to the field's equivalent type; only string, DateTime, decimal,
+            // int and bool results can be rendered, anything else throws.
             var solved = await expression.Evaluate(context, field.Equivalent());
             // Backslashes are escaped before quotes so the backslash added for a quote is not
             // doubled, e.g. O'Brien becomes 'O\'Brien'.
@@ -138,7 +138,7 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Execution
                     return date.ToString("s") + "Z";
                 return date.ToUniversalTime().ToString("s") + "Z";
             }
-            if (solved is decimal) return solved.ToString();
+            if (solved is decimal || solved is int) return solved.ToString();
             // Boolean literals are rendered upper case, TRUE or FALSE.
             if (solved is bool) return solved.ToString().ToUpper();
             throw new InfoExcepion(string.Format("Could not convert '{0}' into SOQL", solved));
