@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -15,7 +16,7 @@ using VallaZa.SQLStudio.SQLParser;
 namespace VallaZa.SQLStudio.Connection.MySQL
 {
     [XmlInclude(typeof(MySQLConnectionDetails))]
-    public class MySQLConnector : IConnect, IExecute, IMetadataExplorer, INotifyPropertyChanged
+    public class MySQLConnector : DbConnector, IMetadataExplorer
     {
         [XmlIgnore]
         public override string Name { get { return "MySQL"; } }
@@ -40,60 +41,18 @@ namespace VallaZa.SQLStudio.Connection.MySQL
             get { return Assembly.GetExecutingAssembly().GetManifestResourceStream("VallaZa.SQLStudio.Connection.MySQL.sql.xshd"); }
         }
 
-        public bool SupportsDebug { get { return false; } }
-
         // MySQL needs a space after the two dashes.
-        public string LineCommentPrefix { get { return "-- "; } }
+        public override string LineCommentPrefix { get { return "-- "; } }
 
-        /// <summary>
-        /// Runs the document's GO-separated batches on one connection, with no time or row limit.
-        /// </summary>
-        public Task ExecuteDataSet(IDocumentExecutionContext docContext)
+        protected override DbConnection CreateConnection(IDocumentExecutionContext docContext)
         {
-            return Execute(docContext);
-        }
-
-        /// <summary>
-        /// As ExecuteDataSet, but each result table is written to FileName.
-        /// </summary>
-        public Task ExecuteDataSetToFile(string FileName, IDocumentExecutionContext docContext)
-        {
-            return Execute(new FileExecutionContext(FileName, docContext));
-        }
-
-        private async Task Execute(IDocumentExecutionContext docContext)
-        {
-            using (var conn = new MySqlConnection(IConnectionString.ConnectionString))
-            {
-                await new ExecutionHelper(docContext).Execute(Batches.Split(docContext.SQL), conn, 0, null, 0);
-            }
-        }
-
-        public override void Reset()
-        {
-            IConnectionString.Reset();
+            return new MySqlConnection(IConnectionString.ConnectionString);
         }
 
         public override UserControl SetupConnection()
         {
             return new ConnectionForm(IConnectionString as MySQLConnectionDetails);
         }
-
-        private IConnectionString _IConnectionString;
-        public override IConnectionString IConnectionString
-        {
-            get { return _IConnectionString; }
-            set
-            {
-                if (_IConnectionString != value)
-                {
-                    _IConnectionString = value;
-                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IConnectionString"));
-                }
-            }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// The root lists the server's databases, each opened as the default database of a copy

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -16,7 +17,7 @@ using VallaZa.SQLStudio.SQLParser;
 namespace VallaZa.SQLStudio.Connection.Oracle
 {
     [XmlInclude(typeof(OracleConnectionDetails))]
-    public class OracleConnector : IConnect, IExecute, IMetadataExplorer, INotifyPropertyChanged
+    public class OracleConnector : DbConnector, IMetadataExplorer
     {
         [XmlIgnore]
         public override string Name => "Oracle";
@@ -41,46 +42,14 @@ namespace VallaZa.SQLStudio.Connection.Oracle
 
         public override Stream SyntaxHighlightingConfiguration => Assembly.GetExecutingAssembly().GetManifestResourceStream("VallaZa.SQLStudio.Connection.Oracle.sql.xshd");
 
-        public bool SupportsDebug => false;
-
-        public string LineCommentPrefix => "--";
-
-        /// <summary>
-        /// Runs the batches between GO lines, with no timeout or row limit.
-        /// </summary>
-        public async Task ExecuteDataSet(IDocumentExecutionContext docContext)
+        protected override DbConnection CreateConnection(IDocumentExecutionContext docContext)
         {
-            using (var connection = new OracleConnection(IConnectionString.ConnectionString))
-                await new ExecutionHelper(docContext).Execute(Batches.Split(docContext.SQL), connection, 0, null, 0);
-        }
-
-        public async Task ExecuteDataSetToFile(string FileName, IDocumentExecutionContext docContext)
-        {
-            using (var connection = new OracleConnection(IConnectionString.ConnectionString))
-                await new ExecutionHelper(new FileExecutionContext(FileName, docContext)).Execute(Batches.Split(docContext.SQL), connection, 0, null, 0);
-        }
-
-        public override void Reset()
-        {
-            IConnectionString.Reset();
+            return new OracleConnection(IConnectionString.ConnectionString);
         }
 
         public override UserControl SetupConnection()
         {
             return new ConnectionForm(IConnectionString as OracleConnectionDetails);
-        }
-
-        private IConnectionString _IConnectionString;
-        public override IConnectionString IConnectionString
-        {
-            get { return _IConnectionString; }
-            set { if (_IConnectionString != value) { _IConnectionString = value; RaisePropertyChanged("IConnectionString"); } }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-        internal void RaisePropertyChanged(string name)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Data.Common;
 using System.Data.Odbc;
 using System.IO;
 using System.Linq;
@@ -18,7 +19,7 @@ using VallaZa.SQLStudio.SQLParser;
 namespace VallaZa.SQLStudio.Connection.Redshift
 {
     [XmlInclude(typeof(RedShiftConnectionDetails))]
-    public class RedShiftConnector : IConnect, IExecute, IMetadataExplorer, INotifyPropertyChanged
+    public class RedShiftConnector : DbConnector, IMetadataExplorer
     {
         [XmlIgnore]
         public override string Name => "Redshift";
@@ -45,44 +46,14 @@ namespace VallaZa.SQLStudio.Connection.Redshift
 
         public override Stream SyntaxHighlightingConfiguration => Assembly.GetExecutingAssembly().GetManifestResourceStream("VallaZa.SQLStudio.Connection.Redshift.sql.xshd");
 
-        public bool SupportsDebug => false;
-
-        public string LineCommentPrefix => "--";
-
-        public async Task ExecuteDataSet(IDocumentExecutionContext docContext)
+        protected override DbConnection CreateConnection(IDocumentExecutionContext docContext)
         {
-            using (var conn = new OdbcConnection(IConnectionString.ConnectionString))
-            {
-                await new ExecutionHelper(docContext).Execute(Batches.Split(docContext.SQL), conn, 0, null, 0);
-            }
-        }
-
-        public Task ExecuteDataSetToFile(string FileName, IDocumentExecutionContext docContext)
-        {
-            return ExecuteDataSet(new FileExecutionContext(FileName, docContext));
-        }
-
-        public override void Reset()
-        {
-            IConnectionString.Reset();
+            return new OdbcConnection(IConnectionString.ConnectionString);
         }
 
         public override UserControl SetupConnection()
         {
             return new ConnectionForm(IConnectionString as RedShiftConnectionDetails);
-        }
-
-        private IConnectionString _IConnectionString;
-        public override IConnectionString IConnectionString
-        {
-            get { return _IConnectionString; }
-            set { if (_IConnectionString != value) { _IConnectionString = value; RaisePropertyChanged("IConnectionString"); } }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-        internal void RaisePropertyChanged(string name)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Data.Common;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
@@ -18,7 +19,7 @@ namespace VallaZa.SQLStudio.Connection.SQLServer
     /// Runs SQL on a SQL Server; its PRINT messages reach the document's messages.
     /// </summary>
     [XmlInclude(typeof(SQLServerConnectionDetails))]
-    public class SQLServerConnector : IConnect, IExecute, IMetadataExplorer, INotifyPropertyChanged
+    public class SQLServerConnector : DbConnector, IMetadataExplorer
     {
         [XmlIgnore]
         public override string Name => "SQL Server";
@@ -40,45 +41,17 @@ namespace VallaZa.SQLStudio.Connection.SQLServer
 
         public override Stream SyntaxHighlightingConfiguration => Assembly.GetExecutingAssembly().GetManifestResourceStream("VallaZa.SQLStudio.Connection.SQLServer.sql.xshd");
 
-        public bool SupportsDebug => false;
-
-        public string LineCommentPrefix => "--";
-
-        public async Task ExecuteDataSet(IDocumentExecutionContext docContext)
+        protected override DbConnection CreateConnection(IDocumentExecutionContext docContext)
         {
-            using (var conn = new SqlConnection(IConnectionString.ConnectionString))
-            {
-                conn.InfoMessage += (s, e) => docContext.InfoMessage(e.Message);
-                await new ExecutionHelper(docContext).Execute(Batches.Split(docContext.SQL), conn, 0, null, 0);
-            }
-        }
-
-        public Task ExecuteDataSetToFile(string FileName, IDocumentExecutionContext docContext)
-        {
-            return ExecuteDataSet(new FileExecutionContext(FileName, docContext));
-        }
-
-        public override void Reset()
-        {
-            IConnectionString.Reset();
+            var conn = new SqlConnection(IConnectionString.ConnectionString);
+            // PRINT and other messages of the server reach the document.
+            conn.InfoMessage += (s, e) => docContext.InfoMessage(e.Message);
+            return conn;
         }
 
         public override UserControl SetupConnection()
         {
             return new ConnectionForm(IConnectionString as SQLServerConnectionDetails);
-        }
-
-        private IConnectionString _IConnectionString;
-        public override IConnectionString IConnectionString
-        {
-            get { return _IConnectionString; }
-            set { if (_IConnectionString != value) { _IConnectionString = value; RaisePropertyChanged("IConnectionString"); } }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-        internal void RaisePropertyChanged(string name)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
 
         /// <summary>
