@@ -135,7 +135,7 @@ namespace VallaZa.SQLStudio
                 while (true)
                 {
                     //eat it up!
-                    if (startLine.Length >= 2 && ate.Document.GetText(startLine.Offset, commentChar.Length) == commentChar)
+                    if (startLine.Length >= commentChar.Length && ate.Document.GetText(startLine.Offset, commentChar.Length) == commentChar)
                         ate.Document.Remove(startLine.Offset, commentChar.Length);
 
                     if (startLine == endLine || startLine.NextLine == null)
@@ -264,12 +264,12 @@ namespace VallaZa.SQLStudio
 
             if (intelliSenseTableWanted == null)
             {
-                intelliSenseTableWanted = new Regex(@"(from|join|update|into)\s+(\S+)?$", RegexOptions.Compiled, TimeSpan.FromSeconds(1));
+                intelliSenseTableWanted = new Regex(@"(from|join|update|into)\s+(\S+)?$", RegexOptions.Compiled | RegexOptions.IgnoreCase, TimeSpan.FromSeconds(1));
             }
 
             if (intelliSenseTablesInDocuemnt == null)
             {
-                intelliSenseTablesInDocuemnt = new Regex(@"((from|join|update|into)\s*(\S+))\s+", RegexOptions.Compiled, TimeSpan.FromSeconds(1));
+                intelliSenseTablesInDocuemnt = new Regex(@"((from|join|update|into)\s*(\S+))\s+", RegexOptions.Compiled | RegexOptions.IgnoreCase, TimeSpan.FromSeconds(1));
             }
 
             try
@@ -322,7 +322,7 @@ namespace VallaZa.SQLStudio
                             if (components.Length > 0)
                             {
                                 //we will actually show the list of columns of that table, so well see if we detect «from table T where T.» and suggest columns from table T
-                                Match tableMatch = Regex.Match(ate.Document.GetText(start, end - start), @"(from|join|update|into)\s*(\S+)\s+([aA][sS](\s*))?" + components[0], RegexOptions.Compiled);
+                                Match tableMatch = Regex.Match(ate.Document.GetText(start, end - start), @"(from|join|update|into)\s*(\S+)\s+([aA][sS](\s*))?" + components[0], RegexOptions.Compiled | RegexOptions.IgnoreCase);
                                 if (tableMatch != null && tableMatch.Success && tableMatch.Groups.Count > 3)
                                 {
                                     string tableName = tableMatch.Groups[2].Value;

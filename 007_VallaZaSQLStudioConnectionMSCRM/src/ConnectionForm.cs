@@ -119,7 +119,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM
 
         public static bool ShouldHaveQuotes(this VallaZa.SQLStudio.VariableType value)
         {
-            return value == VallaZa.SQLStudio.VariableType.String || value == VallaZa.SQLStudio.VariableType.Date || value == VallaZa.SQLStudio.VariableType.Variant;
+            return value == VallaZa.SQLStudio.VariableType.String || value == VallaZa.SQLStudio.VariableType.Date || value == VallaZa.SQLStudio.VariableType.Guid;
         }
 
         /// <summary>

@@ -83,7 +83,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM
 
     /// <summary>
     /// Service faults are rewrapped with an "MSCRM API: " prefix. Every other exception propagates
-    /// unchanged. Uses whatever metadataCache holds at call time.
+    /// unchanged.
     /// </summary>
     public async Task ExecuteDataSet(IDocumentExecutionContext docContext)
     {
@@ -91,7 +91,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM
       var statement = new StatementContext(docContext);
       try
       {
-        await manager.Execute(statement, docContext, new RemoteExecutor(metadataCache));
+        await manager.Execute(statement, docContext, new RemoteExecutor(Cache));
       }
       catch (FaultException<OrganizationServiceFault> ex)
       {
@@ -112,7 +112,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM
 
       try
       {
-        await manager.Execute(statement, docContext, new RemoteExecutor(metadataCache));
+        await manager.Execute(statement, docContext, new RemoteExecutor(Cache));
       }
       catch (FaultException<OrganizationServiceFault> ex)
       {
@@ -189,23 +189,30 @@ namespace VallaZa.SQLStudio.Connection.MSCRM
 
     #endregion
 
+    private MetadataCacheAsync Cache
+    {
+      get
+      {
+        // Built once on first use (tree, query or IntelliSense). It stays bound to the connection
+        // string in effect at that moment.
+        if (metadataCache == null)
+        {
+          CrmConnection connection = CrmConnection.Parse(this.IConnectionString.ConnectionString);
+
+          OrganizationService serv = new Microsoft.Xrm.Client.Services.OrganizationService(connection);
+
+          metadataCache = new MetadataCacheAsync(connection.ServiceUri.ToString(), serv);
+        }
+        return metadataCache;
+      }
+    }
+
     public async Task<List<IMetadataItem>> ExpandMetadata(IMetadataItem parent)
     {
-      // Built once on first expansion. It stays bound to the connection string in effect at that
-      // moment.
-      if (metadataCache == null)
-      {
-        CrmConnection connection = CrmConnection.Parse(this.IConnectionString.ConnectionString);
-
-        OrganizationService serv = new Microsoft.Xrm.Client.Services.OrganizationService(connection);
-
-        metadataCache = new MetadataCacheAsync(connection.ServiceUri.ToString(), serv);
-      }
-
       // A null parent requests the root, which is a single database node.
       if (parent == null)
       {
-        var metaDatabase = new VallaZa.SQLStudio.Connection.MSCRM.MetadataItems.Database(metadataCache, "MSCRM", this.IConnectionString.ConnectionString);
+        var metaDatabase = new VallaZa.SQLStudio.Connection.MSCRM.MetadataItems.Database(Cache, "MSCRM", this.IConnectionString.ConnectionString);
         return new List<IMetadataItem>(new IMetadataItem[] { metaDatabase });
       }
       else if (parent is IExpand)
@@ -238,7 +245,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM
       {
         var temp = new List<Tuple<string, string>>();
 
-        var allMetadata = await metadataCache.GetAllEntityMetadata();
+        var allMetadata = await Cache.GetAllEntityMetadata();
 
         // View collects entity names and, when the prefilter names an entity, that entity's
         // fields.
@@ -255,7 +262,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM
             var first = allMetadata.FirstOrDefault(g => g.LogicalName.Is(prefilter));
             if (first != null)
             {
-              var item = await metadataCache.GetEntityDetails(first.LogicalName);
+              var item = await Cache.GetEntityDetails(first.LogicalName);
 
               // Attributes that are AttributeOf another, and virtual ones, are left out.
               var one = item.Atributes.Where(g => g.AttributeOf == null && g.AttributeTypeCode != AttributeTypeCode.Virtual).Select(g => new Tuple<string, string>(g.LogicalName, g.DisplayName));
@@ -285,7 +292,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM
 		/// </summary>
 		IRemoteExecutor IRemoteExecutorSource.IRemoteExecutor()
 		{
-			return new RemoteExecutor(metadataCache);
+			return new RemoteExecutor(Cache);
 		}
 	}
 }

@@ -162,7 +162,7 @@ namespace VallaZa.Wpf.Crm2011.Models
             Microsoft.Xrm.Sdk.Query.ConditionExpression retVal = new Microsoft.Xrm.Sdk.Query.ConditionExpression();
 
             retVal.AttributeName = this.AttributeName;
-            retVal.Operator = this.Operator;
+            retVal.Operator = (Microsoft.Xrm.Sdk.Query.ConditionOperator)this.Operator;
 
             if (ValueManager != null)
             {

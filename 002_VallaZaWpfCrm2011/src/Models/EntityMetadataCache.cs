@@ -108,7 +108,7 @@ namespace VallaZa.Wpf.Crm2011.Models
                             attribMeta.AtributeMetadataId = a.MetadataId.Value;
                             attribMeta.LogicalName = a.LogicalName;
 
-                            attribMeta.AttributeTypeCode = a.AttributeType.Value;
+                            attribMeta.AttributeTypeCode = (AttributeTypeCode)a.AttributeType.Value;
                             
                             // Advanced find defaults to true when missing, while read, create and
                             // update below default to false.
@@ -280,7 +280,7 @@ namespace VallaZa.Wpf.Crm2011.Models
 		public string[] LookupEntityNames { get; set; }
 
 		[XmlAttribute]
-        public Microsoft.Xrm.Sdk.Metadata.AttributeTypeCode AttributeTypeCode { get; set; }
+        public AttributeTypeCode AttributeTypeCode { get; set; }
 
 		[XmlAttribute]
 		public Guid AtributeMetadataId { get; set; }

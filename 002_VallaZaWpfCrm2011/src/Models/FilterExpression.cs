@@ -168,7 +168,7 @@ namespace VallaZa.Wpf.Crm2011.Models
         {
             // The same parent entity is passed to every condition in the tree.
             var retVal = new Microsoft.Xrm.Sdk.Query.FilterExpression();
-            retVal.FilterOperator = this.FilterOperator;
+            retVal.FilterOperator = (Microsoft.Xrm.Sdk.Query.LogicalOperator)this.FilterOperator;
             foreach (var fil in this.Filters)
             {
                 // Child filters with no conditions and no child filters are omitted. Only the

@@ -174,6 +174,8 @@ namespace VallaZa.Wpf.Crm2011.Models
 		{
 			Microsoft.Xrm.Sdk.Query.QueryExpression q = new Microsoft.Xrm.Sdk.Query.QueryExpression(EntityName);
 			q.ColumnSet = new ColumnSet(Columns.ToArray());
+			q.Distinct = Distinct;
+			q.NoLock = NoLock;
 			q.Criteria = this.Criteria.ToMicrosoft(Parent);
 			foreach (var v in LinkEntities)
 			{

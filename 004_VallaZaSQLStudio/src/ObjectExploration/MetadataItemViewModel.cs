@@ -141,7 +141,7 @@ namespace VallaZa.SQLStudio.ObjectExploration
                 else
                 {
                     // filter static
-                    string filter = InputDialog.Open(ApplicationData.Instance.MainWindow, "Filter", "Name Matches").ToLower();
+                    string filter = InputDialog.Open(ApplicationData.Instance.MainWindow, "Filter", "Name Matches")?.ToLower();
                     // An empty answer is treated as clearing the filter rather than as a filter
                     // that matches everything.
                     if (string.IsNullOrEmpty(filter))

@@ -23,7 +23,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion
 				case RemoteExecutorCommandType.SELECT:
 					return new Select(this.metadataCache, tokens);
 
-				case RemoteExecutorCommandType.CURSOR:
+				case RemoteExecutorCommandType.CURSORROW:
 					return new Cursor(this.metadataCache, tokens);
 
 				case RemoteExecutorCommandType.UPDATE:

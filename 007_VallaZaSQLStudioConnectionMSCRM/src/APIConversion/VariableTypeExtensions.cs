@@ -17,36 +17,36 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.Memo:
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.String:
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.EntityName:
-                    return VariableType.@char;
+                    return VariableType.String;
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.Integer:
-                    return VariableType.@int;
+                    return VariableType.Int;
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.DateTime:
-                    return VariableType.dateTime;
+                    return VariableType.Date;
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.BigInt:
-                    return VariableType.bigint;
+                    return VariableType.Long;
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.Boolean:
-                    return VariableType.boolean;
+                    return VariableType.Bool;
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.Decimal:
-                    return VariableType.numeric;
+                    return VariableType.Decimal;
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.Double:
-                    return VariableType.numeric;
+                    return VariableType.Decimal;
                 // Lookup, owner, customer and id fields map to char because references are handled
                 // as text values.
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.Customer:
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.Lookup:
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.Owner:
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.Uniqueidentifier:
-                    return VariableType.@char;
+                    return VariableType.String;
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.Money:
-                    return VariableType.numeric;
+                    return VariableType.Decimal;
                 // Picklist, status and state map to int, matching the integer IRecordWrapper
                 // returns for an OptionSetValue.
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.Picklist:
-                    return VariableType.@int;
+                    return VariableType.Int;
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.Status:
-                    return VariableType.@int;
+                    return VariableType.Int;
                 case VallaZa.Wpf.Crm2011.Models.AttributeTypeCode.State:
-                    return VariableType.@int;
+                    return VariableType.Int;
                 default:
                     throw new NotSupportedException($"Attribute Type {attributeType} not support in query");
             }

@@ -106,9 +106,9 @@ namespace VallaZa.SQLStudio.SQLParser.Tokens
                         {
                             // SELECT, UPDATE and INSERT, matched as a whole word at this character,
                             // start a new statement without needing a ';', unless the current list
-                            // is still empty. More than six characters must remain in the text for
-                            // the match to be tried.
-                            if (word.Length == 0 && str.Length > i + 6 && !char.IsLetterOrDigit(str[i + 6]) && str[i + 6] != '_' && (str.Substring(i, 6).Is("SELECT") || str.Substring(i, 6).Is("UPDATE") || str.Substring(i, 6).Is("INSERT")))
+                            // is still empty or ends with the FOR of a cursor's query. More than six
+                            // characters must remain in the text for the match to be tried.
+                            if (word.Length == 0 && !(wordlist.Count > 0 && wordlist[wordlist.Count - 1].Is("FOR")) && str.Length > i + 6 && !char.IsLetterOrDigit(str[i + 6]) && str[i + 6] != '_' && (str.Substring(i, 6).Is("SELECT") || str.Substring(i, 6).Is("UPDATE") || str.Substring(i, 6).Is("INSERT")))
                             {
                                 if (word.Length > 0)
                                 {

@@ -8,6 +8,8 @@ using VallaZa.Wpf.Common.Metadata;
 
 namespace VallaZa.Wpf.Crm2011.Models.IMetadata
 {
+	using AttributeTypeCode = Microsoft.Xrm.Sdk.Metadata.AttributeTypeCode;
+
 	/// <summary>
 	/// Top-level cache file holding an overview entry for every table, together with version and
 	/// hash values.
@@ -141,7 +143,7 @@ namespace VallaZa.Wpf.Crm2011.Models.IMetadata
 		/// Any exception is logged and swallowed, which leaves the later fields unset. A missing
 		/// display label falls back to the logical name.
 		/// </summary>
-		public EntityMetadataOverview(EntityMetadata meta) : this()
+		public EntityMetadataOverview(Microsoft.Xrm.Sdk.Metadata.EntityMetadata meta) : this()
 		{
 			try
 			{
@@ -238,7 +240,7 @@ namespace VallaZa.Wpf.Crm2011.Models.IMetadata
 		/// Attributes are read in logical-name order. Attributes without an AttributeType are
 		/// skipped.
 		/// </summary>
-		public MetadataEntityDetailed(string hash, EntityMetadata meta, Int32 Version) : base(meta)
+		public MetadataEntityDetailed(string hash, Microsoft.Xrm.Sdk.Metadata.EntityMetadata meta, Int32 Version) : base(meta)
 		{
 			Atributes = new List<AtributeMetadata>();
 			Hash = hash;
@@ -264,7 +266,7 @@ namespace VallaZa.Wpf.Crm2011.Models.IMetadata
 							}
 							meta2.AtributeMetadataId = a.MetadataId.Value;
 							meta2.LogicalName = a.LogicalName;
-							meta2.AttributeTypeCode = a.AttributeType.Value;
+							meta2.AttributeTypeCode = (Models.AttributeTypeCode)a.AttributeType.Value;
 							// A missing advanced-find flag means valid, but missing read, create
 							// and update flags mean false.
 							meta2.IsValidForAdvancedFind = a.IsValidForAdvancedFind != null ? a.IsValidForAdvancedFind.Value : true;

@@ -11,10 +11,11 @@ using System.Xml.Serialization;
 using System.IO;
 using VallaZa.Wpf.Crm2011;
 using VallaZa.Wpf.Crm2011.Models;
+using EntityReference = Microsoft.Xrm.Sdk.EntityReference;
+using QueryExpression = Microsoft.Xrm.Sdk.Query.QueryExpression;
 using VallaZa.SQLStudio.SQLParser;
 using VallaZa.SQLStudio.SQLParser.Commands.Clauses;
 
-using VallaZa.Crm2011.Controls;
 using VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution;
 
 namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Commands
@@ -87,7 +88,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Commands
             {
                 foreach (var item in metadata.Atributes)
                 {
-                    if (item.AttributeTypeCode == AttributeTypeCode.Lookup)
+                    if (item.AttributeTypeCode == AttributeTypeCode.Uniqueidentifier)
                     {
                         if (!qe.ColumnSet.Columns.Contains(item.LogicalName))
                         {
@@ -178,7 +179,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Commands
                             {
                                 var atribute = metadata.Atributes.First(g => g.LogicalName.Is(attribute.Key));
 
-                                if (atribute.AttributeTypeCode == AttributeTypeCode.Lookup && atribute.LogicalName != metadata.PrimaryIdAttribute)
+                                if (atribute.AttributeTypeCode == AttributeTypeCode.Uniqueidentifier && atribute.LogicalName != metadata.PrimaryIdAttribute)
                                 {
                                     context.DocumentContext.InfoMessage(string.Format("Attributes Type {0} {1}", attribute.Key, attribute.Value.GetType()));
 

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using VallaZa.Crm2011.Controls;
 using VallaZa.SQLStudio.SQLParser;
 using VallaZa.SQLStudio.SQLParser.Commands.Clauses;
 using VallaZa.Wpf.Crm2011;
@@ -82,7 +81,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Commands
                     context.DocumentContext.InfoMessage(string.Format("AddListMembersListRequest Executed"));
                 }
             }
-            else if (m.IsIntersect == true)
+            else if (m?.IsIntersect == true)
             {
                 // For an intersect entity, the relationship name is taken to be the entity's
                 // logical name. The pairs then fill in the records to associate.

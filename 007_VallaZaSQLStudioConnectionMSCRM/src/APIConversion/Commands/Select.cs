@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using VallaZa.Crm2011.Controls;
 using VallaZa.SQLStudio.SQLParser;
 using VallaZa.SQLStudio.SQLParser.Commands.Clauses;
 using VallaZa.Wpf.Crm2011;

@@ -11,6 +11,7 @@ using VallaZa.SQLStudio.SQLParser;
 using VallaZa.SQLStudio.SQLParser.Expressions;
 using VallaZa.Wpf.Crm2011;
 using VallaZa.Wpf.Crm2011.Models;
+using EntityReference = Microsoft.Xrm.Sdk.EntityReference;
 
 namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
 {
@@ -141,12 +142,17 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                                 }
                                 continue;
                             }
-                            else if (attribute.AttributeTypeCode == AttributeTypeCode.Picklist || attribute.AttributeTypeCode == AttributeTypeCode.Status)
+                            else if (attribute.AttributeTypeCode == AttributeTypeCode.Picklist || attribute.AttributeTypeCode == AttributeTypeCode.Status || attribute.AttributeTypeCode == AttributeTypeCode.State)
                             {
                                 // This cast works only if evaluation returned a boxed int; any
                                 // other boxed type throws an InvalidCastException.
                                 value = new OptionSetValue((int) value);
                             }
+                            // Money and Double evaluate as decimal; CRM takes them as Money and double.
+                            else if (attribute.AttributeTypeCode == AttributeTypeCode.Money)
+                                value = new Money((decimal)value);
+                            else if (attribute.AttributeTypeCode == AttributeTypeCode.Double)
+                                value = Convert.ToDouble(value);
                         }
                     }
 
@@ -326,23 +332,23 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                 case AttributeTypeCode.Integer:
                     return int.Parse(OperationEvaluator.Execute(VariableType.Int, context, new[] { token }));
                 case AttributeTypeCode.DateTime:
-                    return DateTime.Parse(OperationEvaluator.Execute(VariableType.DateTime, context, new[] { token }));
+                    return DateTime.Parse(OperationEvaluator.Execute(VariableType.Date, context, new[] { token }));
                 case AttributeTypeCode.BigInt:
-                    return long.Parse(OperationEvaluator.Execute(VariableType.BigInt, context, new[] { token }));
+                    return long.Parse(OperationEvaluator.Execute(VariableType.Long, context, new[] { token }));
                 case AttributeTypeCode.Boolean:
                     // Booleans are parsed straight from the token, unevaluated, so only the
                     // literals true and false are accepted.
                     return bool.Parse(token);
                 case AttributeTypeCode.Decimal:
-                    return decimal.Parse(OperationEvaluator.Execute(VariableType.Numeric, context, new[] { token }));
+                    return decimal.Parse(OperationEvaluator.Execute(VariableType.Decimal, context, new[] { token }));
                 case AttributeTypeCode.Double:
-                    return double.Parse(OperationEvaluator.Execute(VariableType.Numeric, context, new[] { token }));
-                case AttributeTypeCode.UniqueIdentifier:
-                    return Guid.Parse(OperationEvaluator.Execute(VariableType.UniqueIdentifier, context, new[] { token }).RemoveQuotes());
+                    return double.Parse(OperationEvaluator.Execute(VariableType.Decimal, context, new[] { token }));
+                case AttributeTypeCode.Uniqueidentifier:
+                    return Guid.Parse(OperationEvaluator.Execute(VariableType.Guid, context, new[] { token }).RemoveQuotes());
                 case AttributeTypeCode.Customer:
                 case AttributeTypeCode.Lookup:
                 case AttributeTypeCode.Owner:
-                    var v = OperationEvaluator.Execute(VariableType.UniqueIdentifier, context, new[] { token });
+                    var v = OperationEvaluator.Execute(VariableType.Guid, context, new[] { token });
                     if (metadata.LookupEntityNames != null)
                     {
                         if (metadata.LookupEntityNames.Length == 1)
@@ -372,7 +378,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                         return Guid.Parse(v.Substring(1, v.Length - 2));
                     }
                 case AttributeTypeCode.Money:
-                    return decimal.Parse(OperationEvaluator.Execute(VariableType.Numeric, context, new[] { token }));
+                    return decimal.Parse(OperationEvaluator.Execute(VariableType.Decimal, context, new[] { token }));
                 case AttributeTypeCode.Picklist:
                     return new OptionSetValue(int.Parse(OperationEvaluator.Execute(VariableType.Int, context, new[] { token })));
                 case AttributeTypeCode.Status:

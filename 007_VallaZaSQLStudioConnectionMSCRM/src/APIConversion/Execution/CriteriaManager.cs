@@ -50,7 +50,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
             // Only And maps to And; any other operator, including an unset one, becomes Or.
             switch (e.LogicalOperator)
             {
-                case VallaZa.SQLStudio.SQLParser.Models.LogicalOperator.And:
+                case VallaZa.SQLStudio.SQLParser.Models.LogicalOperator.AND:
                     fe.FilterOperator = Microsoft.Xrm.Sdk.Query.LogicalOperator.And;
                     break;
                 default:
@@ -87,7 +87,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
 
             switch (e.LogicalOperator)
             {
-                case VallaZa.SQLStudio.SQLParser.Models.LogicalOperator.And:
+                case VallaZa.SQLStudio.SQLParser.Models.LogicalOperator.AND:
                     fe.FilterOperator = Microsoft.Xrm.Sdk.Query.LogicalOperator.And;
                     break;
                 default:
@@ -131,7 +131,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
 
             switch (e.LogicalOperator)
             {
-                case VallaZa.SQLStudio.SQLParser.Models.LogicalOperator.And:
+                case VallaZa.SQLStudio.SQLParser.Models.LogicalOperator.AND:
                     fe.FilterOperator = Microsoft.Xrm.Sdk.Query.LogicalOperator.And;
                     break;
                 default:
@@ -185,10 +185,10 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                 #region Unary Operations
 
                 // IS and IS NOT take no value; they become Null and NotNull.
-                case Operator.Is:
+                case Operator.Null:
                     c.Operator = Microsoft.Xrm.Sdk.Query.ConditionOperator.Null;
                     break;
-                case Operator.IsNot:
+                case Operator.NotNull:
                     c.Operator = Microsoft.Xrm.Sdk.Query.ConditionOperator.NotNull;
                     break;
 
@@ -202,27 +202,31 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                     // operators use only the first value.
                     c.Values.Add(await ConditionTypeConverter.Fix(EntityName, c.AttributeName, token.Values[0]).Evaluate(context, metadata.AttributeTypeCode.Equivalent()));
                     break;
-                case Operator.Equals:
+                case Operator.NotLike:
+                    c.Operator = Microsoft.Xrm.Sdk.Query.ConditionOperator.NotLike;
+                    c.Values.Add(await ConditionTypeConverter.Fix(EntityName, c.AttributeName, token.Values[0]).Evaluate(context, metadata.AttributeTypeCode.Equivalent()));
+                    break;
+                case Operator.Equal:
                     c.Operator = Microsoft.Xrm.Sdk.Query.ConditionOperator.Equal;
                     c.Values.Add(await ConditionTypeConverter.Fix(EntityName, c.AttributeName, token.Values[0]).Evaluate(context, metadata.AttributeTypeCode.Equivalent()));
                     break;
-                case Operator.NotEquals:
+                case Operator.NotEqual:
                     c.Operator = Microsoft.Xrm.Sdk.Query.ConditionOperator.NotEqual;
                     c.Values.Add(await ConditionTypeConverter.Fix(EntityName, c.AttributeName, token.Values[0]).Evaluate(context, metadata.AttributeTypeCode.Equivalent()));
                     break;
-                case Operator.GreaterThan:
+                case Operator.GreaterThen:
                     c.Operator = Microsoft.Xrm.Sdk.Query.ConditionOperator.GreaterThan;
                     c.Values.Add(await ConditionTypeConverter.Fix(EntityName, c.AttributeName, token.Values[0]).Evaluate(context, metadata.AttributeTypeCode.Equivalent()));
                     break;
-                case Operator.GreaterThanOrEquals:
+                case Operator.GreaterThenOrEquals:
                     c.Operator = Microsoft.Xrm.Sdk.Query.ConditionOperator.GreaterEqual;
                     c.Values.Add(await ConditionTypeConverter.Fix(EntityName, c.AttributeName, token.Values[0]).Evaluate(context, metadata.AttributeTypeCode.Equivalent()));
                     break;
-                case Operator.LessThan:
+                case Operator.LessThen:
                     c.Operator = Microsoft.Xrm.Sdk.Query.ConditionOperator.LessThan;
                     c.Values.Add(await ConditionTypeConverter.Fix(EntityName, c.AttributeName, token.Values[0]).Evaluate(context, metadata.AttributeTypeCode.Equivalent()));
                     break;
-                case Operator.LessThanOrEquals:
+                case Operator.LessThenOrEquals:
                     c.Operator = Microsoft.Xrm.Sdk.Query.ConditionOperator.LessEqual;
                     c.Values.Add(await ConditionTypeConverter.Fix(EntityName, c.AttributeName, token.Values[0]).Evaluate(context, metadata.AttributeTypeCode.Equivalent()));
                     break;
@@ -232,14 +236,14 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                 #region Multary Operations
 
                 // IN and NOT IN add one converted value per listed item, in the order written.
-                case Operator.OneOf:
+                case Operator.In:
                     c.Operator = Microsoft.Xrm.Sdk.Query.ConditionOperator.In;
 
                     foreach (var v in token.Values)
                         c.Values.Add(await ConditionTypeConverter.Fix(EntityName, c.AttributeName, v).Evaluate(context, metadata.AttributeTypeCode.Equivalent()));
 
                     break;
-                case Operator.NotOneOf:
+                case Operator.NotIn:
                     c.Operator = Microsoft.Xrm.Sdk.Query.ConditionOperator.NotIn;
 
                     foreach (var v in token.Values)

@@ -39,7 +39,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                     {
                         SourceTable x = Source.ChildJoins[i];
 
-                        LinkEntity le = new LinkEntity(Source.Name, x.Name, x.ParentField, x.JoinField, (x.Join == JoinTypes.Inner ? JoinOperator.Inner : JoinOperator.LeftOuter));
+                        LinkEntity le = new LinkEntity(Source.Name, x.Name, x.ParentField, x.JoinField, (x.Join == JoinTypes.INNER ? JoinOperator.Inner : JoinOperator.LeftOuter));
                         // The alias falls back to the table name, and requested columns are
                         // matched by this same value.
                         le.EntityAlias = x.Alias ?? x.Name;
@@ -86,7 +86,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
             {
                 SourceTable x = parent.ChildJoins[i];
 
-                LinkEntity le = new LinkEntity(parentLE.LinkToEntityName, x.Name, x.ParentField, x.JoinField, (x.Join == JoinTypes.Inner ? JoinOperator.Inner : JoinOperator.LeftOuter));
+                LinkEntity le = new LinkEntity(parentLE.LinkToEntityName, x.Name, x.ParentField, x.JoinField, (x.Join == JoinTypes.INNER ? JoinOperator.Inner : JoinOperator.LeftOuter));
                 le.EntityAlias = x.Alias ?? x.Name;
 
                 var leFields = ParserContext == null ? new List<QueryColumn>() : ParserContext.RequiredAttributes.Distinct().Where(g => g.Alias == le.EntityAlias);

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using System.ComponentModel;
+using VallaZa.Wpf.Crm2011;
 
 namespace VallaZa.Wpf.Common
 {
