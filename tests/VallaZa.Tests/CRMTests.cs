@@ -20,14 +20,6 @@ namespace VallaZa.Tests
     [Collection("ApplicationData")]
     public class CRMTests
     {
-        class ViewModel : IViewModel
-        {
-            public IConnect IConnect { get; set; }
-            public ObservableCollection<IDocument> Documents { get; } = new ObservableCollection<IDocument>();
-            public IDocument SelectedDocument { get; set; }
-            public void ChangeConnection(IConnect connect) => IConnect = connect;
-            public event EventHandler ConnectionChanged;
-        }
 
         class Settings : IApplicationSettings
         {
@@ -47,7 +39,8 @@ namespace VallaZa.Tests
         {
             var url = "http://localhost/crm-" + Guid.NewGuid().ToString("N");
             ((MSCRMConnectionDetails)connector.IConnectionString).Parts.Add(new ConnectionStringPart { Name = "Url", Value = url });
-            ApplicationData.Instance.ViewModel = new ViewModel { IConnect = connector };
+            ApplicationData.Instance.ViewModel = SQLStudio.ViewModel.Instance;
+            SQLStudio.ViewModel.Instance.IConnect = connector;
             ApplicationData.Instance.Settings = settings;
             org = new OrganizationService(CrmConnection.Parse("Url=" + url));
             carol = org.Create(new Entity("contact") { ["fullname"] = "Carol" });

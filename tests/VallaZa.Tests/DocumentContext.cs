@@ -1,24 +1,21 @@
+using System;
 using System.Collections.Generic;
-using System.Threading;
+using System.Linq;
+using VallaZa.SQLStudio;
 using VallaZa.SQLStudio.Connection;
 
 namespace VallaZa.Tests
 {
     /// <summary>
-    /// A minimal execution context of the tests' own: the SQL, and the results and messages it gets.
+    /// The program's execution context, with its results read apart from the Messages tab and its
+    /// messages a line each.
     /// </summary>
-    public class DocumentContext : IDocumentExecutionContext
+    public class DocumentContext : DocumentExecutionContext
     {
-        public DocumentContext(string sql, bool isDebug = false) { SQL = sql; IsDebug = isDebug; }
-        public string SQL { get; }
-        public bool IsDebug { get; }
-        public CancellationTokenSource Cancellation { get; } = new CancellationTokenSource();
-        public CancellationToken CancellationToken => Cancellation.Token;
-        public List<IExecuteResult> Results { get; } = new List<IExecuteResult>();
-        public List<string> Messages { get; } = new List<string>();
-        public int NumberofResults => Results.Count;
-        public void InfoMessage(string message) => Messages.Add(message);
-        public void AddResult(IExecuteResult result) => Results.Add(result);
-        public void AddBeforeLast(IExecuteResult result) => Results.Add(result);
+        public DocumentContext(string sql, bool isDebug = false) : base(sql, isDebug) { }
+
+        public new List<IExecuteResult> Results => base.Results.Where(r => r != base.Messages).ToList();
+
+        public new List<string> Messages => base.Messages.Text.Split(new[] { Environment.NewLine }, StringSplitOptions.None).Reverse().Skip(1).Reverse().ToList();
     }
 }

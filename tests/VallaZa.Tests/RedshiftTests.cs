@@ -21,14 +21,6 @@ namespace VallaZa.Tests
     [Collection("ApplicationData")]
     public class RedshiftTests
     {
-        class ViewModel : IViewModel
-        {
-            public IConnect IConnect { get; set; }
-            public ObservableCollection<IDocument> Documents { get; } = new ObservableCollection<IDocument>();
-            public IDocument SelectedDocument { get; set; }
-            public void ChangeConnection(IConnect connect) { IConnect = connect; ConnectionChanged?.Invoke(this, EventArgs.Empty); }
-            public event EventHandler ConnectionChanged;
-        }
 
         class Settings : IApplicationSettings
         {
@@ -68,13 +60,14 @@ GRANT vallaza_rs_group TO CURRENT_USER", conn).ExecuteNonQuery();
         });
 
         readonly RedShiftConnector connector = new RedShiftConnector(Details("vallaza_redshift"));
-        readonly ViewModel vm = new ViewModel();
+        readonly SQLStudio.ViewModel vm = SQLStudio.ViewModel.Instance;
         readonly Settings settings = new Settings();
 
         public RedshiftTests()
         {
             Setup.Value.Wait();
             vm.IConnect = connector;
+            vm.Documents.Clear();
             ApplicationData.Instance.ViewModel = vm;
             ApplicationData.Instance.Settings = settings;
         }

@@ -19,14 +19,6 @@ namespace VallaZa.Tests
     {
         static readonly string Endpoint = Environment.GetEnvironmentVariable("VALLAZA_S3") ?? "http://127.0.0.1:5000";
 
-        class ViewModel : IViewModel
-        {
-            public IConnect IConnect { get; set; }
-            public ObservableCollection<IDocument> Documents { get; } = new ObservableCollection<IDocument>();
-            public IDocument SelectedDocument { get; set; }
-            public void ChangeConnection(IConnect connect) => IConnect = connect;
-            public event EventHandler ConnectionChanged;
-        }
 
         readonly S3Connector connector = new S3Connector();
         readonly string bucket = "vallaza-" + Guid.NewGuid().ToString("N").Substring(0, 12);
@@ -36,7 +28,8 @@ namespace VallaZa.Tests
             var details = (S3ConnectionDetails)connector.IConnectionString;
             details.AccessKey = details.SecretKey = "test";
             details.EndpointUrl = Endpoint;
-            ApplicationData.Instance.ViewModel = new ViewModel { IConnect = connector };
+            ApplicationData.Instance.ViewModel = SQLStudio.ViewModel.Instance;
+            SQLStudio.ViewModel.Instance.IConnect = connector;
         }
 
         async Task Bucket(params string[] keys)

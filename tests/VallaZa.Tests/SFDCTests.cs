@@ -18,14 +18,6 @@ namespace VallaZa.Tests
     [Collection("ApplicationData")]
     public class SFDCTests
     {
-        class ViewModel : IViewModel
-        {
-            public IConnect IConnect { get; set; }
-            public ObservableCollection<IDocument> Documents { get; } = new ObservableCollection<IDocument>();
-            public IDocument SelectedDocument { get; set; }
-            public void ChangeConnection(IConnect connect) { IConnect = connect; }
-            public event EventHandler ConnectionChanged;
-        }
 
         static readonly string Pg = Environment.GetEnvironmentVariable("VALLAZA_PG") ?? "Host=127.0.0.1;Port=5432;Username=postgres;Password=postgres";
         static readonly string Org = Pg + ";Database=vallaza_sfdc";
@@ -71,7 +63,8 @@ INSERT INTO ""Contact"" VALUES ('c1', 'Smith', 'a1'), ('c2', 'Jones', 'a3')");
             details.consumerkey = "key";
             details.consumersecret = "consumer-secret";
             details.Url = "http://127.0.0.1/services/oauth2/token";
-            ApplicationData.Instance.ViewModel = new ViewModel { IConnect = connector };
+            ApplicationData.Instance.ViewModel = SQLStudio.ViewModel.Instance;
+            SQLStudio.ViewModel.Instance.IConnect = connector;
         }
 
         static object Sql(string sql)
