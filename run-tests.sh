@@ -30,4 +30,4 @@ fi
 export VALLAZA_S3="http://127.0.0.1:5000"
 export VALLAZA_PG="Host=127.0.0.1;Port=5432;Username=postgres;Password=postgres"
 export VALLAZA_MYSQL="Server=127.0.0.1;Port=3306;User Id=vallaza;Password=vallaza"
-dotnet test tests/VallaZa.Tests/VallaZa.Tests.csproj
+dotnet test VallaZa.SQLStudio.slnx
