@@ -130,8 +130,6 @@ namespace Microsoft.Xrm.Client.Services
             lock (this)
                 switch (request)
                 {
-                    case RetrieveMultipleRequest r:
-                        return new RetrieveMultipleResponse { Results = { ["EntityCollection"] = RetrieveMultiple(r.Query) } };
                     case AssociateRequest r:
                         Associate(r.Target.LogicalName, r.Target.Id, r.Relationship, r.RelatedEntities);
                         return new AssociateResponse();

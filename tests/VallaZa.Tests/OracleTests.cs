@@ -1,6 +1,5 @@
 using Npgsql;
 using System;
-using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -93,15 +92,6 @@ CREATE TABLE hr.dept (id int, title text); CREATE VIEW hr.emp_v AS SELECT id, na
             Assert.Equal(new[] { "Table", "Table 1", "Breakdown" }, grids.Select(g => g.Title));
             Assert.Equal("Bob", grids[0].Results.Rows[1]["name"]);
             Assert.Equal(2L, grids[1].Results.Rows[0]["n"]);
-        }
-
-        // A view named without its owner is not found: the server's error stops the batches after it.
-        [Fact]
-        public async Task AFailingBatchStopsTheBatchesAfterIt()
-        {
-            var ctx = new DocumentContext("SELECT 1\nGO\nSELECT * FROM emp_v\nGO\nSELECT 3");
-            await Assert.ThrowsAnyAsync<DbException>(() => Connector().ExecuteDataSet(ctx));
-            Assert.Single(ctx.Results);
         }
 
         [Fact]

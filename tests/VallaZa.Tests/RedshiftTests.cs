@@ -16,7 +16,7 @@ namespace VallaZa.Tests
 {
     /// <summary>
     /// The Redshift connector against PostgreSQL (VALLAZA_PG) through psqlODBC, registered under the
-    /// Redshift driver names by stubs/Redshift/odbcinst.ini (ODBCSYSINI points unixODBC at it).
+    /// Redshift driver names by stubs/Redshift/odbcinst.ini (run-tests.sh registers it).
     /// </summary>
     [Collection("ApplicationData")]
     public class RedshiftTests

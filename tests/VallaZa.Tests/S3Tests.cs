@@ -124,6 +124,7 @@ namespace VallaZa.Tests
         [Theory]
         [InlineData("SELECT Key, DOWNLOAD('{1}') FROM [{0}]", "does not resolve to a location inside the target folder")]
         [InlineData("SELECT Key FROM [{0}] WHERE Key = 'x'", "Only Prefix can be filtered")]
+        [InlineData("SELECT Key FROM [{0}] WHERE Prefix = 'x' OR Prefix = 'y'", "Only Prefix can be filtered")]
         [InlineData("INSERT INTO [{0}] SET FILE = FILE('x')", "INSERT requires a KEY")]
         [InlineData("UPDATE [{0}] SET KEY = 'x'", "UPDATE is not supported by this connection")]
         public async Task MistakesEndInAClearMessage(string sql, string message)

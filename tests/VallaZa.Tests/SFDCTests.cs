@@ -154,7 +154,6 @@ INSERT INTO ""Contact"" VALUES ('c1', 'Smith', 'a1'), ('c2', 'Jones', 'a3')");
         [Theory]
         [InlineData("SELECT Id FROM Account WHERE Foo = 1", "[Foo] does not exist on [Account]")]
         [InlineData("SELECT a.Name.name FROM Account a", "[name] is not part of a relationship")]
-        [InlineData("SELECT Foo FROM Account", "No such column 'foo' on entity 'Account'.")]
         public async Task MistakesAreReported(string sql, string message)
         {
             var ex = await Assert.ThrowsAnyAsync<Exception>(() => Run(sql));

@@ -30,7 +30,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Execution
                 return;
             }
             CriteriaExpression exp = ParseExpressions(whereTokens.ToList(), context);
-            if (exp.Tokens.Count > 1)
+            if (exp.Tokens.Count != 1 || exp.Expressions.Count > 0)
             {
                 throw new InfoExcepion("Only Prefix can be filtered");
             }
