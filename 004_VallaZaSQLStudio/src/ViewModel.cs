@@ -37,8 +37,6 @@ namespace VallaZa.SQLStudio
             {
                 _IConnect = value;
                 RaisePropertyChanged(nameof(IConnect));
-                RaisePropertyChanged(nameof(IExecute));
-                RaisePropertyChanged(nameof(IMetadata));
                 ConnectionChanged?.Invoke(this, EventArgs.Empty);
             }
         }

@@ -71,7 +71,7 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
             Closed += (s, e) => { textArea.PreviewKeyDown -= TextArea_PreviewKeyDown; textArea.Caret.PositionChanged -= Caret_PositionChanged; };
         }
 
-        public TextArea TextArea { get; }
+        private TextArea TextArea { get; }
         public CompletionList CompletionList { get; }
 
         /// <summary>Where the text that the completion replaces starts; it ends at the caret.</summary>

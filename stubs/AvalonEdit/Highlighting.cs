@@ -7,7 +7,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting
 {
     public interface IHighlightingDefinition
     {
-        string Name { get; }
     }
 
     /// <summary>Resolves the definitions that an .xshd file imports.</summary>
@@ -32,13 +31,11 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
         {
             var root = XDocument.Load(reader).Root;
             if (root.Name != xshd + "SyntaxDefinition") throw new XmlException("Not an xshd syntax definition: " + root.Name);
-            return new Definition((string)root.Attribute("name"));
+            return new Definition();
         }
 
         private sealed class Definition : IHighlightingDefinition
         {
-            public Definition(string name) { Name = name; }
-            public string Name { get; }
         }
     }
 }

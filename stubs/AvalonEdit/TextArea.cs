@@ -70,7 +70,7 @@ namespace ICSharpCode.AvalonEdit.Editing
 
         internal Caret(TextBox box) { this.box = box; }
 
-        public int Offset { get { return box.CaretIndex; } set { box.CaretIndex = value; } }
+        internal int Offset => box.CaretIndex;
 
         public event EventHandler PositionChanged;
 

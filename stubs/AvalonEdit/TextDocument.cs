@@ -72,7 +72,7 @@ namespace ICSharpCode.AvalonEdit.Document
 
         public void Replace(ISegment segment, string s) => Replace(segment.Offset, segment.Length, s);
 
-        public void Replace(int offset, int length, string s)
+        private void Replace(int offset, int length, string s)
         {
             if (offset < 0 || length < 0 || offset + length > text.Length) throw new ArgumentOutOfRangeException(nameof(offset));
             SetText(text.Substring(0, offset) + s + text.Substring(offset + length));

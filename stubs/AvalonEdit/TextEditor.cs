@@ -18,8 +18,8 @@ namespace ICSharpCode.AvalonEdit
     public struct TextViewPosition
     {
         public TextViewPosition(int line, int column) { Line = line; Column = column; }
-        public int Line { get; set; }
-        public int Column { get; set; }
+        public int Line { get; }
+        public int Column { get; }
     }
 
     public class TextEditor : ContentControl

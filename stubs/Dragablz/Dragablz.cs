@@ -12,7 +12,7 @@ using System.Windows.Media;
 
 namespace Dragablz
 {
-    public enum TabEmptiedResponse { CloseWindowOrLayoutBranch, DoNothing }
+    public enum TabEmptiedResponse { DoNothing }
 
     public interface INewTabHost<out TElement> where TElement : UIElement
     {
@@ -42,7 +42,6 @@ namespace Dragablz
     public class InterTabController
     {
         public IInterTabClient InterTabClient { get; set; }
-        public string Partition { get; set; }
     }
 
     public class TabablzControl : TabControl
@@ -97,7 +96,7 @@ namespace Dragablz
         /// <summary>Moves the item from this control's list into a new host window placed at the mouse.</summary>
         private void TearOff(IInterTabClient client, object item, Window window, Point screen)
         {
-            var host = client.GetNewHost(client, InterTabController.Partition, this);
+            var host = client.GetNewHost(client, null, this);
             var source = ItemsSource as IList ?? Items;
             source.Remove(item);
             var target = host.TabablzControl.ItemsSource as IList ?? host.TabablzControl.Items;
@@ -108,7 +107,7 @@ namespace Dragablz
             host.Container.Left = fromDevice.X - 40;
             host.Container.Top = fromDevice.Y - 10;
             host.Container.Show();
-            if (source.Count == 0 && client.TabEmptiedHandler(this, window) == TabEmptiedResponse.CloseWindowOrLayoutBranch) window.Close();
+            if (source.Count == 0) client.TabEmptiedHandler(this, window);
         }
     }
 }
