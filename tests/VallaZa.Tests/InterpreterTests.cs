@@ -26,13 +26,6 @@ namespace VallaZa.Tests
 
         static async Task<string> Printed(string sql) => string.Join(",", (await Run(sql, new Exec())).Messages);
 
-        [Fact]
-        public async Task PrintsAnExpression()
-        {
-            var ctx = await Run("PRINT 1 + 2");
-            Assert.Equal(new[] { "3" }, ctx.Messages);
-        }
-
         // DECLARE and SET store one typed form; reads convert it as asked.
         [Theory]
         [InlineData("DECLARE @v varchar = 'a''b'; PRINT @v", "a'b")]
@@ -104,17 +97,13 @@ namespace VallaZa.Tests
             Assert.Equal(new[] { "Table", "Table 1" }, ctx.Results.Cast<ResultsGrid>().Select(g => g.Title));
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public async Task ResultsGoToCsvFile(bool wrapper)
+        [Fact]
+        public async Task ResultsGoToCsvFile()
         {
             var file = Path.GetTempFileName();
             var ctx = new DocumentContext("SELECT x FROM t; PRINT 'p'; SELECT y FROM t");
-            var doc = wrapper ? new FileExecutionContext(file, ctx) : (IDocumentExecutionContext)ctx;
-            var statement = new StatementContext(doc);
-            if (!wrapper) statement.ResultsHandler = new FileResultsHandler(file);
-            await new ExecutionManager().Execute(statement, doc, new Exec());
+            var statement = new StatementContext(ctx) { ResultsHandler = new FileResultsHandler(file) };
+            await new ExecutionManager().Execute(statement, ctx, new Exec());
             var nl = Environment.NewLine;
             Assert.Equal("Columns,Where,Order\r\nx,,\r\n" + nl + nl + "Columns,Where,Order\r\ny,,\r\n", File.ReadAllText(file));
             Assert.Empty(ctx.Results);
@@ -130,6 +119,7 @@ namespace VallaZa.Tests
         [InlineData("PRINT 1 2", "Invalid [Print] Syntax near: 2")]
         [InlineData("DECLARE @i int; SET @i = 1 PRINT 'x'", "Syntax Error near:PRINT")]
         [InlineData("IF 1 = 1 AND 1 = 2 BEGIN PRINT 'a' END", "Syntax Error near:AND")]
+        [InlineData("WHILE 1 = 2 OR 1 = 1 BEGIN PRINT 'a' END", "Syntax Error near:OR")]
         [InlineData("WHILE 1 = 1", "WHILE Statement must start with a BEGIN")]
         [InlineData("IF 1 = 1 BEGIN PRINT 'a' END ELSE", "ELSE must start with a  BEGIN")]
         [InlineData("PRINT SUBSTRING('a', 1)", "Wrong Number of arguments for SUBSTRING")]

@@ -23,7 +23,7 @@ namespace VallaZa.SQLStudio.Connection.MetadataModels
 
         public List<MetadataAction> Actions => actionsource != null ? actionsource.Actions(this) : new List<MetadataAction>();
 
-        public string IconPath => "/Resources/user.png";
+        public string IconPath => null;
 
         public bool ShowRefresh => false;
 

@@ -373,9 +373,9 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                 {
 
                   
-                        // This is the natural logarithm: 0 or a negative value has no decimal
-                        // result and throws.
-                        var r = Convert.ToDecimal(System.Math.Log(Convert.ToDouble(v)));
+                        // This is the natural logarithm: 0 gives negative infinity and a negative
+                        // value gives NaN.
+                        var r = System.Math.Log(Convert.ToDouble(v));
                         return ImplicitConverter.Convert(RequestedType, r);
                 }
             }

@@ -6,7 +6,7 @@ namespace VallaZa.Wpf.Common
     /// <summary>
     /// ICommand over delegates. CanExecuteChanged follows CommandManager.RequerySuggested.
     /// </summary>
-    public class RelayCommand : ICommand, IRaiseCanExecuteChanged
+    public class RelayCommand : ICommand
     {
         private readonly Action<object> execute;
         private readonly Predicate<object> canExecute;
@@ -31,11 +31,6 @@ namespace VallaZa.Wpf.Common
         public void Execute(object parameter)
         {
             execute(parameter);
-        }
-
-        public void RaiseCanExecuteChanged()
-        {
-            CommandManager.InvalidateRequerySuggested();
         }
     }
 }

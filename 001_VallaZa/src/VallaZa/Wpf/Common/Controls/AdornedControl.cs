@@ -6,8 +6,7 @@ using System.Windows.Media;
 namespace VallaZa.Wpf.Common.Controls
 {
     /// <summary>
-    /// Shows AdornerContent in the adorner layer over (Inside) or to the right of (Outside) its
-    /// content while IsAdornerVisible is true. Without AdornerContent a busy overlay is shown.
+    /// Shows a busy overlay in the adorner layer over its content while IsAdornerVisible is true.
     /// </summary>
     public class AdornedControl : ContentControl
     {
@@ -20,10 +19,6 @@ namespace VallaZa.Wpf.Common.Controls
             get { return (bool)GetValue(IsAdornerVisibleProperty); }
             set { SetValue(IsAdornerVisibleProperty, value); }
         }
-
-        public FrameworkElement AdornerContent { get; set; }
-
-        public AdornerPlacement AdornerPlacement { get; set; } = AdornerPlacement.Inside;
 
         private ContentAdorner adorner;
         private AdornerLayer layer;
@@ -47,7 +42,7 @@ namespace VallaZa.Wpf.Common.Controls
             if (layer == null)
                 return;
             if (adorner == null)
-                adorner = new ContentAdorner(this, AdornerContent ?? new Border
+                adorner = new ContentAdorner(this, new Border
                 {
                     Background = new SolidColorBrush(Color.FromArgb(0x80, 0xFF, 0xFF, 0xFF)),
                     Child = new ProgressBar { IsIndeterminate = true, Height = 10, Width = 120 }
@@ -65,11 +60,9 @@ namespace VallaZa.Wpf.Common.Controls
         private class ContentAdorner : Adorner
         {
             private readonly FrameworkElement child;
-            private readonly AdornedControl owner;
 
-            public ContentAdorner(AdornedControl owner, FrameworkElement child) : base(owner)
+            public ContentAdorner(UIElement owner, FrameworkElement child) : base(owner)
             {
-                this.owner = owner;
                 this.child = child;
                 AddVisualChild(child);
             }
@@ -80,16 +73,13 @@ namespace VallaZa.Wpf.Common.Controls
 
             protected override Size MeasureOverride(Size constraint)
             {
-                child.Measure(owner.AdornerPlacement == AdornerPlacement.Inside ? AdornedElement.RenderSize : new Size(double.PositiveInfinity, double.PositiveInfinity));
-                return owner.AdornerPlacement == AdornerPlacement.Inside ? AdornedElement.RenderSize : child.DesiredSize;
+                child.Measure(AdornedElement.RenderSize);
+                return AdornedElement.RenderSize;
             }
 
             protected override Size ArrangeOverride(Size finalSize)
             {
-                var size = AdornedElement.RenderSize;
-                child.Arrange(owner.AdornerPlacement == AdornerPlacement.Inside
-                    ? new Rect(size)
-                    : new Rect(new Point(size.Width, 0), child.DesiredSize));
+                child.Arrange(new Rect(AdornedElement.RenderSize));
                 return finalSize;
             }
         }
