@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -14,7 +13,7 @@ using VallaZa.SQLStudio.SQLParser;
 namespace VallaZa.SQLStudio.Connection.AWS.S3
 {
     [XmlInclude(typeof(S3ConnectionDetails))]
-    public class S3Connector : IConnect, IExecute, IMetadataExplorer, INotifyPropertyChanged
+    public class S3Connector : Connector, IExecute, IMetadataExplorer
     {
         [XmlIgnore]
         public override string Name { get { return "AWS S3"; } }
@@ -48,27 +47,9 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3
             await new ExecutionManager().Execute(statement, docContext, new RemoteExecutor());
         }
 
-        public override void Reset()
-        {
-            IConnectionString.Reset();
-        }
-
         public override UserControl SetupConnection()
         {
             return new ConnectionForm(IConnectionString as S3ConnectionDetails);
-        }
-
-        private IConnectionString _IConnectionString;
-        public override IConnectionString IConnectionString
-        {
-            get { return _IConnectionString; }
-            set { if (_IConnectionString != value) { _IConnectionString = value; RaisePropertyChanged("IConnectionString"); } }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-        internal void RaisePropertyChanged(string name)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -14,7 +13,7 @@ using VallaZa.SQLStudio.SQLParser;
 namespace VallaZa.SQLStudio.Connection.SFDC
 {
     [XmlInclude(typeof(SFDCConnectionDetails))]
-    public class SFDCConnector : IConnect, IExecute, IMetadataExplorer, INotifyPropertyChanged
+    public class SFDCConnector : Connector, IExecute, IMetadataExplorer
     {
         [XmlIgnore]
         public override string Name { get { return "SFDC"; } }
@@ -65,27 +64,9 @@ namespace VallaZa.SQLStudio.Connection.SFDC
             }
         }
 
-        public override void Reset()
-        {
-            IConnectionString.Reset();
-        }
-
         public override UserControl SetupConnection()
         {
             return new ConnectionForm(IConnectionString as SFDCConnectionDetails);
-        }
-
-        private IConnectionString _IConnectionString;
-        public override IConnectionString IConnectionString
-        {
-            get { return _IConnectionString; }
-            set { if (_IConnectionString != value) { _IConnectionString = value; RaisePropertyChanged("IConnectionString"); } }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-        internal void RaisePropertyChanged(string name)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
 
         public async Task<List<IMetadataItem>> ExpandMetadata(IMetadataItem parent)

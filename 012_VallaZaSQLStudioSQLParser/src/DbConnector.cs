@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Data.Common;
 using System.Threading.Tasks;
 using VallaZa.SQLStudio.Connection;
@@ -10,7 +9,7 @@ namespace VallaZa.SQLStudio.SQLParser
     /// batches between GO lines run through ExecutionHelper with no time or row limit, to the grid
     /// or, through FileResultsHandler, to a file.
     /// </summary>
-    public abstract class DbConnector : IConnect, IExecute, INotifyPropertyChanged
+    public abstract class DbConnector : Connector, IExecute
     {
         /// <summary>
         /// A new connection for one execution, whose messages may go to docContext.
@@ -32,24 +31,6 @@ namespace VallaZa.SQLStudio.SQLParser
         public Task ExecuteDataSetToFile(string FileName, IDocumentExecutionContext docContext)
         {
             return ExecuteDataSet(new FileExecutionContext(FileName, docContext));
-        }
-
-        public override void Reset()
-        {
-            IConnectionString.Reset();
-        }
-
-        private IConnectionString _IConnectionString;
-        public override IConnectionString IConnectionString
-        {
-            get { return _IConnectionString; }
-            set { if (_IConnectionString != value) { _IConnectionString = value; RaisePropertyChanged("IConnectionString"); } }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-        protected void RaisePropertyChanged(string name)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
     }
 }
