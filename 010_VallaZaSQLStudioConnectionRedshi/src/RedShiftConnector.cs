@@ -82,7 +82,8 @@ namespace VallaZa.SQLStudio.Connection.Redshift
                     case "SystemViews": expando = new SystemViewFolderExpando(f.database, f); break;
                     case "Schemas": expando = new SchemaFolderExpando(f.database); break;
                     case "Security": expando = new SecurityExpando(); break;
-                    case "Users": expando = new UserFolderExpando(f.database, f); break;
+                    case "Users":
+                    case "Groups": expando = new UserFolderExpando(f.database, f); break;
                 }
             return expando != null ? await expando.Expand() : new List<IMetadataItem>();
         }

@@ -70,6 +70,14 @@ namespace VallaZa.Tests
         [InlineData("DATEPART(month, DATEADD(month, 1, '2020-01-31')) + YEAR('2020-01-02') + MONTH('2020-01-02')", "2023")]
         public async Task Expressions(string expr, string printed) => Assert.Equal(printed, await Printed("PRINT " + expr));
 
+        // A '-' after an operand subtracts and is a sign only after an operator or keyword;
+        // inside quotes a bracket is text.
+        [Theory]
+        [InlineData("DECLARE @k int = 5; SET @k = @k - 1; PRINT @k - 2", "2")]
+        [InlineData("DECLARE @x int = -5; PRINT 3 - 5 + @x", "-7")]
+        [InlineData("PRINT 'a[b]c'", "a[b]c")]
+        public async Task MinusAndBracketsTokenize(string sql, string printed) => Assert.Equal(printed, await Printed(sql));
+
         [Fact]
         public async Task TokenizeEchoesTokens()
         {

@@ -75,7 +75,10 @@ CREATE TABLE hr.dept (id int, title text); CREATE VIEW hr.emp_v AS SELECT id, na
             var emp = await Child(c, tables, "hr.emp");
             async Task<string[]> Run(IMetadataItem item, string action) =>
                 (await item.Actions.Single(a => a?.DisplayName == action).Function()).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            Assert.Equal(new[] { "SELECT TOP 1000 \"id\",", "\"name\",", "\"born\"", "from \"hr\".\"emp\"" }, await Run(emp, "Select top 1000"));
+            Assert.Equal(new[] { "SELECT \"id\",", "\"name\",", "\"born\"", "from \"hr\".\"emp\"", "FETCH FIRST 1000 ROWS ONLY" }, await Run(emp, "Select top 1000"));
+            var ctx = new DocumentContext(string.Join("\n", await Run(emp, "Select top 1000")));
+            await c.ExecuteDataSet(ctx);
+            Assert.Equal(2, ((ResultsGrid)ctx.Results[0]).Results.Rows.Count);
             var script = new[] { "--drop table hr.emp;create table  hr.emp(  id integer(32)", "  ,name character varying(20)", "  ,born date(0)) DISTSTYLE AUTO;" };
             Assert.Equal(script, await Run(emp, "Script All"));
             // ALL_TAB_COLS holds the columns of views too, so the view is scripted as a table.

@@ -149,7 +149,7 @@ GRANT vallaza_rs_group TO CURRENT_USER", conn).ExecuteNonQuery();
             var user = await Node("vallaza_redshift", "Security", "Users", "postgres");
             Assert.Equal("drop user postgres", await Script(user, "Script drop user"));
             Assert.Contains((await Run(await Script(user, "Script get groups"))).Rows.Cast<System.Data.DataRow>(), r => (string)r[0] == "vallaza_rs_group");
-            var group = new User("vallaza_rs_group", new GroupActions());
+            var group = await Node("vallaza_redshift", "Security", "Groups", "vallaza_rs_group");
             Assert.Contains((await Run(await Script(group, "Script get users in group"))).Rows.Cast<System.Data.DataRow>(), r => (string)r[0] == "postgres");
             Assert.StartsWith("CREATE GROUP", await Script(await Node("vallaza_redshift", "Security", "Groups"), "Script create Group"));
         }

@@ -64,7 +64,7 @@ namespace VallaZa.Tests
             await Bucket();
             var file = Path.GetTempFileName();
             File.WriteAllText(file, "hello");
-            var ctx = await Run($"INSERT INTO [{bucket}] SET FILE = FILE('{file}'), KEY = 'up/x.txt'");
+            var ctx = await Run($"DECLARE @f varchar = '{file}'; INSERT INTO [{bucket}] SET FILE = FILE(@f), KEY = 'up/x.txt'");
             Assert.StartsWith("Object Uploaded", ctx.Messages.Last());
             var obj = await ((S3ConnectionDetails)connector.IConnectionString).Get3Client().GetObjectAsync(bucket, "up/x.txt");
             Assert.Equal("hello", new StreamReader(obj.ResponseStream).ReadToEnd());
@@ -126,6 +126,7 @@ namespace VallaZa.Tests
         [InlineData("SELECT Key FROM [{0}] WHERE Key = 'x'", "Only Prefix can be filtered")]
         [InlineData("SELECT Key FROM [{0}] WHERE Prefix = 'x' OR Prefix = 'y'", "Only Prefix can be filtered")]
         [InlineData("INSERT INTO [{0}] SET FILE = FILE('x')", "INSERT requires a KEY")]
+        [InlineData("INSERT INTO [{0}] SET FILE = FILE('{1}'), KEY = 'k'", "does not exist")]
         [InlineData("UPDATE [{0}] SET KEY = 'x'", "UPDATE is not supported by this connection")]
         public async Task MistakesEndInAClearMessage(string sql, string message)
         {

@@ -86,10 +86,10 @@ INSERT INTO ""Contact"" VALUES ('c1', 'Smith', 'a1'), ('c2', 'Jones', 'a3')");
         [Fact]
         public async Task SelectRunsAsSoqlWithLookupNames()
         {
-            var ctx = await Run("SELECT TOP 2 a.Id, a.Name, a.OwnerId.name, a.NumberOfEmployees FROM Account a WHERE a.NumberOfEmployees > 5 AND a.Name LIKE '%e%' ORDER BY Name desc");
+            var ctx = await Run("SELECT TOP 2 a.Id, a.Name, a.OwnerId.name, a.NumberOfEmployees, ISNULL(a.Type, 'none') FROM Account a WHERE a.NumberOfEmployees > 5 AND a.Name LIKE '%e%' ORDER BY Name desc");
             var dt = Assert.IsType<ResultsGrid>(Assert.Single(ctx.Results)).Results;
-            Assert.Equal(new[] { "id", "name", "ownerid", "numberofemployees" }, dt.Columns.Cast<DataColumn>().Select(c => c.Caption));
-            Assert.Equal(new object[] { "a3", "Zeta", DBNull.Value, "7", "a1", "Acme", "Ann", "50" }, dt.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
+            Assert.Equal(new[] { "id", "name", "ownerid", "numberofemployees", "(No column name)" }, dt.Columns.Cast<DataColumn>().Select(c => c.Caption));
+            Assert.Equal(new object[] { "a3", "Zeta", DBNull.Value, "7", "none", "a1", "Acme", "Ann", "50", "Customer" }, dt.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
         }
 
         [Fact]

@@ -81,9 +81,9 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion
 
             var val = ContextOf[fieldname];
 
-            if (val != null)
+            if (val != null && val.Type != JTokenType.Null)
             {
-                // Values are returned as text; a missing field gives null.
+                // Values are returned as text; a missing or null field gives null.
                 return val.ToString();
             }
             return null;

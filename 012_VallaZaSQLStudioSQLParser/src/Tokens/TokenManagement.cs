@@ -7,6 +7,8 @@ namespace VallaZa.SQLStudio.SQLParser.Tokens
     /// </summary>
     public class TokenManagement
     {
+        static readonly HashSet<string> SignFollows = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase) { "(", ",", "=", "<>", "!=", ">=", "<=", ">", "<", "+", "-", "*", "/", "SELECT", "PRINT", "WHERE", "AND", "OR", "NOT", "THEN", "WHEN", "RETURN", "IF", "WHILE", "IN", "LIKE", "BETWEEN", "IS", "TOP", "WAITFOR" };
+
         /// <summary>
         /// Returns the first non-whitespace character at or after start, or null if only whitespace
         /// remains.
@@ -51,8 +53,8 @@ namespace VallaZa.SQLStudio.SQLParser.Tokens
                         if (inComment.Value && currentChar == '\n') { inComment = null; } //a line comment ends at the line end
                         else if (!inComment.Value && currentChar == '*' && nextChar == '/') { i++; inComment = null; } //chop off nextchar as well
                     }
-                    else if (cac == '[') { if (word.Length > 0 && breaktoken == 0) { wordlist.Add(word); word = string.Empty; } breaktoken++; }
-                    else if (cac == ']') { breaktoken--; if (word.Length > 0 && breaktoken == 0) { wordlist.Add(word); word = string.Empty; } }
+                    else if (cac == '[' && !inquote) { if (word.Length > 0 && breaktoken == 0) { wordlist.Add(word); word = string.Empty; } breaktoken++; }
+                    else if (cac == ']' && !inquote) { breaktoken--; if (word.Length > 0 && breaktoken == 0) { wordlist.Add(word); word = string.Empty; } }
                     else if (breaktoken > 0) word += cac.ToString();
                     else if (inquote) //if we are in scope of char, add all to buffer, so we can output it without tokenizing it
                     {
@@ -171,13 +173,11 @@ namespace VallaZa.SQLStudio.SQLParser.Tokens
                                         word = string.Empty;
                                     }
 
-                                    decimal temp = 0;
-
-                                    // A '-' is a sign rather than subtraction when the previous
-                                    // token is not a number and the next non-space character is a
-                                    // digit. "x = -5" gives the token -5, while "3 -5" gives 3, -,
-                                    // 5.
-                                    if (wordlist.Count == 0 || !decimal.TryParse(wordlist[wordlist.Count - 1], out temp))
+                                    // A '-' is a sign rather than subtraction at the start, or
+                                    // after an operator, '(', ',' or a keyword, when the next
+                                    // non-space character is a digit. "x = -5" gives the token -5,
+                                    // while "3 -5" and "@k - 5" give 3, -, 5 and @k, -, 5.
+                                    if (wordlist.Count == 0 || SignFollows.Contains(wordlist[wordlist.Count - 1]))
                                     {
                                         if (cac == '-')
                                         {

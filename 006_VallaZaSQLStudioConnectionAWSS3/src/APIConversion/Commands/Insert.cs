@@ -49,6 +49,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Commands
 
             PutObjectRequest put = new PutObjectRequest();
             put.BucketName = source.Name;
+            await file.Value.Evaluate(context);
             put.FilePath = await (file.Value as Functions.File).Path();
             // The key expression is evaluated at run time and converted to a string; a null result
             // leaves the key null.

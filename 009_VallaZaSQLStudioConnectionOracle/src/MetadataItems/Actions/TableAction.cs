@@ -33,8 +33,9 @@ namespace VallaZa.SQLStudio.Connection.Oracle.MetadataItems.Actions
             var columns = await folder.expandoSource.Initialize(folder).Expand();
             // Columns are joined with a comma and a line break, so each DragText goes on its own
             // line.
-            return $@"SELECT TOP 1000 {string.Join(",\r\n", columns.Select(g=> g.DragText))}
-from {folder.DragText}";
+            return $@"SELECT {string.Join(",\r\n", columns.Select(g=> g.DragText))}
+from {folder.DragText}
+FETCH FIRST 1000 ROWS ONLY";
         }
 
         private async System.Threading.Tasks.Task<string> ScriptTable(TableWithSchema folder)

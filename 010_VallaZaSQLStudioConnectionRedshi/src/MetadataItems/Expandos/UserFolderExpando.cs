@@ -18,7 +18,7 @@ namespace VallaZa.SQLStudio.Connection.Redshift.MetadataItems.Expandos
             this.folder = folder;
         }
         /// <summary>
-        /// Lists all database users by name.
+        /// Lists all database users by name, or in the Groups folder all groups.
         /// </summary>
         public async Task<List<IMetadataItem>> Expand()
         {
@@ -29,17 +29,17 @@ namespace VallaZa.SQLStudio.Connection.Redshift.MetadataItems.Expandos
             using (var connection = new OdbcConnection(ApplicationData.Instance.ViewModel.IConnect.IConnectionString.ConnectionString))
             {
                 connection.Open();
-                var sql = $@"select usename, usesysid from pg_user order by usename";
+                var sql = folder?.Name == "Groups" ? "select groname from pg_group order by groname" : $@"select usename, usesysid from pg_user order by usename";
                
                     var adapter = new OdbcDataAdapter(sql, connection);
                     await adapter.FillAsync(dataSet);
                
             }
-                // One action source is shared by every user node.
-                UserActions action = new UserActions();
+                // One action source is shared by every user or group node.
+                IMetadataActionSource action = folder?.Name == "Groups" ? (IMetadataActionSource)new GroupActions() : new UserActions();
             foreach (DataRow row in dataSet.Tables[0].Rows)
             {
-                list.Add(new User(row.Field<string>("usename").Trim(), action));
+                list.Add(new User(row.Field<string>(0).Trim(), action));
             }
 
        
