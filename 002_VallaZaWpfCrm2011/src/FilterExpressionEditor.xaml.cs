@@ -309,6 +309,7 @@ namespace VallaZa.Wpf.Crm2011
                         {
                             ce.Operator = VallaZa.Wpf.Crm2011.Models.ConditionOperator.In;
                         }
+                        ce.ValueManager = ConditionValueManagerFactory.ConditionManagerFor(ce.AttibuteEntity, ce.AttributeName, ce.Operator);
                         // This adds to fe, the group captured when the menu opened, not to the
                         // command parameter.
                         fe.Conditions.Add(ce);
