@@ -8,7 +8,7 @@ namespace VallaZa.SQLStudio
     using VallaZa.Wpf.Common.Controls;
 
     /// <summary>
-    /// Sets up a connection: pick a connector (fixed when editing) and fill in its form. OK with
+    /// Sets up a connection: pick a connector (when editing, the edited one is picked first) and fill in its form. OK with
     /// ready details closes the dialog with the connector in Tag.
     /// </summary>
     public partial class ConnectionManager : Window
@@ -21,7 +21,6 @@ namespace VallaZa.SQLStudio
                 .Select(t => connect != null && connect.GetType() == t ? connect : (IConnect)Activator.CreateInstance(t)).ToList();
             cbType.ItemsSource = connectors;
             cbType.SelectedItem = connect != null && connectors.Contains(connect) ? connect : connectors.FirstOrDefault();
-            cbType.IsEnabled = !edit;
         }
 
         private IConnect Current => cbType.SelectedItem as IConnect;

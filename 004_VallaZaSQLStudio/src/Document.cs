@@ -83,7 +83,8 @@ namespace VallaZa.SQLStudio
             try
             {
                 var execute = ViewModel.Instance.IExecute;
-                await (toFile ? execute.ExecuteDataSetToFile(resultsFile, context) : execute.ExecuteDataSet(context));
+                // Off the UI thread, so the window stays live and Cancel can be clicked.
+                await Task.Run(() => toFile ? execute.ExecuteDataSetToFile(resultsFile, context) : execute.ExecuteDataSet(context));
             }
             catch (Exception ex)
             {

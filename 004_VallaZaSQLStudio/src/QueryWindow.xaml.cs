@@ -54,6 +54,8 @@ namespace VallaZa.SQLStudio
             ate.Drop += Ate_Drop;
 
             ate.TextArea.SelectionChanged += TextArea_SelectionChanged;
+            ate.TextArea.TextEntered += TextArea_TextEntered;
+            ate.TextArea.TextEntering += TextArea_TextEntering;
             // Binding with no path mirrors this control's DataContext into MyDataContext, so
             // MyDataContextChanged runs whenever the Document changes.
             SetBinding(QueryWindow.MyDataContextProperty, new Binding());
@@ -99,25 +101,28 @@ namespace VallaZa.SQLStudio
         }
 
         /// <summary>
-        /// TextEntered and TextEntering are attached on every DataContext change. After several
-        /// changes each typed character runs the completion handlers once per attachment.
+        /// The pane follows the Document shown: the old one is let go, the new one attached, and
+        /// the results pane laid out for it.
         /// </summary>
         private void QueryWindow_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            ate.TextArea.TextEntered += TextArea_TextEntered;
-            ate.TextArea.TextEntering += TextArea_TextEntering;
+            if (e.OldValue is Document old)
+            {
+                old.AddComments -= QueryWindow_AddComments;
+                old.RemoveComments -= QueryWindow_RemoveComments;
+            }
 
             if (this.DataContext is Document)
             {
                 (this.DataContext as Document).AddComments += QueryWindow_AddComments;
                 (this.DataContext as Document).RemoveComments += QueryWindow_RemoveComments;
             }
+            ApplyResultsExpansion();
         }
 
         private void QueryWindow_RemoveComments(object sender, EventArgs e)
         {
-            // AddComments and RemoveComments can be raised by any Document this pane was ever
-            // attached to. Only the one currently shown may edit the text.
+            // Only the Document currently shown may edit the text.
             if ((sender as Document) == (this.DataContext as Document))
             {
                 // The end offset is inclusive of the line that holds it. A selection ending at
@@ -437,12 +442,11 @@ namespace VallaZa.SQLStudio
         private static void MyDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             var window = sender as QueryWindow; 
+            if (e.OldValue is INotifyPropertyChanged old)
+                old.PropertyChanged -= window.person_PropertyChanged;
             var observableObject = e.NewValue as INotifyPropertyChanged; 
             if (observableObject != null) 
             { 
-                // The PropertyChanged handler is attached here and never removed, so a Document
-                // that is shown again gets another handler and ApplyResultsExpansion runs once per
-                // attachment.
                 observableObject.PropertyChanged += window.person_PropertyChanged; 
             } 
             var doc = window.DataContext as Document; 
@@ -451,7 +455,7 @@ namespace VallaZa.SQLStudio
                 double offset = doc.VerticalOffset;
                 // A fresh TextDocument is created, so the previous TextChanged subscription stays
                 // on the old TextDocument. VisualLinesChanged belongs to the text view, which is
-                // not replaced, so each call adds one more handler there.
+                // not replaced, so its handler is removed before it is added again.
                 window.ate.Document = new TextDocument(doc.Text); 
                 window.ate.CaretOffset = doc.CaretPosition;
                 window.ate.ScrollToVerticalOffset(offset);
@@ -462,6 +466,7 @@ namespace VallaZa.SQLStudio
             }            
 
             window.ate.Document.TextChanged += window.Document_TextChanged;
+            window.ate.TextArea.TextView.VisualLinesChanged -= window.TextView_VisualLinesChanged;
             window.ate.TextArea.TextView.VisualLinesChanged += window.TextView_VisualLinesChanged;
         }
 

@@ -164,7 +164,7 @@ CREATE TABLE items (id int PRIMARY KEY, name varchar(20)); INSERT INTO items VAL
             var cancel = VM.Commands.Commands["Cancel"];
             Assert.False(cancel.CanExecute(null));
             var watch = Stopwatch.StartNew();
-            var run = Task.Run(() => doc.Execute());
+            var run = doc.Execute();
             while (doc.ExecutionContext == null) await Task.Delay(20);
             await Task.Delay(500);
             Assert.True(cancel.CanExecute(null));
