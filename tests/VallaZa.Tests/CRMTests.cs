@@ -99,9 +99,9 @@ namespace VallaZa.Tests
         [Fact]
         public async Task UpdateSetsValuesFromEachRow()
         {
-            var ctx = await Run("UPDATE account SET numberofemployees = numberofemployees + 1 WHERE name LIKE 'a%' OR name = 'Beta'");
+            var ctx = await Run("UPDATE account SET numberofemployees = numberofemployees - 5 WHERE name LIKE 'a%' OR name = 'Beta'");
             Assert.Equal("(2 rows(s) affected)", ctx.Messages.Last());
-            Assert.Equal("11,51,5,1,7", string.Join(",", All("account").Select(e => e["numberofemployees"])));
+            Assert.Equal("5,45,5,1,7", string.Join(",", All("account").Select(e => e["numberofemployees"])));
         }
 
         [Fact]
