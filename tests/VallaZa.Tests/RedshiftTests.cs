@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using VallaZa.SQLStudio.Connection;
 using VallaZa.SQLStudio.Connection.MetadataModels;
 using VallaZa.SQLStudio.Connection.Redshift;
-using VallaZa.SQLStudio.Connection.Redshift.MetadataItems.Actions;
 using Xunit;
 
 namespace VallaZa.Tests
