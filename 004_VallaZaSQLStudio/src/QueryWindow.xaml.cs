@@ -279,9 +279,8 @@ namespace VallaZa.SQLStudio
 
             try
             {
-                // This call completes before IMetadata is tested for null on the next lines, so a
-                // null IMetadata throws here and ends in the catch.
-                await ViewModel.Instance.IMetadata.IntellisenseOptions(IntellisenseRequest.Complete, "");
+                if (ViewModel.Instance.IMetadata != null)
+                    await ViewModel.Instance.IMetadata.IntellisenseOptions(IntellisenseRequest.Complete, "");
 
                 int offset = ate.CaretOffset;
                 // get a collection of options depending on context

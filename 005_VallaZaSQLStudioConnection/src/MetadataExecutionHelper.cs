@@ -21,7 +21,7 @@ namespace VallaZa.SQLStudio.Connection
         /// </summary>
         public async Task<DataTable> Execute(string sql, DbConnection conn)
         {
-            DbCommand cmd = conn.CreateCommand();
+            using DbCommand cmd = conn.CreateCommand();
             // Fixed ten-second limit for metadata queries, independent of any timeout the caller
             // uses for user batches.
             cmd.CommandTimeout = 10; // seconds

@@ -54,10 +54,9 @@ namespace VallaZa.SQLStudio.Connection
             /// </summary>
             public bool IsCompleted => task.IsCompleted;
             /// <summary>
-            /// Returns nothing and does not rethrow, so the awaiting code never sees the task's
-            /// exception or cancellation.
+            /// Rethrows the task's exception or cancellation to the awaiting code.
             /// </summary>
-            public void GetResult() { }
+            public void GetResult() => task.GetAwaiter().GetResult();
         }
     }
 }

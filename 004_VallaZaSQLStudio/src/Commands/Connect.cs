@@ -69,9 +69,9 @@ namespace VallaZa.SQLStudio.Commands
             }
             else if (ViewModel.Instance.IConnect != null)
             {
-                // The dialog edits an XML clone, so cancelling leaves the active connection
-                // unchanged.
-                var connectionManager = new ConnectionManager(Helper.XMLClone(ViewModel.Instance.IConnect), true);
+                // The dialog edits an XML clone of the chosen entry, or else of the active
+                // connection, so cancelling leaves both unchanged.
+                var connectionManager = new ConnectionManager(Helper.XMLClone(currentIConnect ?? ViewModel.Instance.IConnect), true);
                 connectionManager.Owner = ApplicationData.Instance.MainWindow;
                 if (connectionManager.ShowDialog().GetValueOrDefault())
                 {

@@ -204,8 +204,7 @@ namespace VallaZa.SQLStudio.ObjectExploration
                     if (_Filter != value)
                     {
                         _Filter = value;
-                        // Raises "Filter" rather than "Text".
-                        RaisePropertyChanged("Filter");
+                        RaisePropertyChanged("Text");
                     }
                 }
             }

@@ -75,6 +75,7 @@ namespace VallaZa.SQLStudio.ObjectExploration
                 {
                     _CloseCommand = new RelayCommand((g) =>
                     {
+                        ViewModel.Instance.PropertyChanged -= Instance_PropertyChanged;
                         ViewModel.Instance.Anchorables.Remove(this);
                     });
                 }

@@ -69,13 +69,14 @@ namespace VallaZa.Wpf.Common
         public static void Forget(this Task task) { }
 
         /// <summary>
-        /// The error dialog appears only if the task faults, owned by the first application window.
+        /// The error dialog appears only if the task faults, owned by the first application window
+        /// and shown on the UI thread.
         /// </summary>
         public static void AlertOnError(this Task task,string ErrorMessage)
         {
             
-            task.ContinueWith(t =>
-            ErrorDialog.Open(Application.Current.Windows[0],new ErrorReportData(ErrorMessage, t.Exception), true),
+            task.ContinueWith(t => Application.Current.Dispatcher.InvokeAsync(() =>
+            ErrorDialog.Open(Application.Current.Windows[0],new ErrorReportData(ErrorMessage, t.Exception), true)),
             TaskContinuationOptions.OnlyOnFaulted);
         }
     }

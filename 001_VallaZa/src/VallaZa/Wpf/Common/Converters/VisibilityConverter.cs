@@ -87,9 +87,9 @@ namespace VallaZa.Wpf.Common.Converters
             {
                 visible = !string.IsNullOrEmpty(value.ToString());
             }
-            else if (value is System.Collections.IList)
+            else if (value is System.Collections.ICollection)
             {
-                visible = ((System.Collections.IList)value).Count > 0;
+                visible = ((System.Collections.ICollection)value).Count > 0;
             }
             else if (typeof(int) == value.GetType())
             {
