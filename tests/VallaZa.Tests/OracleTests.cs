@@ -34,7 +34,7 @@ namespace VallaZa.Tests
                 await new NpgsqlCommand(File.ReadAllText(Path.Combine(dir, "stubs/Oracle.ManagedDataAccess/oracle_dictionary.sql")) + @"
 DROP SCHEMA IF EXISTS hr CASCADE; CREATE SCHEMA hr;
 CREATE TABLE hr.emp (id int, name varchar(20), born date); INSERT INTO hr.emp VALUES (1, 'Ann', '2000-01-02'), (2, 'Bob', NULL);
-CREATE TABLE hr.dept (id int, title text); CREATE VIEW hr.emp_v AS SELECT id, name FROM hr.emp", conn).ExecuteNonQueryAsync();
+CREATE TABLE hr.dept (id int); CREATE VIEW hr.emp_v AS SELECT id, name FROM hr.emp", conn).ExecuteNonQueryAsync();
             }
         });
 
@@ -82,7 +82,9 @@ CREATE TABLE hr.dept (id int, title text); CREATE VIEW hr.emp_v AS SELECT id, na
             var script = new[] { "--drop table hr.emp;create table  hr.emp(  id integer(32)", "  ,name character varying(20)", "  ,born date(0)) DISTSTYLE AUTO;" };
             Assert.Equal(script, await Run(emp, "Script All"));
             // ALL_TAB_COLS holds the columns of views too, so the view is scripted as a table.
-            Assert.Equal(new[] { "--drop table hr.dept;create table  hr.dept(  id integer(32)", "  ,title text(0)) DISTSTYLE AUTO;" }.Concat(script)
+            var dept = new[] { "--drop table hr.dept;create table  hr.dept(  id integer(32)) DISTSTYLE AUTO;" };
+            Assert.Equal(dept, await Run(await Child(c, tables, "hr.dept"), "Script All"));
+            Assert.Equal(dept.Concat(script)
                 .Concat(new[] { "--drop table hr.emp_v;create table  hr.emp_v(  id integer(32)", "  ,name character varying(20)) DISTSTYLE AUTO;" }), await Run(tables, "Script Tables"));
         }
 

@@ -175,6 +175,11 @@ CREATE TABLE items (id int PRIMARY KEY, name varchar(20)); INSERT INTO items VAL
         }
 
         [Fact]
+        public async Task AFaultAwaitedOnAnotherSchedulerIsRethrown() =>
+            await Assert.ThrowsAsync<InvalidOperationException>(async () =>
+                await Task.FromException(new InvalidOperationException()).ConfigureScheduler(TaskScheduler.Default));
+
+        [Fact]
         public async Task DebugShowsTheRequestWithoutSendingIt()
         {
             var crm = new MSCRMConnector();

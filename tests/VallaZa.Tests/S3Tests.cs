@@ -56,6 +56,9 @@ namespace VallaZa.Tests
             var dt = Grid(await Run($"SELECT TOP 2 BucketName, Key FROM [{bucket}] WHERE Prefix = 'a/'"));
             Assert.Equal(new[] { "BucketName", "Key" }, dt.Columns.Cast<System.Data.DataColumn>().Select(c => c.Caption), StringComparer.OrdinalIgnoreCase);
             Assert.Equal(new[] { bucket + " a/1.txt", bucket + " a/2.txt" }, dt.Rows.Cast<System.Data.DataRow>().Select(r => r[0] + " " + r[1]));
+            // an aliased star still expands
+            dt = Grid(await Run($"SELECT TOP 1 * x FROM [{bucket}]"));
+            Assert.Contains("Key", dt.Columns.Cast<System.Data.DataColumn>().Select(c => c.Caption), StringComparer.OrdinalIgnoreCase);
         }
 
         [Fact]

@@ -50,7 +50,7 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion
             if (fieldname != null)
             {
                 var val = ContextOf[fieldname];
-                return val != null || val is JValue && ((JValue)val).Value!=null;
+                return val != null && val.Type != JTokenType.Null;
             }
             return false;
         }

@@ -47,9 +47,9 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Execution
             columns.Clear();
             foreach (SelectToken st in selectTokens)
             {
-                // An alias takes priority, even when the expression is a '*' or an Owner field. In
-                // that case NeedsOwner stays false.
-                if (!string.IsNullOrEmpty(st.Alias))
+                // An alias names the column; an aliased '*' still expands below, and an aliased
+                // Owner field still needs owner data.
+                if (!string.IsNullOrEmpty(st.Alias) && (st.Expression as EntityFieldExpression)?.Column != "*")
                 {
                     DataColumn dc = new DataColumn()
                     {
@@ -58,6 +58,8 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Execution
                     };
                     dt.Columns.Add(dc);
                     columns[dc] = st.Expression;
+                    if ((st.Expression as EntityFieldExpression)?.Column.Is("Owner") == true)
+                        NeedsOwner = true;
                     continue;
                 }
                 else if (st.Expression is EntityFieldExpression)

@@ -57,7 +57,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Functions
             if(!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(path)))
                 System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
 
-            var obj = await client.GetObjectAsync(context.ContextOf.Source.Name, key, context.DocumentContext.CancellationToken);
+            using var obj = await client.GetObjectAsync(context.ContextOf.Source.Name, key, context.DocumentContext.CancellationToken);
             await obj.WriteResponseStreamToFileAsync(path,false, context.DocumentContext.CancellationToken);
 
             return path;

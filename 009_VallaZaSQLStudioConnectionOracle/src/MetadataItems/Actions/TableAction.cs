@@ -43,8 +43,9 @@ FETCH FIRST 1000 ROWS ONLY";
             var schema = folder.Schema?.Replace("'", "''");
             var name = folder.Name?.Replace("'", "''");
             // Each column becomes one output row: the first row opens the script, middle rows add
-            // a column, and the row where column_id equals mxr closes it.
-            var table_script = $@"select case when a.column_id = 1 then ('-'||'-drop table '||a.owner||'.'||a.table_name||';'||'create table  '||a.owner||'.'||a.table_name||'(  '||a.column_name||' '||a.data_type||'('||a.data_length||')')
+            // a column, and the row where column_id equals mxr closes it (the first row too, when
+            // it is the only one).
+            var table_script = $@"select case when a.column_id = 1 then ('-'||'-drop table '||a.owner||'.'||a.table_name||';'||'create table  '||a.owner||'.'||a.table_name||'(  '||a.column_name||' '||a.data_type||'('||a.data_length||')'||case when mxr = 1 then ') DISTSTYLE AUTO;' else '' end)
 when a.column_id>1 and a.column_id < mxr then '  ,' ||a.column_name||' '||a.data_type||'('||data_length||')'
 else ('  ,' ||a.column_name||' '||a.data_type ||'('||data_length||')'||') DISTSTYLE AUTO' ||';')  end
 from all_tab_cols a 

@@ -30,9 +30,9 @@ namespace VallaZa.SQLStudio.Connection.Oracle.MetadataItems.Actions
             string schema = folder.SchemaFilter?.Replace("'", "''");
             // Each row is one script line, so row order is what makes the script: column_id 1
             // opens the drop comment and the create statement, ids below mxr (the table's highest
-            // column_id) add "  ," lines, and the last closes it. A one-column table takes only
-            // the first branch, so its statement is never closed.
-            string query = $@"select case when a.column_id = 1 then ('-'||'-drop table '||a.owner||'.'||a.table_name||';'||'create table  '||a.owner||'.'||a.table_name||'(  '||a.column_name||' '||a.data_type||'('||a.data_length||')')
+            // column_id) add "  ," lines, and the last closes it. A one-column table opens and
+            // closes it on its one line.
+            string query = $@"select case when a.column_id = 1 then ('-'||'-drop table '||a.owner||'.'||a.table_name||';'||'create table  '||a.owner||'.'||a.table_name||'(  '||a.column_name||' '||a.data_type||'('||a.data_length||')'||case when mxr = 1 then ') DISTSTYLE AUTO;' else '' end)
 when a.column_id>1 and a.column_id < mxr then '  ,' ||a.column_name||' '||a.data_type||'('||data_length||')'
 else ('  ,' ||a.column_name||' '||a.data_type ||'('||data_length||')'||') DISTSTYLE AUTO' ||';')  end
 from all_tab_cols a 

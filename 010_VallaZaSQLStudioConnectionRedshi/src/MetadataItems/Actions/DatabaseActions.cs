@@ -57,8 +57,8 @@ ORDER BY starttime DESC; ";
         /// </summary>
         async Task openvacuumdetails(MetadataModels.Database db)
         {
-            // Status conditions sit in the LEFT JOIN, so a vacuum with no finish still appears
-            // with null end columns.
+            // Only 'Started' rows lead; the 'Finished' condition sits in the LEFT JOIN, so a
+            // vacuum with no finish still appears with null end columns.
             string sql = @"SELECT vac_start.userid,
        vac_start.xid,
        vac_start.table_id,
@@ -80,7 +80,6 @@ FROM stl_vacuum vac_start
     ON vac_start.userid = vac_end.userid
    AND vac_start.table_id = vac_end.table_id
    AND vac_start.xid = vac_end.xid
-   AND vac_start.status = 'Started'
    AND vac_end.status = 'Finished'
 
   JOIN(SELECT DISTINCT TRIM(pgn.nspname) AS schema_name,
@@ -89,6 +88,7 @@ FROM stl_vacuum vac_start
         FROM stv_tbl_perm tbl
           JOIN pg_class pgc ON pgc.oid = tbl.id
           JOIN pg_namespace pgn ON pgn.oid = pgc.relnamespace) tab ON tab.table_id = vac_start.table_id
+WHERE vac_start.status = 'Started'
 ORDER BY rows_deleted DESC";
             await Task.FromResult(true);
             var document = new StaticQueryResults("Vacuum Details", sql);

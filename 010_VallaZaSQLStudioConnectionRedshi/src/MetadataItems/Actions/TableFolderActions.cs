@@ -33,7 +33,9 @@ namespace VallaZa.SQLStudio.Connection.Redshift.MetadataItems.Actions
         {
             DataSet ds = new DataSet();
             // Each script piece is one row keyed by seq; the final sort on schemaname, tablename,
-            // seq rebuilds each statement. Order within a table: 0 drop comment, 1 backup warning,
+            // seq rebuilds each statement. It sorts on the names as they were before their
+            // 'zzzzzzzz' prefix, which puts the foreign keys after every table, is stripped.
+            // Order within a table: 0 drop comment, 1 backup warning,
             // 2 CREATE, 5 "(", 100000000+attnum columns (attnum 3 gives 100000003),
             // 200000000+constraint oid, 299999999 ")", 300000000 BACKUP NO, 300000001 DISTSTYLE,
             // 400000000+attnum DISTKEY, 499999999 sort key opening, 500000000+sort position,
@@ -45,6 +47,8 @@ from
 
 SELECT
  table_id
+ ,schemaname AS sortschema
+ ,tablename AS sorttable
  ,REGEXP_REPLACE (schemaname, '^zzzzzzzz', '') AS schemaname
  ,REGEXP_REPLACE (tablename, '^zzzzzzzz', '') AS tablename
  ,seq
@@ -267,7 +271,7 @@ from (SELECT
  )
 )
 where {(SchemaFilter == null ? "schemaname != 'pg_catalog' AND schemaname != 'information_schema'" : "schemaname = ?")}
-ORDER BY schemaname, tablename, seq
+ORDER BY sortschema, sorttable, seq
 ";
             using (OdbcConnection conn = new OdbcConnection(database.Source.ConnectionString))
             {
