@@ -72,6 +72,9 @@ namespace VallaZa.Tests
             var ctx = await Run("SELECT TOP 2 a.name, a.industrycode.name, c.fullname FROM account a INNER JOIN contact c ON a.primarycontactid = c.contactid WHERE a.numberofemployees > 1 ORDER BY a.name DESC");
             Assert.Equal("Echo|Broadcasting|Dave;Beta|Agriculture|Dave", Rows(ctx));
             Assert.Equal(new[] { "RetrieveMultiple Page 1 Complete", "(2 rows(s) affected)" }, ctx.Messages);
+            Assert.Equal("Alpha|", Rows(await Run("SELECT a.name, a.name.name FROM account a WHERE name = 'Alpha'")));
+            var row = new SQLStudio.Connection.MSCRM.APIConversion.IRecordWrapper(new SQLStudio.SQLParser.SourceTable { Name = "account", Alias = "a" }, new Entity("account") { ["c.fullname"] = new AliasedValue("contact", "fullname", "Dave") });
+            Assert.True(row.ContainsValue("c", "fullname", false));
         }
 
         [Fact]
@@ -131,6 +134,7 @@ namespace VallaZa.Tests
         {
             var ctx = await Run("DECLARE @n varchar; DECLARE @c CURSOR FOR SELECT TOP 2 @n = name FROM account ORDER BY name; WHILE FETCHNEXT(@c) BEGIN PRINT @n END");
             Assert.Equal(new[] { "RetrieveMultiple Page 1 Complete", "Alpha", "Beta" }, ctx.Messages);
+            Assert.Equal(new[] { "RetrieveMultiple Page 1 Complete" }, (await Run("DECLARE @n varchar; DECLARE @c CURSOR FOR SELECT TOP 2 @n = name FROM account WHERE name = 'none'; WHILE FETCHNEXT(@c) BEGIN PRINT @n END")).Messages);
         }
 
         // Debug shows the request, and sends nothing.

@@ -32,8 +32,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion
 				}
 				return false;
 			}
-			// This branch checks the bare name, not the alias-qualified key built above.
-			return ContextOf.Attributes.ContainsKey(name);
+			return ContextOf.Attributes.ContainsKey(key);
 		}
 
 		public Object Value(String tablealias, String name, bool NameOf)
@@ -53,7 +52,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion
 					else
 					{
 						Microsoft.Xrm.Sdk.AliasedValue alised = ContextOf.Attributes[key] as Microsoft.Xrm.Sdk.AliasedValue;
-						if (alised.Value is Microsoft.Xrm.Sdk.EntityReference)
+						if (alised?.Value is Microsoft.Xrm.Sdk.EntityReference)
 						{
 							return (alised.Value as Microsoft.Xrm.Sdk.EntityReference).Name;
 						}

@@ -138,6 +138,8 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Commands
 					// The paging cookie from this page must be sent with the next request.
 					qe.PageInfo.PagingCookie = serviceresults.PagingCookie;
 				}
+				// A page with no records means the result set is finished.
+				if (serviceresults.Entities.Count == 0) { return false; }
 			}
 
 			if (context.DocumentContext.CancellationToken.IsCancellationRequested) { return false; }
