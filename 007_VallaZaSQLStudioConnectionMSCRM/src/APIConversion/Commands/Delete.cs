@@ -126,7 +126,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Commands
             int count = 0;
 
             CrmConnection connection = CrmConnection.Parse(ApplicationData.Instance.ViewModel.IConnect.IConnectionString.ConnectionString);
-            OrganizationService service = new OrganizationService(connection);
+            using OrganizationService service = new OrganizationService(connection);
 
             // PageNumber and PagingCookie are never advanced here, so every pass re-runs the same
             // query from page 1. This only moves forward because the rows from the previous pass

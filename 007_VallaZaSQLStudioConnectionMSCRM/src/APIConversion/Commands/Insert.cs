@@ -42,7 +42,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Commands
             // The connection is opened even in debug mode, although only the non-debug branches
             // send anything.
             CrmConnection connection = CrmConnection.Parse(ApplicationData.Instance.ViewModel.IConnect.IConnectionString.ConnectionString);
-            OrganizationService service = new OrganizationService(connection);
+            using OrganizationService service = new OrganizationService(connection);
 
             // The logical name comes from the parsed target. The entity object is also what
             // UpdateEntity fills in the plain create path.

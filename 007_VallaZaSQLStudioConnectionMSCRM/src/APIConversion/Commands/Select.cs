@@ -116,7 +116,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Commands
                 }
 
                 CrmConnection connection = CrmConnection.Parse(ApplicationData.Instance.ViewModel.IConnect.IConnectionString.ConnectionString);
-                OrganizationService service = new OrganizationService(connection);
+                using OrganizationService service = new OrganizationService(connection);
 
                 EntityCollection serviceresults = null;
                 bool escape = false;

@@ -359,11 +359,10 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                         {
                             if (v.Contains(":"))
                             {
-                                string[] split = v.Split(':');
+                                // The outer quotes are stripped before splitting into type and id.
+                                string[] split = v.Substring(1, v.Length - 2).Split(':');
                                 if (split.Length != 2) throw new System.FormatException("Invalid Entity Reference Format");
-                                // The id is parsed from the whole string minus its outer
-                                // characters, not from split[1].
-                                return new EntityReference(split[0], Guid.Parse(v.Substring(1, v.Length - 2)));
+                                return new EntityReference(split[0], Guid.Parse(split[1]));
                             }
                             else
                             {
@@ -398,6 +397,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
         {
             List<KeyValuePair> results = new List<KeyValuePair>();
             var metadata = await metadataCache.GetEntityDetails(LogicalName);
+            if (metadata == null) throw new InfoExcepion(LogicalName + " is not a valid entity");
             
             ExpressionParser parser = new ExpressionParser(null);
             while (tokens.Count > 0)

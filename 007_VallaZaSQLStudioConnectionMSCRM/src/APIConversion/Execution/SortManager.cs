@@ -26,8 +26,8 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
         }
 
         /// <summary>
-        /// This constructor leaves Source unset, so a column with a table prefix would fail here;
-        /// only bare column names suit it.
+        /// This constructor leaves Source unset, so a column with a table prefix is reported as an
+        /// error; only bare column names suit it.
         /// </summary>
         public SortManager(List<Tuple<string, bool>> orderTokens)
         {
@@ -48,7 +48,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                 }
                 else if (ss.Length == 2)
                 {
-                    if (ss[0] == (Source.Alias ?? Source.Name))
+                    if (Source != null && ss[0] == (Source.Alias ?? Source.Name))
                         qe.AddOrder(ss[1], (o.Item2 ? OrderType.Ascending : OrderType.Descending));
                     else
                         throw new InfoExcepion(string.Format("Can't refrence attribute {0} in this ORDER BY", o.Item1));
