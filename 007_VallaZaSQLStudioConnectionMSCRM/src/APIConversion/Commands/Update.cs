@@ -75,7 +75,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Commands
             }
 
             CrmConnection connection = CrmConnection.Parse(ApplicationData.Instance.ViewModel.IConnect.IConnectionString.ConnectionString);
-            OrganizationService service = new OrganizationService(connection);
+            using OrganizationService service = new OrganizationService(connection);
 
             // Every page is read before any row changes, so updating a column the WHERE tests cannot
             // move rows between pages.
