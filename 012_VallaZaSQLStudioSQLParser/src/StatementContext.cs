@@ -39,14 +39,15 @@ namespace VallaZa.SQLStudio.SQLParser
         }
 
         /// <summary>
-        /// Child scope: results, the current record, the document context and the handler are
-        /// shared by reference with the parent, so tables added inside a block are visible outside
-        /// it. Variables get a new cache built over the parent's cache.
+        /// Child scope: results, the current record, the root entity name, the document context and
+        /// the handler are shared with the parent, so tables added inside a block are visible
+        /// outside it. Variables get a new cache built over the parent's cache.
         /// </summary>
         public StatementContext(StatementContext HigherContext)
         {
             Results = HigherContext.Results;
             ContextOf = HigherContext.ContextOf;
+            RootEntityname = HigherContext.RootEntityname;
             DocumentContext = HigherContext.DocumentContext;
             ResultsHandler = HigherContext.ResultsHandler;
             Variables = new ExecutionVariableCache(HigherContext.Variables);

@@ -98,6 +98,8 @@ namespace VallaZa.SQLStudio.SQLParser.Expressions
                     return long.Parse(Value);
                 else if (IsDecimal(Value))
                     return decimal.Parse(Value);
+                else if (IsBool(Value))
+                    return bool.Parse(Value);
                 else
                     throw new InfoExcepion("Could not identify type of: " + Value);
             }

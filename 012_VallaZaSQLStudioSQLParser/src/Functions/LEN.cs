@@ -23,8 +23,8 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             }
 
             var doEval = await args[0].Evaluate(context, VariableType.String);
-            // The count includes trailing spaces, so "ab " gives 3.
-            return doEval.ToString().Length;
+            // Trailing spaces are not counted, so "ab " gives 2; a null argument gives null.
+            return doEval?.ToString().TrimEnd(' ').Length;
         }
     }
 }

@@ -310,28 +310,31 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             {
                 // The cast to int throws if the converter returns null for the length.
                 int decimals = (int)ImplicitConverter.Convert(VariableType.Int, await this.length.Evaluate(context, VariableType.Int));
+                // A negative length rounds to tens, hundreds and so on: the value is divided by
+                // this power of ten, rounded to a whole number and multiplied back.
+                var p = (decimal)System.Math.Pow(10, System.Math.Max(-decimals, 0));
                 var v = await this.value.Evaluate(context);
 
                 if (v != null)
                 {
                     if (v.GetType() == typeof(Int32))
                     {
-                        // Integer values are returned unrounded whatever length is given.
-                        var r = v;
+                        // Integer values are left as they are unless the length is negative.
+                        var r = (int)(System.Math.Round((int)v / p, MidpointRounding.AwayFromZero) * p);
                         return ImplicitConverter.Convert(RequestedType, r);
                     }
                     else
                     if (v.GetType() == typeof(Int64))
                     {
-                        var r = v;
+                        var r = (long)(System.Math.Round((long)v / p, MidpointRounding.AwayFromZero) * p);
                         return ImplicitConverter.Convert(RequestedType, r);
                     }
                     else
                     if (v.GetType() == typeof(decimal))
                     {
-                        // Math.Round on decimal uses banker's rounding by default, so 2.5 at 0
-                        // decimals gives 2, and it throws when decimals is outside 0 to 28.
-                        var r = System.Math.Round(((decimal)v), decimals);
+                        // A half rounds away from zero, as in SQL, so 2.5 at 0 decimals gives 3;
+                        // a length above 28 throws.
+                        var r = System.Math.Round(((decimal)v) / p, System.Math.Max(decimals, 0), MidpointRounding.AwayFromZero) * p;
                         return ImplicitConverter.Convert(RequestedType, r);
                     }
                 }

@@ -24,8 +24,9 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                 throw new InfoExcepion("Wrong Number of arguments for RIGHT");
             }
             // The text is requested as a string and is turned into text with ToString whatever
-            // type comes back.
+            // type comes back; a null text gives null.
             object arg1 = await args[0].Evaluate(context, VariableType.String);
+            if (arg1 == null) { return null; }
             string right = arg1.ToString();
 
             object arg2 = await args[1].Evaluate(context, VariableType.Int);
@@ -36,8 +37,9 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             {
                 throw new InfoExcepion("Needs a length");
             }
-            // Takes the tail from the end: "abcdef" with 2 starts at index 4 and gives "ef".
-            var retValue = right.Substring(right.Length - length.Value, length.Value);
+            // Takes the tail from the end: "abcdef" with 2 starts at index 4 and gives "ef"; a count
+            // past the length gives the whole text.
+            var retValue = right.Substring(System.Math.Max(right.Length - length.Value, 0));
             return retValue;
 
         }

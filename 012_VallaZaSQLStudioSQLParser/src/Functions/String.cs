@@ -19,8 +19,9 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             if (this.args.Count != 2)
                 throw new InfoExcepion("Wrong Number of arguments for LEFT");
 
-            // The string is required before its length; a null result makes ToString throw.
+            // The string is evaluated before its length; a null string gives null.
             var i = await this.args[0].Evaluate(context,VariableType.String);
+            if (i == null) { return null; }
 
             string left = i.ToString();
 
@@ -48,8 +49,8 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             if (this.args.Count != 1)
                 throw new InfoExcepion("Wrong Number of arguments for LOWER");
 
-            // ToLower uses the current culture and throws when the argument evaluates to null.
-            return ( await this.args[0].Evaluate(context, VariableType.String)).ToString().ToLower();
+            // ToLower uses the current culture; a null argument gives null.
+            return ( await this.args[0].Evaluate(context, VariableType.String))?.ToString().ToLower();
         }
     }
 

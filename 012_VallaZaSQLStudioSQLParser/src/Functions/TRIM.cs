@@ -23,8 +23,8 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             }
 
             var doEval = await args[0].Evaluate(context, VariableType.String);
-            // Trims both ends, so "  ab " becomes "ab".
-            return doEval.ToString().Trim();
+            // Trims both ends, so "  ab " becomes "ab"; a null argument gives null.
+            return doEval?.ToString().Trim();
         }
     }
 }

@@ -23,8 +23,9 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             }
 
             var doEval = await args[0].Evaluate(context, VariableType.String);
-            // ToUpper without a culture argument uses the current culture's casing rules.
-            return doEval.ToString().ToUpper();
+            // ToUpper without a culture argument uses the current culture's casing rules; a null
+            // argument gives null.
+            return doEval?.ToString().ToUpper();
         }
     }
 }
