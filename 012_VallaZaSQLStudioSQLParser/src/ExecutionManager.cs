@@ -192,6 +192,10 @@ namespace VallaZa.SQLStudio.SQLParser
                         if (!(scope is ConditionalStatementGroup) ||
                             (scopeStack.Count <= 0 || scopeStack[0].Count <= 0 || !scopeStack[0][0].Is("ELSE")))
                         {
+                            if (scope.Parent == null)
+                            {
+                                throw new InfoExcepion("Unbalanced BEGIN/END pairs");
+                            }
                             scope = scope.Parent;
                         }
                         break;

@@ -126,14 +126,14 @@ namespace VallaZa.SQLStudio.SQLParser
                     }
 
                     current.AddArgument(parsed);
-                    if (context.Stack[0] == ",")
+                    if (context.Stack.Count > 0 && context.Stack[0] == ",")
                     {
                         context.Stack.RemoveAt(0);
                     }
                 }
                 // An argument list that runs out of tokens before ")" is reported as a wrong
                 // argument count.
-                if (context.Stack[0] != ")")
+                if (context.Stack.Count == 0 || context.Stack[0] != ")")
                 {
                     throw new InfoExcepion("Wrong number of arguments for: " + function.Name);
                 }

@@ -67,6 +67,7 @@ namespace VallaZa.SQLStudio.SQLParser
                             // and added back, so the result stays a quoted literal.
                             if (op == "+") result = (DateTime.Parse(result.RemoveQuotes()) + TimeSpan.Parse(arg.RemoveQuotes())).ToString().AddQuotes();
                             else if (op == "-") result = (DateTime.Parse(result.RemoveQuotes()) - TimeSpan.Parse(arg.RemoveQuotes())).ToString().AddQuotes();
+                            else throw new NotSupportedException("Operation '" + op + "' not valid for: " + source.First());
                             break;
 
                         default:

@@ -141,7 +141,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                         stack.RemoveAt(0);
                     }
 
-                    if(stack.Count>0 && !stack[0].Is("on"))
+                    if(stack.Count == 0 || !stack[0].Is("on"))
                         throw new InfoExcepion("syntax error");
 
                     // Removes ON; joins are keyed by alias, falling back to name, so two unaliased
@@ -189,13 +189,13 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
 
                     // Whichever side names the new table supplies JoinField; the other side's
                     // table becomes its parent and gets it as a child join.
-                    if (leftTable == joinTo)
+                    if (leftTable == joinTo && rightTable != null)
                     {
                         joinTo.ParentField = right[1];
                         joinTo.JoinField = left[1];
                         rightTable.ChildJoins.Add(joinTo);
                     }
-                    else if (rightTable == joinTo)
+                    else if (rightTable == joinTo && leftTable != null)
                     {
                         joinTo.ParentField = left[1];
                         joinTo.JoinField = right[1];

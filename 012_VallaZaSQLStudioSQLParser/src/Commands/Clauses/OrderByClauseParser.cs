@@ -22,6 +22,8 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                 do
                 {
                     stack.RemoveAt(0);
+                    if (stack.Count == 0)
+                        throw new InfoExcepion("ORDER BY Syntax error");
 
                     OrderByToken token = new OrderByToken();
                     token.Columns = stack[0];

@@ -45,7 +45,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                     SelectToken token = new SelectToken();
                     // "@name = expr" assigns the result to a variable instead of returning a
                     // column.
-                    if (stack[0].StartsWith("@") && stack.Count > 1 && stack[1] == "=")
+                    if (stack.Count > 1 && stack[0].StartsWith("@") && stack[1] == "=")
                     {
                         token.Variable = stack[0];                     
                         stack.RemoveAt(0);
