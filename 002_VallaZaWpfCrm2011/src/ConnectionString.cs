@@ -3,6 +3,7 @@ using Microsoft.Xrm.Sdk.Discovery;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Data.Common;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -180,8 +181,8 @@ namespace VallaZa.Wpf.Crm2011
 
                     // When exactly one organization is offered it is picked automatically. Through
                     // SelectedOrganizationDetail this fills Organization, the friendly name, the
-                    // service URL and the version.
-                    if (_OrganizationOptions.Count() == 1)
+                    // service URL and the version. Null clears the list and picks nothing.
+                    if (_OrganizationOptions != null && _OrganizationOptions.Count() == 1)
                     {
                         SelectedOrganizationDetail = _OrganizationOptions.First();
                     }
@@ -555,8 +556,8 @@ namespace VallaZa.Wpf.Crm2011
         }
 
         /// <summary>
-        /// Builds "Key=value;" pairs with values inserted unquoted. Url takes precedence, so only
-        /// one of Url or Service Uri is written.
+        /// Builds "Key=value;" pairs, each value quoted where DbConnectionStringBuilder needs it
+        /// (see Pair). Url takes precedence, so only one of Url or Service Uri is written.
         /// </summary>
         public string GetOrganizationCrmConnectionString(bool escapePassword)
         {
@@ -564,39 +565,39 @@ namespace VallaZa.Wpf.Crm2011
 
             if (!string.IsNullOrEmpty(Url))
             {
-                cs = string.Format("Url={0};", Url);
+                cs = Pair("Url", Url);
             }
             else if (!string.IsNullOrEmpty(OrganizationServiceUrl))
             {
-                cs = string.Format("Service Uri={0};", OrganizationServiceUrl);
+                cs = Pair("Service Uri", OrganizationServiceUrl);
             }
 
             if (!string.IsNullOrEmpty(Username))
             {
-                cs += string.Format("Username={0};", Username);
+                cs += Pair("Username", Username);
             }
             if (!string.IsNullOrEmpty(Password))
             {
                 if (escapePassword)
                 {
-                    cs += string.Format("Password={0};", "*****************");
+                    cs += Pair("Password", "*****************");
                 }
                 else
                 {
-                    cs += string.Format("Password={0};", Password);
+                    cs += Pair("Password", Password);
                 }
             }
             if (!string.IsNullOrEmpty(Domain))
             {
-                cs += string.Format("Domain={0};", Domain);
+                cs += Pair("Domain", Domain);
             }
             if (!string.IsNullOrEmpty(CallerID))
             {
-                cs += string.Format("CallerID={0};", CallerID);
+                cs += Pair("CallerID", CallerID);
             }
             if (!string.IsNullOrEmpty(HomeRealmUri))
             {
-                cs += string.Format("Home Realm Uri={0};", HomeRealmUri);
+                cs += Pair("Home Realm Uri", HomeRealmUri);
             }
 
             // On the first tab with LiveId, device credentials are looked up using the string
@@ -606,20 +607,32 @@ namespace VallaZa.Wpf.Crm2011
             {
                 var device = DeviceCache.GetDevice(cs);
 
-                cs += string.Format("DeviceID={0};", device.ID);
-                cs += string.Format("DevicePassword={0};", device.Password);
+                cs += Pair("DeviceID", device.ID);
+                cs += Pair("DevicePassword", device.Password);
             }
 
             if (!string.IsNullOrEmpty(DeviceId))
             {
-                cs += string.Format("DeviceID={0};", DeviceId);
+                cs += Pair("DeviceID", DeviceId);
             }
             if (!string.IsNullOrEmpty(DevicePassword))
             {
-                cs += string.Format("DevicePassword={0};", DevicePassword);
+                cs += Pair("DevicePassword", DevicePassword);
             }
 
             return cs;
+        }
+
+        /// <summary>
+        /// One "Key=value;" pair. A value holding a semicolon, an equals sign, a quote or a space is
+        /// quoted as DbConnectionStringBuilder writes it, so it reads back whole; a plain value is
+        /// written as it is.
+        /// </summary>
+        private static string Pair(string key, string value)
+        {
+            var pair = new StringBuilder();
+            DbConnectionStringBuilder.AppendKeyValuePair(pair, key, value);
+            return pair.Append(';').ToString();
         }
 
         public override string ToString()

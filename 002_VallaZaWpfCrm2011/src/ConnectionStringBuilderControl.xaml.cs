@@ -107,7 +107,13 @@ namespace VallaZa.Wpf.Crm2011
                     if (discodata != null) break;
                 }
             }
-            if (!online)
+            if (!online && !Uri.TryCreate(this.ConnectionString.Server, UriKind.Absolute, out _))
+            {
+                // An address without a scheme, e.g. "crm.contoso.com", cannot be tried; it is
+                // listed with the failed attempts.
+                Attempts.Add(new KeyValuePair<string, string>(this.ConnectionString.Server, "Not an absolute address: start it with http:// or https://"));
+            }
+            else if (!online)
             {
                 // The candidates are the entered URL and its parent paths, shortest first, and
                 // they are tried until one signs in.
@@ -130,16 +136,18 @@ namespace VallaZa.Wpf.Crm2011
             {
                 var endpointType = data.IServiceManagement.AuthenticationType;
                 var authCredentials = GetCredentials(data.IServiceManagement, endpointType, this.ConnectionString.Username, this.ConnectionString.Password, this.ConnectionString.Domain);
-                DiscoveryServiceProxy discoveryProxy = GetProxy<IDiscoveryService, DiscoveryServiceProxy>(data.IServiceManagement, authCredentials);
-                RetrieveOrganizationsRequest orgRequest = new RetrieveOrganizationsRequest()
+                using (DiscoveryServiceProxy discoveryProxy = GetProxy<IDiscoveryService, DiscoveryServiceProxy>(data.IServiceManagement, authCredentials))
                 {
-                    AccessType = EndpointAccessType.Default,
-                    Release = OrganizationRelease.Current
-                };
+                    RetrieveOrganizationsRequest orgRequest = new RetrieveOrganizationsRequest()
+                    {
+                        AccessType = EndpointAccessType.Default,
+                        Release = OrganizationRelease.Current
+                    };
 
-                RetrieveOrganizationsResponse orgResponse = (RetrieveOrganizationsResponse)await discoveryProxy.ExecuteAsync<RetrieveOrganizationsResponse>(orgRequest);
-                this.ConnectionString.OrganizationOptions = orgResponse.Details;
-                return true;
+                    RetrieveOrganizationsResponse orgResponse = (RetrieveOrganizationsResponse)await discoveryProxy.ExecuteAsync<RetrieveOrganizationsResponse>(orgRequest);
+                    this.ConnectionString.OrganizationOptions = orgResponse.Details;
+                    return true;
+                }
             }
             catch (Exception ex)
             {

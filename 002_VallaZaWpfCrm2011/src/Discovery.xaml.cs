@@ -1,4 +1,5 @@
 using VallaZa.Wpf.Common;
+using VallaZa.Wpf.Common.Controls;
 using Microsoft.Xrm.Client;
 using Microsoft.Xrm.Client.Services;
 using Microsoft.Xrm.Sdk;
@@ -68,13 +69,17 @@ namespace VallaZa.Wpf.Crm2011 {
 
         /// <summary>
         /// Each run replaces Discovered with a fresh instance, so no value from an earlier attempt
-        /// carries over. new Uri throws on a relative or malformed address.
+        /// carries over. A relative or malformed address is reported and the dialog stays open.
         /// </summary>
         private async void Button_Click(object sender, RoutedEventArgs e) {
 
             this.Discovered = new DiscoveredData();
 
-            var uri = new Uri(this.url.Text);
+            Uri uri;
+            if (!Uri.TryCreate(this.url.Text, UriKind.Absolute, out uri)) {
+                Dialog.Open(this, "Discovery", "Not an absolute address: start it with http:// or https://");
+                return;
+            }
             var discoUri = uri.AbsolutePath.EndsWith(_discoveryUri, StringComparison.OrdinalIgnoreCase) ? uri : new Uri(uri, uri.AbsolutePath.TrimEnd('/') + _discoveryUri);
 
             // Online hosts are matched by substring in the order shown and return before any
@@ -148,9 +153,15 @@ namespace VallaZa.Wpf.Crm2011 {
 
             }
 
-            // If creating the configuration throws, DialogResult is never set and the dialog stays
-            // open.
-            var config = (await this.CreateServiceConfiguration(discoUri));
+            // If creating the configuration throws, the error is shown, DialogResult is never set
+            // and the dialog stays open.
+            IServiceConfiguration<IDiscoveryService> config;
+            try {
+                config = (await this.CreateServiceConfiguration(discoUri));
+            } catch (Exception ex) {
+                Dialog.Open(this, "Discovery", ex.Message);
+                return;
+            }
 
             this.Discovered.AuthenticationProviderType = config.AuthenticationType;
             this.Discovered.Server = string.Format("{0}://{1}:{2}", uri.Scheme, uri.Host, uri.Port);
