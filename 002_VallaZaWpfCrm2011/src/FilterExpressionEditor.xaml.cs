@@ -283,9 +283,9 @@ namespace VallaZa.Wpf.Crm2011
             if (QueryExpressionParent != null)
             {
                 string entityname = QueryExpressionParent.EntityName;
-                // Inside a link, clauses target the linked entity. LastOrDefault picks the
-                // outermost LinkEntityEditor among the ancestors.
-                LinkEntityEditor ancestorLinkEntityEditor = this.GetVisualAncestors().LastOrDefault(f => f is LinkEntityEditor) as LinkEntityEditor;
+                // Inside a link, clauses target the linked entity. Ancestors run from the nearest
+                // up, so FirstOrDefault picks the LinkEntityEditor that encloses this group.
+                LinkEntityEditor ancestorLinkEntityEditor = this.GetVisualAncestors().FirstOrDefault(f => f is LinkEntityEditor) as LinkEntityEditor;
                 if (ancestorLinkEntityEditor != null)
                 {
                     var le = ancestorLinkEntityEditor.DataContext as VallaZa.Wpf.Crm2011.Models.LinkEntity;

@@ -42,6 +42,7 @@ namespace VallaZa.Wpf.Crm2011.Models
 				if (_AttributeName != value)
 				{
 					_AttributeName = value;
+					_AttributeDisplayName = null;
 					RaisePropertyChanged("AttributeName");
 				}
 			}
@@ -60,6 +61,7 @@ namespace VallaZa.Wpf.Crm2011.Models
 				if (_AttibuteEntity != value)
 				{
 					_AttibuteEntity = value;
+					_AttributeDisplayName = null;
 					RaisePropertyChanged("AttibuteEntity");
 				}
 			}
@@ -76,9 +78,9 @@ namespace VallaZa.Wpf.Crm2011.Models
 			{
 				if (_AttributeDisplayName == null)
 				{
-					// Resolved from the metadata cache on first read and then kept. Later changes
-					// to AttributeName or AttibuteEntity do not refresh it. First throws when no
-					// cached attribute has that logical name.
+					// Resolved from the metadata cache on first read and then kept until
+					// AttributeName or AttibuteEntity changes. First throws when no cached
+					// attribute has that logical name.
 					_AttributeDisplayName = MetadataCache.GetEntityMetadata(AttibuteEntity).Atributes.First(g => g.LogicalName == AttributeName).DisplayName;
 				}
 				return _AttributeDisplayName;
@@ -99,6 +101,7 @@ namespace VallaZa.Wpf.Crm2011.Models
                 if (_Operator != value)
                 {
                     _Operator = value;
+                    RaisePropertyChanged("Operator");
 
                     // The manager is picked by entity, attribute and the new operator.
                     // AttibuteEntity and AttributeName must therefore be set before Operator, or

@@ -135,6 +135,12 @@ namespace VallaZa.Wpf.Crm2011.Models.ConditionValueManagers
 			{
 				return new ParentalConditionValueManager(Entity, Attribute);
 			}
+			else if (Operator == ConditionOperator.Between || Operator == ConditionOperator.NotBetween)
+			{
+				// Two values, low then high, each held by the field's own single-value editor.
+				var from = ConditionManagerFor(Entity, Attribute, ConditionOperator.Equal);
+				return from == null ? null : new BetweenConditionValueManager { From = from, To = ConditionManagerFor(Entity, Attribute, ConditionOperator.Equal) };
+			}
 			else
 			{
 				EntityMetadata emd = MetadataCache.GetEntityMetadata(Entity);

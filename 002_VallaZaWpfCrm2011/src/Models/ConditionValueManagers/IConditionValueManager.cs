@@ -17,6 +17,7 @@ namespace VallaZa.Wpf.Crm2011.Models.ConditionValueManagers
 	[XmlInclude(typeof(ValueReferenceConditionValueManager))]
 	[XmlInclude(typeof(EntityReferenceConditionValueManager))]
 	[XmlInclude(typeof(ParentalConditionValueManager))]
+	[XmlInclude(typeof(BetweenConditionValueManager))]
 	public abstract class IConditionValueManager
 	{
 		public abstract void Manage(Microsoft.Xrm.Sdk.Query.ConditionExpression mscrm, Entity Parent);

@@ -55,8 +55,9 @@ namespace VallaZa.Wpf.Crm2011.Models.ConditionValueManagers
 					output.Add(new Models.EntityReference { Name = "Record ID", Id = Guid.Empty });
 
 					// Lookups are sorted by display name. EntityName holds the lookup's logical
-					// name, and Id holds its metadata id.
-					foreach (AtributeMetadata amd in emd.Atributes.Where(f => f.LookupEntityNames != null && f.LookupEntityNames.Length > 0).OrderBy(f => f.DisplayName))
+					// name, and Id holds its metadata id. An attribute missing from the cache gets
+					// only "Record ID".
+					foreach (AtributeMetadata amd in emd.Atributes.Where(f => target != null && f.LookupEntityNames != null && f.LookupEntityNames.Length > 0).OrderBy(f => f.DisplayName))
 					{
 						foreach (string n in amd.LookupEntityNames)
 						{
@@ -64,8 +65,9 @@ namespace VallaZa.Wpf.Crm2011.Models.ConditionValueManagers
 							EntityMetadata remd = MetadataCache.GetEntityMetadata(n);
 
 							// A lookup with several target entities can add several entries. An
-							// Owner target matches any lookup to systemuser.
-							foreach (string targetSchema in target.LookupEntityNames)
+							// Owner target matches any lookup to systemuser. A target without lookup
+							// names, such as an Owner field, gets one pass that no name matches.
+							foreach (string targetSchema in target.LookupEntityNames ?? new string[] { string.Empty })
 							{
 								if ((target.AttributeTypeCode == AttributeTypeCode.Owner && remd.LogicalName == "systemuser")
 									|| targetSchema == n)
