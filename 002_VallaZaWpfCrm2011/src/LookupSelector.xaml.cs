@@ -13,6 +13,7 @@ using Microsoft.Xrm.Sdk.Query;
 using System.Collections.ObjectModel;
 using System.Linq;
 using VallaZa.Wpf.Common;
+using VallaZa.Wpf.Common.Controls;
 
 namespace VallaZa.Wpf.Crm2011
 {
@@ -55,27 +56,40 @@ namespace VallaZa.Wpf.Crm2011
 
         private async void Search()
         {
-            // A new organisation service is created for each search.
-            var organizationService = new OrganizationService(CrmConnection.Parse(this.ConnectionString.GetOrganizationCrmConnectionString()));
-            // The adorner marks the search as busy. It is hidden again only when the query
-            // completes, so an exception leaves it showing.
-            this.pa.IsAdornerVisible = true;
-            var qe = new QueryExpression((this.cbEntity.SelectedItem as VallaZa.Wpf.Crm2011.Models.EntityMetadata).LogicalName);
-            qe.NoLock = true;
-            var meta = this.cbEntity.SelectedItem as VallaZa.Wpf.Crm2011.Models.EntityMetadata;
-            qe.ColumnSet = new ColumnSet(meta.PrimaryNameAttribute);
-            qe.AddOrder(meta.PrimaryNameAttribute, OrderType.Ascending);
-            // "*" in the text becomes the SQL-style "%" wildcard, and a "%" is always appended so
-            // the search matches by prefix. For example "ab*c" becomes "ab%c%". Empty text matches
-            // every record.
-            qe.Criteria.AddCondition(meta.PrimaryNameAttribute, ConditionOperator.Like, (this.txt.Text.Replace('*','%') + "%"));
-            EntityCollection shortlist = await OrganizationServiceAsync.RetrieveMultipleAsync(organizationService, qe);
-            // The primary name must be present on each returned record, or the indexer throws.
-            this.results.ItemsSource = shortlist.Entities.Select(f => new VallaZa.Wpf.Crm2011.Models.EntityReference(meta.LogicalName, f.Id)
+            // A new organisation service is created for each search and disposed after it.
+            using (var organizationService = new OrganizationService(CrmConnection.Parse(this.ConnectionString.GetOrganizationCrmConnectionString())))
             {
-                Name = f[meta.PrimaryNameAttribute].ToString()
-            }).ToObservableCollection<VallaZa.Wpf.Crm2011.Models.EntityReference>();
-            this.pa.IsAdornerVisible = false;
+                // The adorner marks the search as busy. It is hidden again when the query
+                // completes or fails; a failure is shown to the user.
+                this.pa.IsAdornerVisible = true;
+                try
+                {
+                    var qe = new QueryExpression((this.cbEntity.SelectedItem as VallaZa.Wpf.Crm2011.Models.EntityMetadata).LogicalName);
+                    qe.NoLock = true;
+                    var meta = this.cbEntity.SelectedItem as VallaZa.Wpf.Crm2011.Models.EntityMetadata;
+                    qe.ColumnSet = new ColumnSet(meta.PrimaryNameAttribute);
+                    qe.AddOrder(meta.PrimaryNameAttribute, OrderType.Ascending);
+                    // "*" in the text becomes the SQL-style "%" wildcard, and a "%" is always
+                    // appended so the search matches by prefix. For example "ab*c" becomes "ab%c%".
+                    // Empty text matches every record.
+                    qe.Criteria.AddCondition(meta.PrimaryNameAttribute, ConditionOperator.Like, (this.txt.Text.Replace('*','%') + "%"));
+                    EntityCollection shortlist = await OrganizationServiceAsync.RetrieveMultipleAsync(organizationService, qe);
+                    // A record whose primary name is empty comes back without it and gets an
+                    // empty name.
+                    this.results.ItemsSource = shortlist.Entities.Select(f => new VallaZa.Wpf.Crm2011.Models.EntityReference(meta.LogicalName, f.Id)
+                    {
+                        Name = Convert.ToString(f.GetAttributeValue<object>(meta.PrimaryNameAttribute))
+                    }).ToObservableCollection<VallaZa.Wpf.Crm2011.Models.EntityReference>();
+                }
+                catch (Exception ex)
+                {
+                    Dialog.Open(this, "Search failed", ex.Message);
+                }
+                finally
+                {
+                    this.pa.IsAdornerVisible = false;
+                }
+            }
         }
 
         private void results_MouseDoubleClick(object sender, MouseButtonEventArgs e)

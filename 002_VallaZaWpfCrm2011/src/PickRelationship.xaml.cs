@@ -12,6 +12,7 @@ using Microsoft.Xrm.Client;
 using Microsoft.Xrm.Client.Services;
 using VallaZa.Wpf.Crm2011.Models;
 using VallaZa.Wpf.Common;
+using VallaZa.Wpf.Common.Controls;
 
 namespace VallaZa.Wpf.Crm2011 {
   /// <summary>
@@ -98,6 +99,12 @@ namespace VallaZa.Wpf.Crm2011 {
     /// returned.
     /// </summary>
     private void bg2_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
+      // A failed server call is shown and leaves the Relationships tab empty.
+      if (e.Error != null) {
+        ac2.IsAdornerVisible = false;
+        Dialog.Open(this, "Relationships", e.Error.Message);
+        return;
+      }
       var response = e.Result as RetrieveEntityResponse;
       var list = new List<LinkEntity>();
 
@@ -129,14 +136,16 @@ namespace VallaZa.Wpf.Crm2011 {
 
       //many to many we point to 
       foreach (var mtmr in response.EntityMetadata.ManyToManyRelationships.Where(f => f.IsValidForAdvancedFind == true)) {
-        // Many-to-many rows join to the intersect entity, not directly to the entity on the far
-        // side.
+        // Many-to-many rows join this entity's id to its column in the intersect entity, and a
+        // nested link joins the intersect entity's column for the far side to the far entity's id.
         if (mtmr.Entity1LogicalName == this.EntityName) {
-          var w = new LinkEntity() { EntityAlias = mtmr.IntersectEntityName + this.LinkEntityIndex, LinkFromEntityName = mtmr.Entity1LogicalName, LinkFromAttributeName = mtmr.Entity1IntersectAttribute, LinkToEntityName = mtmr.IntersectEntityName, LinkToAttributeName = mtmr.Entity2IntersectAttribute, LinkType = "Many To Many" };
+          var w = new LinkEntity() { EntityAlias = mtmr.IntersectEntityName + this.LinkEntityIndex, LinkFromEntityName = mtmr.Entity1LogicalName, LinkFromAttributeName = MetadataCache.GetEntityMetadata(mtmr.Entity1LogicalName).PrimaryIdAttribute, LinkToEntityName = mtmr.IntersectEntityName, LinkToAttributeName = mtmr.Entity1IntersectAttribute, LinkType = "Many To Many" };
+          w.LinkEntities.Add(new LinkEntity() { EntityAlias = mtmr.Entity2LogicalName + this.LinkEntityIndex, LinkFromEntityName = mtmr.IntersectEntityName, LinkFromAttributeName = mtmr.Entity2IntersectAttribute, LinkToEntityName = mtmr.Entity2LogicalName, LinkToAttributeName = MetadataCache.GetEntityMetadata(mtmr.Entity2LogicalName).PrimaryIdAttribute });
           list.Add(w);
         }
         if (mtmr.Entity2LogicalName == this.EntityName) {
-          var w2 = new LinkEntity() { EntityAlias = mtmr.IntersectEntityName + this.LinkEntityIndex, LinkFromEntityName = mtmr.IntersectEntityName, LinkFromAttributeName = mtmr.Entity2IntersectAttribute, LinkToEntityName = mtmr.Entity1LogicalName, LinkToAttributeName = mtmr.Entity1IntersectAttribute, LinkType = "Many To Many" };
+          var w2 = new LinkEntity() { EntityAlias = mtmr.IntersectEntityName + this.LinkEntityIndex, LinkFromEntityName = mtmr.Entity2LogicalName, LinkFromAttributeName = MetadataCache.GetEntityMetadata(mtmr.Entity2LogicalName).PrimaryIdAttribute, LinkToEntityName = mtmr.IntersectEntityName, LinkToAttributeName = mtmr.Entity2IntersectAttribute, LinkType = "Many To Many" };
+          w2.LinkEntities.Add(new LinkEntity() { EntityAlias = mtmr.Entity1LogicalName + this.LinkEntityIndex, LinkFromEntityName = mtmr.IntersectEntityName, LinkFromAttributeName = mtmr.Entity1IntersectAttribute, LinkToEntityName = mtmr.Entity1LogicalName, LinkToAttributeName = MetadataCache.GetEntityMetadata(mtmr.Entity1LogicalName).PrimaryIdAttribute });
           list.Add(w2);
         }
       }
