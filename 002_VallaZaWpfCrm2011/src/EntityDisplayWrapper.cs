@@ -1,4 +1,5 @@
 using Microsoft.Xrm.Sdk;
+using System;
 
 namespace VallaZa.Wpf.Crm2011
 {
@@ -19,7 +20,7 @@ namespace VallaZa.Wpf.Crm2011
         {
             get
             {
-                // A missing attribute gives an empty string, not null.
+                // A missing attribute, or one whose value is null, gives an empty string, not null.
                 if (Entity.Contains(key))
                 {
                     // The server's formatted value, such as an option label, money or date, takes
@@ -61,11 +62,11 @@ namespace VallaZa.Wpf.Crm2011
                         }
                         else
                         {
-                            return av.Value.ToString();
+                            return Convert.ToString(av.Value);
                         }
                     }
 
-                    return o.ToString();
+                    return Convert.ToString(o);
                 }
                 return string.Empty;
             }

@@ -115,7 +115,15 @@ namespace VallaZa.Wpf.Crm2011
             bool loaded = false;
 
             // URL is set before any loading, so it names the last requested server even if loading
-            // fails.
+            // fails. Another server starts from an empty cache, so none of the previous server's
+            // entities stay.
+            if (URL != url)
+            {
+                lock (locker)
+                {
+                    Cache.Clear();
+                }
+            }
             URL = url;
             string freshHash = null;
 

@@ -19,14 +19,22 @@ namespace VallaZa.Wpf.Crm2011
       // Reads EntityAccessor.Entity on every call, so both must be set before any change is
       // raised.
       Tracer.Write("PropertyAccessor " + string.Format("{0}.{1}", this.EntityAccessor.Entity.LogicalName, this.Key) + " RaisePropertyChanged", name);
-      // Only the first five notifications per instance reach listeners. Later changes still update
-      // the value but are not announced.
+      // A listener that sets the value again while it is being announced nests a further
+      // notification; nesting stops at five deep, so such a loop ends. The count drops back after
+      // each notification, so changes made one after another are all announced.
       if (_count < 5)
       {
         _count++;
-        if (this.PropertyChanged != null)
+        try
         {
-          this.PropertyChanged(this, new PropertyChangedEventArgs(name));
+          if (this.PropertyChanged != null)
+          {
+            this.PropertyChanged(this, new PropertyChangedEventArgs(name));
+          }
+        }
+        finally
+        {
+          _count--;
         }
       }
     }
@@ -69,7 +77,7 @@ namespace VallaZa.Wpf.Crm2011
       }
       set
       {
-        // Setting an equal value neither raises nor counts toward the five-notification limit.
+        // Setting an equal value neither raises nor counts toward the five-deep limit.
         if (!object.Equals(_Value, value))
         {
           Tracer.Write("PropertyAccessor Value Set ", string.Format("{0} != {1}", _Value, value));
