@@ -1,11 +1,14 @@
 using System;
 using System.Data;
+using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Xrm.Client;
 using Microsoft.Xrm.Client.Services;
 using Microsoft.Xrm.Sdk;
+using Microsoft.Xrm.Sdk.Discovery;
+using Microsoft.Xrm.Sdk.Messages;
 using Microsoft.Xrm.Sdk.Query;
 using VallaZa.SQLStudio.Connection;
 using VallaZa.SQLStudio.Connection.MSCRM;
@@ -184,14 +187,42 @@ namespace VallaZa.Tests
         [Fact]
         public void QueryModelConvertsToTheSdk()
         {
+            CacheMetadata();
             var parent = new Entity("account", Guid.NewGuid());
             var q = new M.QueryExpression { Distinct = true, LinkEntities = { new M.LinkEntity { JoinOperator = false } } };
             q.Criteria.FilterOperator = M.LogicalOperator.Or;
             q.Criteria.Conditions.Add(new M.ConditionExpression { Operator = M.ConditionOperator.In, ValueManager = new EntityReferenceConditionValueManager { Values = { new M.EntityReference { Id = carol } } } });
             q.Criteria.Conditions.Add(new M.ConditionExpression { Operator = M.ConditionOperator.ParentView, ValueManager = new ParentalConditionValueManager { Value = new M.EntityReference() } });
+            var between = new M.ConditionExpression { AttibuteEntity = "account", AttributeName = "numberofemployees", Operator = M.ConditionOperator.Between };
+            var range = (BetweenConditionValueManager)between.ValueManager;
+            ((IntegerConditionValueManager)range.From).Value = 5;
+            ((IntegerConditionValueManager)range.To).Value = 10;
+            q.Criteria.Conditions.Add(between);
             var sdk = q.ToMicrosoft("account", parent);
-            Assert.Equal($"True Or LeftOuter In {carol};Equal {parent.Id}",
-                $"{sdk.Distinct} {sdk.Criteria.FilterOperator} {sdk.LinkEntities[0].JoinOperator} " + string.Join(";", sdk.Criteria.Conditions.Select(c => c.Operator + " " + c.Values.Single())));
+            Assert.Equal($"True Or LeftOuter In {carol};Equal {parent.Id};Between 5,10",
+                $"{sdk.Distinct} {sdk.Criteria.FilterOperator} {sdk.LinkEntities[0].JoinOperator} " + string.Join(";", sdk.Criteria.Conditions.Select(c => c.Operator + " " + string.Join(",", c.Values))));
         }
+
+        // The editors' models on plain input: a password with ; and =, the organization list
+        // cleared, a field set to null, the lookups for an owner field, a value changed six times.
+        [Fact]
+        public void EditorModelsTakePlainInput()
+        {
+            var cs = new Wpf.Crm2011.ConnectionString { Url = "http://crm/org", Username = "ann", Password = "a;b=c", OrganizationOptions = new OrganizationDetail[0] };
+            cs.OrganizationOptions = null;
+            Assert.StartsWith("Url=http://crm/org;Username=ann;", cs.GetOrganizationCrmConnectionString());
+            Assert.Equal("a;b=c", new DbConnectionStringBuilder { ConnectionString = cs.GetOrganizationCrmConnectionString() }["Password"]);
+            Assert.Equal("", new Wpf.Crm2011.EntityDisplayWrapper(new Entity("account") { ["name"] = null })["name"]);
+            CacheMetadata();
+            Assert.Equal("Record ID", string.Join(",", new ParentalConditionValueManager("account", "ownerid").RelatedLookups.Select(r => r.Name)));
+            var name = new Wpf.Crm2011.EntityAccessor(new Entity("account"))["name"];
+            var raised = 0;
+            name.PropertyChanged += (s, e) => raised++;
+            for (var i = 0; i < 6; i++) name.Value = i;
+            Assert.Equal(6, raised);
+        }
+
+        void CacheMetadata() => Wpf.Crm2011.MetadataCache.Fill(((RetrieveAllEntitiesResponse)org.Execute(new RetrieveAllEntitiesRequest { EntityFilters = Microsoft.Xrm.Sdk.Metadata.EntityFilters.Attributes }))
+            .EntityMetadata.Select(e => new M.EntityMetadata(e)).ToArray());
     }
 }
