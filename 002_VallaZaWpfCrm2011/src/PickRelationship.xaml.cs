@@ -136,16 +136,14 @@ namespace VallaZa.Wpf.Crm2011 {
 
       //many to many we point to 
       foreach (var mtmr in response.EntityMetadata.ManyToManyRelationships.Where(f => f.IsValidForAdvancedFind == true)) {
-        // Many-to-many rows join this entity's id to its column in the intersect entity, and a
-        // nested link joins the intersect entity's column for the far side to the far entity's id.
+        // Many-to-many rows join to the intersect entity, not directly to the entity on the far
+        // side: this entity's id to its own column in the intersect entity.
         if (mtmr.Entity1LogicalName == this.EntityName) {
-          var w = new LinkEntity() { EntityAlias = mtmr.IntersectEntityName + this.LinkEntityIndex, LinkFromEntityName = mtmr.Entity1LogicalName, LinkFromAttributeName = MetadataCache.GetEntityMetadata(mtmr.Entity1LogicalName).PrimaryIdAttribute, LinkToEntityName = mtmr.IntersectEntityName, LinkToAttributeName = mtmr.Entity1IntersectAttribute, LinkType = "Many To Many" };
-          w.LinkEntities.Add(new LinkEntity() { EntityAlias = mtmr.Entity2LogicalName + this.LinkEntityIndex, LinkFromEntityName = mtmr.IntersectEntityName, LinkFromAttributeName = mtmr.Entity2IntersectAttribute, LinkToEntityName = mtmr.Entity2LogicalName, LinkToAttributeName = MetadataCache.GetEntityMetadata(mtmr.Entity2LogicalName).PrimaryIdAttribute });
+          var w = new LinkEntity() { EntityAlias = mtmr.IntersectEntityName + this.LinkEntityIndex, LinkFromEntityName = mtmr.Entity1LogicalName, LinkFromAttributeName = response.EntityMetadata.PrimaryIdAttribute, LinkToEntityName = mtmr.IntersectEntityName, LinkToAttributeName = mtmr.Entity1IntersectAttribute, LinkType = "Many To Many" };
           list.Add(w);
         }
         if (mtmr.Entity2LogicalName == this.EntityName) {
-          var w2 = new LinkEntity() { EntityAlias = mtmr.IntersectEntityName + this.LinkEntityIndex, LinkFromEntityName = mtmr.Entity2LogicalName, LinkFromAttributeName = MetadataCache.GetEntityMetadata(mtmr.Entity2LogicalName).PrimaryIdAttribute, LinkToEntityName = mtmr.IntersectEntityName, LinkToAttributeName = mtmr.Entity2IntersectAttribute, LinkType = "Many To Many" };
-          w2.LinkEntities.Add(new LinkEntity() { EntityAlias = mtmr.Entity1LogicalName + this.LinkEntityIndex, LinkFromEntityName = mtmr.IntersectEntityName, LinkFromAttributeName = mtmr.Entity1IntersectAttribute, LinkToEntityName = mtmr.Entity1LogicalName, LinkToAttributeName = MetadataCache.GetEntityMetadata(mtmr.Entity1LogicalName).PrimaryIdAttribute });
+          var w2 = new LinkEntity() { EntityAlias = mtmr.IntersectEntityName + this.LinkEntityIndex, LinkFromEntityName = mtmr.Entity2LogicalName, LinkFromAttributeName = response.EntityMetadata.PrimaryIdAttribute, LinkToEntityName = mtmr.IntersectEntityName, LinkToAttributeName = mtmr.Entity2IntersectAttribute, LinkType = "Many To Many" };
           list.Add(w2);
         }
       }
