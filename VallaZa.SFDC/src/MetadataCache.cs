@@ -54,10 +54,9 @@ namespace VallaZa.SFDC
                 if (System.IO.File.Exists(file))
                 {
                     DateTime writeTime = new FileInfo(file).LastWriteTime;
-                    var dt = DateTime.Now;
                     // Local-time comparison: a file written 23 hours ago is used, one written 25
                     // hours ago is refetched.
-                    if (writeTime > dt.AddDays(-1))
+                    if (writeTime > DateTime.Now.AddDays(-1))
                     {
                         using (var f = new System.IO.FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
                         {
