@@ -144,15 +144,15 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                 if (selectTokens[i].Variable != null)
                 {
                     var o = selectTokens[i];
-                    ExecutionVariable declarataion = context.Variables[o.Variable];
+                    ExecutionVariable declaration = context.Variables[o.Variable];
                     var value = await selectTokens[i].Expression.Evaluate(context, VariableType.String);
                     if (value != null)
                     {
-                        declarataion.Value = value.ToString();
+                        declaration.Value = value.ToString();
                     }
                     else
                     {
-                        declarataion.Value = null;
+                        declaration.Value = null;
                     }
                 }
             }
