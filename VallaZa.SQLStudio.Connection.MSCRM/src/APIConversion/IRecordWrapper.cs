@@ -51,10 +51,10 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion
 					}
 					else
 					{
-						Microsoft.Xrm.Sdk.AliasedValue alised = ContextOf.Attributes[key] as Microsoft.Xrm.Sdk.AliasedValue;
-						if (alised?.Value is Microsoft.Xrm.Sdk.EntityReference)
+						Microsoft.Xrm.Sdk.AliasedValue aliased = ContextOf.Attributes[key] as Microsoft.Xrm.Sdk.AliasedValue;
+						if (aliased?.Value is Microsoft.Xrm.Sdk.EntityReference)
 						{
-							return (alised.Value as Microsoft.Xrm.Sdk.EntityReference).Name;
+							return (aliased.Value as Microsoft.Xrm.Sdk.EntityReference).Name;
 						}
 					}
 				}
@@ -72,12 +72,12 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion
 					else if (result is Microsoft.Xrm.Sdk.Money) { return ((Microsoft.Xrm.Sdk.Money)result).Value; }
 					else if (result is Microsoft.Xrm.Sdk.AliasedValue)
 					{
-						Microsoft.Xrm.Sdk.AliasedValue alised = result as Microsoft.Xrm.Sdk.AliasedValue;
+						Microsoft.Xrm.Sdk.AliasedValue aliased = result as Microsoft.Xrm.Sdk.AliasedValue;
 
-						if (alised.Value is Microsoft.Xrm.Sdk.EntityReference) { return ((Microsoft.Xrm.Sdk.EntityReference)alised.Value).Id; }
-						else if (alised.Value is Microsoft.Xrm.Sdk.OptionSetValue) { return ((Microsoft.Xrm.Sdk.OptionSetValue)alised.Value).Value; }
-						else if (alised.Value is Microsoft.Xrm.Sdk.Money) { return ((Microsoft.Xrm.Sdk.Money)alised.Value).Value; }
-						return alised.Value;
+						if (aliased.Value is Microsoft.Xrm.Sdk.EntityReference) { return ((Microsoft.Xrm.Sdk.EntityReference)aliased.Value).Id; }
+						else if (aliased.Value is Microsoft.Xrm.Sdk.OptionSetValue) { return ((Microsoft.Xrm.Sdk.OptionSetValue)aliased.Value).Value; }
+						else if (aliased.Value is Microsoft.Xrm.Sdk.Money) { return ((Microsoft.Xrm.Sdk.Money)aliased.Value).Value; }
+						return aliased.Value;
 
 					}
 					else if (result is Microsoft.Xrm.Sdk.EntityCollection)
