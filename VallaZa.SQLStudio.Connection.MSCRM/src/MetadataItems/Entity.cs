@@ -20,11 +20,11 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.MetadataItems
 
         #region Constructors
 
-        public Entity(VallaZa.Wpf.Crm2011.MetadataCacheAsync metadataCache, Database Database, string DispalyName, string LogicalName, string PrimaryKeyField, string PrimaryNameField)
+        public Entity(VallaZa.Wpf.Crm2011.MetadataCacheAsync metadataCache, Database Database, string DisplayName, string LogicalName, string PrimaryKeyField, string PrimaryNameField)
         {
             this.metadataCache = metadataCache;
             this.Database = Database;
-            this.LocalizedName = DispalyName;
+            this.LocalizedName = DisplayName;
             this.Name = LogicalName;
             this.PrimaryKeyField = PrimaryKeyField;
             this.PrimaryNameField = PrimaryNameField;
