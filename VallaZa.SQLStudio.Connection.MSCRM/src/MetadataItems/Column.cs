@@ -8,7 +8,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.MetadataItems
     /// </summary>
     public class Column : IMetadataItem, IExpand
     {
-        private VallaZa.Wpf.Crm2011.Models.AtributeMetadata atribute;
+        private VallaZa.Wpf.Crm2011.Models.AtributeMetadata attribute;
 
         public Database Database { get; set; }
         public string DisplayName
@@ -21,12 +21,12 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.MetadataItems
         public bool IsSelected { get { return false; } }
         #region Constructors
 
-        public Column(Database database, string Name, string DataType, VallaZa.Wpf.Crm2011.Models.AtributeMetadata atribute)
+        public Column(Database database, string Name, string DataType, VallaZa.Wpf.Crm2011.Models.AtributeMetadata attribute)
         {
             this.Database = database;
             this.Name = Name;
             this.DataType = DataType;
-            this.atribute = atribute;
+            this.attribute = attribute;
         }
 
         #endregion Constructors
@@ -55,7 +55,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.MetadataItems
         /// Only attributes with at least one option can be expanded, so Expand never sees a null
         /// option list through the tree.
         /// </summary>
-        public bool IsExpandable => atribute.Options != null && atribute.Options.Length > 0;
+        public bool IsExpandable => attribute.Options != null && attribute.Options.Length > 0;
 
         public List<MetadataAction> Actions
         {
@@ -69,7 +69,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.MetadataItems
         {
         List<IMetadataItem> results = new List<IMetadataItem>();
 
-            foreach (var option in this.atribute.Options)
+            foreach (var option in this.attribute.Options)
                 results.Add(new PicklistOption(option));
 
             return await Task.FromResult(results);
