@@ -177,9 +177,9 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Commands
                             // returned attribute has no metadata entry.
                             foreach (var attribute in e.Attributes)
                             {
-                                var atribute = metadata.Atributes.First(g => g.LogicalName.Is(attribute.Key));
+                                var attributeMetadata = metadata.Atributes.First(g => g.LogicalName.Is(attribute.Key));
 
-                                if (atribute.AttributeTypeCode == AttributeTypeCode.Uniqueidentifier && atribute.LogicalName != metadata.PrimaryIdAttribute)
+                                if (attributeMetadata.AttributeTypeCode == AttributeTypeCode.Uniqueidentifier && attributeMetadata.LogicalName != metadata.PrimaryIdAttribute)
                                 {
                                     context.DocumentContext.InfoMessage(string.Format("Attributes Type {0} {1}", attribute.Key, attribute.Value.GetType()));
 
