@@ -230,7 +230,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM
       get { return false; }
     }
 
-    private Dictionary<string, List<Tuple<string, string>>> _initiCache = new Dictionary<string, List<Tuple<string, string>>>();
+    private Dictionary<string, List<Tuple<string, string>>> _intellisenseCache = new Dictionary<string, List<Tuple<string, string>>>();
 
     public async Task<List<Tuple<string, string>>> IntellisenseOptions(IntellisenseRequest type, string prefilter)
     {
@@ -241,7 +241,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM
       // evicted, so later metadata changes are not seen.
       var key = type.ToString() + prefilter;
 
-      if (!_initiCache.ContainsKey(key))
+      if (!_intellisenseCache.ContainsKey(key))
       {
         var temp = new List<Tuple<string, string>>();
 
@@ -279,12 +279,12 @@ namespace VallaZa.SQLStudio.Connection.MSCRM
           }
         }
 
-        _initiCache[key] = temp;
+        _intellisenseCache[key] = temp;
       }
 
       // The cached list instance itself is returned, so changes made by a caller persist in the
       // cache.
-      return await Task.FromResult(_initiCache[key]);
+      return await Task.FromResult(_intellisenseCache[key]);
     }
 
 		/// <summary>
