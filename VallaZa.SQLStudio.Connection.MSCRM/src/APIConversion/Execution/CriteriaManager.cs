@@ -43,7 +43,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
             await ApplyExpression(le, e, context);
         }
 
-        private async Task ApplyExpression(LinkEntity qe, CriteriaExpression e, IStatementContext context)
+        private async Task ApplyExpression(LinkEntity le, CriteriaExpression e, IStatementContext context)
         {
             var fe = new FilterExpression();
 
@@ -62,7 +62,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
             {
                 // Every token is resolved on LinkToEntityName with no alias, so a table prefix in
                 // a join condition does not redirect it to another entity.
-                ConditionExpression c = await ConvertToken(s, qe.LinkToEntityName, null, context);
+                ConditionExpression c = await ConvertToken(s, le.LinkToEntityName, null, context);
 
                 if (c != null)
                     fe.AddCondition(c);
@@ -70,7 +70,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
 
             foreach (var s in e.Expressions)
             {
-                FilterExpression f = await ConvertExpression(s, qe.LinkToEntityName, context);
+                FilterExpression f = await ConvertExpression(s, le.LinkToEntityName, context);
 
                 if (f != null)
                     fe.AddFilter(f);
@@ -78,7 +78,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
 
             // The whole clause is added as one child filter, so criteria already on the link are
             // kept and combined with it.
-            qe.LinkCriteria.AddFilter(fe);
+            le.LinkCriteria.AddFilter(fe);
         }
 
         private async Task ApplyExpression(QueryExpression qe, CriteriaExpression e, IStatementContext context)
