@@ -95,8 +95,6 @@ namespace VallaZa.SQLStudio.Connection.MSCRM
                 var builder2 = new DbConnectionStringBuilder();
                 builder2.ConnectionString = builder.ConnectionString.GetOrganizationCrmConnectionString();
 
-                var details = this.details;
-
                 details.Parts.Clear();
 
                 foreach (System.Collections.Generic.KeyValuePair<string, object> item in builder2)
