@@ -36,7 +36,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3
         [XmlIgnore]
         public override string DisplayName { get { return "S3 " + (string.IsNullOrEmpty(EndpointUrl) ? Region : EndpointUrl); } }
 
-        public AmazonS3Client Get3Client()
+        public AmazonS3Client GetS3Client()
         {
             var config = new AmazonS3Config();
             if (string.IsNullOrEmpty(EndpointUrl))

@@ -72,7 +72,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3
         public async Task<List<Tuple<string, string>>> IntellisenseOptions(IntellisenseRequest type, string prefilter)
         {
             if (type == IntellisenseRequest.Table || type == IntellisenseRequest.TableOrView)
-                return (await (IConnectionString as S3ConnectionDetails).Get3Client().ListBucketsAsync()).Buckets.Select(b => Tuple.Create(b.BucketName, "Bucket")).ToList();
+                return (await (IConnectionString as S3ConnectionDetails).GetS3Client().ListBucketsAsync()).Buckets.Select(b => Tuple.Create(b.BucketName, "Bucket")).ToList();
             if (type == IntellisenseRequest.Column)
                 return (await new StarExpander().Expand(prefilter)).Select(c => Tuple.Create(c, "Object")).ToList();
             return new List<Tuple<string, string>>();

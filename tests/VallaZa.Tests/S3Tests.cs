@@ -34,7 +34,7 @@ namespace VallaZa.Tests
 
         async Task Bucket(params string[] keys)
         {
-            var client = ((S3ConnectionDetails)connector.IConnectionString).Get3Client();
+            var client = ((S3ConnectionDetails)connector.IConnectionString).GetS3Client();
             await client.PutBucketAsync(bucket);
             foreach (var key in keys)
                 await client.PutObjectAsync(new PutObjectRequest { BucketName = bucket, Key = key, ContentBody = "abc" });
@@ -69,7 +69,7 @@ namespace VallaZa.Tests
             File.WriteAllText(file, "hello");
             var ctx = await Run($"DECLARE @f varchar = '{file}'; INSERT INTO [{bucket}] SET FILE = FILE(@f), KEY = 'up/x.txt'");
             Assert.StartsWith("Object Uploaded", ctx.Messages.Last());
-            var obj = await ((S3ConnectionDetails)connector.IConnectionString).Get3Client().GetObjectAsync(bucket, "up/x.txt");
+            var obj = await ((S3ConnectionDetails)connector.IConnectionString).GetS3Client().GetObjectAsync(bucket, "up/x.txt");
             Assert.Equal("hello", new StreamReader(obj.ResponseStream).ReadToEnd());
         }
 

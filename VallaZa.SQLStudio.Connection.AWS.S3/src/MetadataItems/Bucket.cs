@@ -41,7 +41,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.MetadataItems
 
             // If the active connection is not S3ConnectionDetails, the cast yields null and this
             // line throws.
-            foreach(var bucket in (await (ApplicationData.Instance.ViewModel.IConnect.IConnectionString as S3ConnectionDetails).Get3Client().ListBucketsAsync()).Buckets)
+            foreach(var bucket in (await (ApplicationData.Instance.ViewModel.IConnect.IConnectionString as S3ConnectionDetails).GetS3Client().ListBucketsAsync()).Buckets)
             {
                 items.Add(new Table(database, bucket.BucketName));
             }

@@ -51,7 +51,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Commands
             if (source != null)    //Was there a DELETE Table?
             {
                 S3ConnectionDetails connectionDetails = ApplicationData.Instance.ViewModel.IConnect.IConnectionString as S3ConnectionDetails;
-                AmazonS3Client client = connectionDetails.Get3Client();
+                AmazonS3Client client = connectionDetails.GetS3Client();
 
                 ListObjectsV2Request request = new ListObjectsV2Request();
                 // MaxKeys limits each listing page to TOP, so one page never returns more keys

@@ -45,7 +45,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Commands
                 throw new InfoExcepion("INSERT requires a KEY");
 
             S3ConnectionDetails connectionDetails = ApplicationData.Instance.ViewModel.IConnect.IConnectionString as S3ConnectionDetails;
-            AmazonS3Client client = connectionDetails.Get3Client();
+            AmazonS3Client client = connectionDetails.GetS3Client();
 
             PutObjectRequest put = new PutObjectRequest();
             put.BucketName = source.Name;

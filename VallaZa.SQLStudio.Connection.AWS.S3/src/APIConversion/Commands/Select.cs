@@ -73,7 +73,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Commands
             else    //Grabbing from AWS
             {
                 S3ConnectionDetails connectionDetails = ApplicationData.Instance.ViewModel.IConnect.IConnectionString as S3ConnectionDetails;
-                AmazonS3Client client = connectionDetails.Get3Client();
+                AmazonS3Client client = connectionDetails.GetS3Client();
 
                 ListObjectsV2Request request = new ListObjectsV2Request();
                 request.MaxKeys = top.Value;

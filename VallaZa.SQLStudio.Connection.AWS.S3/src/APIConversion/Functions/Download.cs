@@ -24,7 +24,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Functions
         public async Task<object> Evaluate(IStatementContext context, VariableType? RequestedType)
         {
             S3ConnectionDetails cd = (ApplicationData.Instance.ViewModel.IConnect.IConnectionString as S3ConnectionDetails);
-            AmazonS3Client client = cd.Get3Client();
+            AmazonS3Client client = cd.GetS3Client();
 
             string path = System.IO.Path.GetTempPath();
             string key = context.ContextOf.Value("", "Key", false).ToString();
