@@ -123,15 +123,15 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Execution
                 if (selectTokens[i].Variable != null)
                 {
                     var token = selectTokens[i];
-                    ExecutionVariable declarataion = context.Variables[token.Variable];
+                    ExecutionVariable declaration = context.Variables[token.Variable];
                     object t = await selectTokens[i].Expression.Evaluate(context, VariableType.String);
                     if (t != null)
                     {
-                        declarataion.Value = t.ToString();
+                        declaration.Value = t.ToString();
                     }
                     else
                     {
-                        declarataion.Value = null;
+                        declaration.Value = null;
                     }
                 }
             }
