@@ -102,23 +102,23 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Commands
                         }
 
                         //DeleteObjects
-                        foreach (var pages in keys.page(500))
+                        foreach (var page in keys.page(500))
                         {
                             // A listing page with no matching keys yields an empty page, and an
                             // empty delete request is not sent.
-                            if (pages.Count() != 0)
+                            if (page.Count() != 0)
                             {
                                 DeleteObjectsRequest deleteObjectsRequest = new DeleteObjectsRequest();
                                 deleteObjectsRequest.BucketName = engine.Parser<SQLParser.Commands.Clauses.EntityNameClauseParser>().Source.Name;
-                                foreach (string filepath in pages)
+                                foreach (string key in page)
                                 {
                                     // attempts counts keys sent even if S3 then fails to delete
                                     // them, so failed keys still use up the TOP limit.
                                     attempts++;
-                                    deleteObjectsRequest.AddKey(filepath);
+                                    deleteObjectsRequest.AddKey(key);
                                 }
 
-                                context.DocumentContext.InfoMessage($"executing DeleteObjectsRequest of {pages.Count()} keys(s)");
+                                context.DocumentContext.InfoMessage($"executing DeleteObjectsRequest of {page.Count()} keys(s)");
                                 DeleteObjectsResponse deleteObjectsResponse = await client.DeleteObjectsAsync(deleteObjectsRequest, context.DocumentContext.CancellationToken);
                                 // Only keys S3 reports as deleted add to the affected count;
                                 // per-key failures are reported but not thrown.
