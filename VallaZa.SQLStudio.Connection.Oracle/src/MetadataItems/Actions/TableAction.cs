@@ -28,20 +28,20 @@ namespace VallaZa.SQLStudio.Connection.Oracle.MetadataItems.Actions
         /// Builds the column list by expanding the table node itself, so the columns come back in
         /// column_id order.
         /// </summary>
-        private async System.Threading.Tasks.Task<string> ScriptSelectTop1000(TableWithSchema folder)
+        private async System.Threading.Tasks.Task<string> ScriptSelectTop1000(TableWithSchema table)
         {
-            var columns = await folder.expandoSource.Initialize(folder).Expand();
+            var columns = await table.expandoSource.Initialize(table).Expand();
             // Columns are joined with a comma and a line break, so each DragText goes on its own
             // line.
             return $@"SELECT {string.Join(",\r\n", columns.Select(g=> g.DragText))}
-from {folder.DragText}
+from {table.DragText}
 FETCH FIRST 1000 ROWS ONLY";
         }
 
-        private async System.Threading.Tasks.Task<string> ScriptTable(TableWithSchema folder)
+        private async System.Threading.Tasks.Task<string> ScriptTable(TableWithSchema table)
         {
-            var schema = folder.Schema?.Replace("'", "''");
-            var name = folder.Name?.Replace("'", "''");
+            var schema = table.Schema?.Replace("'", "''");
+            var name = table.Name?.Replace("'", "''");
             // Each column becomes one output row: the first row opens the script, middle rows add
             // a column, and the row where column_id equals mxr closes it (the first row too, when
             // it is the only one).
@@ -53,7 +53,7 @@ inner join (select owner, table_name, max(column_id) as mxr from all_tab_cols wh
 where a.owner = '{schema}' and a.TABLE_NAME = '{name}' and column_id is not null
 order by a.owner, a.table_name, a.column_id
 ";
-            using (var connection = new OracleConnection(folder.Database.Source.ConnectionString))
+            using (var connection = new OracleConnection(table.Database.Source.ConnectionString))
             {
                 var result = await new MetadataExecutionHelper().Execute(table_script, connection);
                 var scriptText = new StringBuilder();

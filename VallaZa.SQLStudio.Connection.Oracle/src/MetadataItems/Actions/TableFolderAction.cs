@@ -15,11 +15,11 @@ namespace VallaZa.SQLStudio.Connection.Oracle.MetadataItems.Actions
     {
         List<MetadataAction> IMetadataActionSource.Actions(IMetadataItem trigger)
         {
-            Folder table = trigger as Folder;
+            Folder folder = trigger as Folder;
 
             return new List<MetadataAction>
             {
-                new MetadataAction("Script Tables", async () => await ScriptTable(table))
+                new MetadataAction("Script Tables", async () => await ScriptTable(folder))
             };
         }
 
