@@ -68,7 +68,7 @@ namespace VallaZa.SQLStudio.Connection.Redshift
             else if (parent is Database db)
                 return db.GroupBySchema
                     ? new List<IMetadataItem> { new Folder(db, "Schemas", "Schemas"), new Folder(db, "Security", "Security") }
-                    : new List<IMetadataItem> { new Folder(db, "Tables", "Tables", null, new TableFolderActions(db)), new Folder(db, "Views", "Views", null, new ViewFolderActons(db)), new Folder(db, "Security", "Security") };
+                    : new List<IMetadataItem> { new Folder(db, "Tables", "Tables", null, new TableFolderActions(db)), new Folder(db, "Views", "Views", null, new ViewFolderActions(db)), new Folder(db, "Security", "Security") };
             else if (parent is Schema schema)
                 expando = new SchemaGroupFolderExpando(schema.database, schema);
             else if (parent is IExpand item)

@@ -31,7 +31,7 @@ namespace VallaZa.SQLStudio.Connection.Redshift.MetadataItems.Expandos
                     new TableFolderActions(database, schema.DisplayName)));
                 // Takes no action source, so no actions are offered on External Tables.
                 items.Add(new Folder(database, "External Tables", "ExternalTables", schema.DisplayName));
-                items.Add(new Folder(database, "Views", "Views", schema.DisplayName, new ViewFolderActons(database, schema.DisplayName)));
+                items.Add(new Folder(database, "Views", "Views", schema.DisplayName, new ViewFolderActions(database, schema.DisplayName)));
                 items.Add(new Folder(database, "Functions", "Functions", schema.DisplayName, new FunctionFolderActions()));
             }
 

@@ -8,13 +8,13 @@ using VallaZa.SQLStudio.Connection.MetadataModels;
 
 namespace VallaZa.SQLStudio.Connection.Redshift.MetadataItems.Actions
 {
-    public class ViewFolderActons : IMetadataActionSource
+    public class ViewFolderActions : IMetadataActionSource
     {
         #region Class Methods
 
         private Database database;
         private string SchemaFilter;
-        public ViewFolderActons(Database database, string SchemaFilter = null)
+        public ViewFolderActions(Database database, string SchemaFilter = null)
         {
             this.database = database;
             this.SchemaFilter = SchemaFilter;
