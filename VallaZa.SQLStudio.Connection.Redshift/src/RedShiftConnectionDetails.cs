@@ -178,16 +178,16 @@ namespace VallaZa.SQLStudio.Connection.Redshift
         /// <summary>
         /// Gets the connection string.
         /// </summary>
-        /// <param name="hidepasword">if set to <c>true</c> hides the password.</param>
+        /// <param name="hidePassword">if set to <c>true</c> hides the password.</param>
         /// <returns>
         /// The connection string.
         /// </returns>
-        public string ToString(bool hidepasword)
+        public string ToString(bool hidePassword)
         {
             // The driver name depends on the process bitness. A 64-bit process gets "Amazon
             // Redshift (x64)".
             string platform = Environment.Is64BitProcess ? "x64" : "x86";
-            if (hidepasword)
+            if (hidePassword)
             {
                 // Port.Value throws InvalidOperationException when Port is null, so call this only
                 // once Port is set. Example: Port 5439 with UseUnicode on ends in
