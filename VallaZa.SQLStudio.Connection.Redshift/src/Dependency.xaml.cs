@@ -41,7 +41,7 @@ namespace VallaZa.SQLStudio.Connection.Redshift
         {
             this.InitializeComponent();
             this.DataContext = this;
-            this.Loaded += StaticQueryResults_Loaded;
+            this.Loaded += Dependency_Loaded;
             this.Title = Title;
             this.schema = schema;
             this.table = table;
@@ -51,7 +51,7 @@ namespace VallaZa.SQLStudio.Connection.Redshift
         /// WPF can raise Loaded more than once, for example when the control is re-attached to the
         /// visual tree, and each time the query runs again.
         /// </summary>
-        private async void StaticQueryResults_Loaded(object sender, RoutedEventArgs e)
+        private async void Dependency_Loaded(object sender, RoutedEventArgs e)
         {
             await Bind();
         }
@@ -96,20 +96,20 @@ and
 )
 ;
 ";
-                using (OdbcConnection oleDbConnection = new System.Data.Odbc.OdbcConnection(this.Database.Source.ConnectionString))
+                using (OdbcConnection connection = new System.Data.Odbc.OdbcConnection(this.Database.Source.ConnectionString))
                 {
-                    OdbcDataAdapter oleDbDataAdapter = new System.Data.Odbc.OdbcDataAdapter(cmd, oleDbConnection);
+                    OdbcDataAdapter adapter = new System.Data.Odbc.OdbcDataAdapter(cmd, connection);
                     // ODBC ignores these parameter names and binds them in the order they are
                     // added, so the four calls must follow the ? order: source schema, source
                     // table, dependent schema, dependent table. The same pair is bound twice so
                     // that rows match whether the table is the source or the dependent view. A
                     // null value is sent as an empty string.
-                    oleDbDataAdapter.SelectCommand.Parameters.AddWithValue("@srcSchema", (object)schema ?? string.Empty);
-                    oleDbDataAdapter.SelectCommand.Parameters.AddWithValue("@srcTable", (object)table ?? string.Empty);
-                    oleDbDataAdapter.SelectCommand.Parameters.AddWithValue("@tgtSchema", (object)schema ?? string.Empty);
-                    oleDbDataAdapter.SelectCommand.Parameters.AddWithValue("@tgtTable", (object)table ?? string.Empty);
+                    adapter.SelectCommand.Parameters.AddWithValue("@srcSchema", (object)schema ?? string.Empty);
+                    adapter.SelectCommand.Parameters.AddWithValue("@srcTable", (object)table ?? string.Empty);
+                    adapter.SelectCommand.Parameters.AddWithValue("@tgtSchema", (object)schema ?? string.Empty);
+                    adapter.SelectCommand.Parameters.AddWithValue("@tgtTable", (object)table ?? string.Empty);
                     DataSet ds = new System.Data.DataSet();
-                    await oleDbDataAdapter.FillAsync(ds);
+                    await adapter.FillAsync(ds);
                     // Fill puts the single result set into the first table, and its DefaultView is
                     // what the DataGrid shows.
                     this.Results = ds.Tables[0].DefaultView;
