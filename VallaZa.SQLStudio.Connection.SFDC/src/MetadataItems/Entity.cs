@@ -24,9 +24,9 @@ namespace VallaZa.SQLStudio.Connection.SFDC.MetadataItems
             get { return false; }
         }
 
-        public Entity(string DispalyName, string LogicalName)
+        public Entity(string displayName, string LogicalName)
         {
-            this.LocalizedName = DispalyName;
+            this.LocalizedName = displayName;
 
             this.Name = LogicalName;
         }
