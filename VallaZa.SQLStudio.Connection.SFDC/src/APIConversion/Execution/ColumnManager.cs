@@ -145,13 +145,13 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Execution
                 if (selectTokens[i].Variable != null)
                 {
                     var variable = selectTokens[i].Variable;
-                    var declarataion = context.Variables[variable];
+                    var declaration = context.Variables[variable];
                     var eval = await selectTokens[i].Expression.Evaluate(context);
 
                     if (eval != null)
-                        declarataion.Value = eval.ToString();
+                        declaration.Value = eval.ToString();
                     else
-                        declarataion.Value = null;
+                        declaration.Value = null;
                 }
             }
         }

@@ -100,8 +100,8 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Execution
                         var converted = new List<string>();
                         foreach (var val in token.Values)
                         {
-                            var converstion = await ConvertToString(field, val, context);
-                            converted.Add(converstion);
+                            var conversion = await ConvertToString(field, val, context);
+                            converted.Add(conversion);
                         }
                         return $"{field.name} IN ({string.Join(",", converted)})";
                     }
@@ -111,8 +111,8 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Execution
                         var convertedNot = new List<string>();
                         foreach (var val in token.Values)
                         {
-                            var converstion = await ConvertToString(field, val, context);
-                            convertedNot.Add(converstion);
+                            var conversion = await ConvertToString(field, val, context);
+                            convertedNot.Add(conversion);
                         }
                         return $"{field.name} NOT IN ({string.Join(",", convertedNot)})";
                     }
