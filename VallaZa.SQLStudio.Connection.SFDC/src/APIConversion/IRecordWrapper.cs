@@ -22,9 +22,9 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion
             this.ContextOf = e;
             // The describe call is waited on synchronously, so building a wrapper blocks until the
             // object's metadata is available.
-            var test = VallaZa.SFDC.MetadataCache.Describe(Source.Name);
-            test.Wait();
-            this.metadata = test.Result;
+            var describeTask = VallaZa.SFDC.MetadataCache.Describe(Source.Name);
+            describeTask.Wait();
+            this.metadata = describeTask.Result;
             foreach (JToken item in e.Children())
             {
                 JProperty prop = (JProperty)item;

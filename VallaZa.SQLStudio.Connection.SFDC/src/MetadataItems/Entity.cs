@@ -65,9 +65,9 @@ namespace VallaZa.SQLStudio.Connection.SFDC.MetadataItems
                 Task.Factory.StartNew(() => SlowExpand());
                 // Looks the object up by name in the loaded cache, so Database.Expand must have
                 // filled MetadataCache.Objects first.
-                var test = await VallaZa.SFDC.MetadataCache.Describe(VallaZa.SFDC.MetadataCache.Objects.FirstOrDefault(g => g.name == this.Name).name);
+                var describe = await VallaZa.SFDC.MetadataCache.Describe(VallaZa.SFDC.MetadataCache.Objects.FirstOrDefault(g => g.name == this.Name).name);
                 List<IMetadataItem> cols = new List<IMetadataItem>();
-                foreach (var item in test.fields)
+                foreach (var item in describe.fields)
                 {
                     // Fields without a label are skipped, the same filter StarExpander applies for
                     // "*".
