@@ -64,13 +64,13 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Commands
                 textResult.AddText(selectQuery);
                 context.DocumentContext.AddBeforeLast(textResult);
             }
-            SFDCConnectionDetails v = ApplicationData.Instance.ViewModel.IConnect.IConnectionString as SFDCConnectionDetails;
+            SFDCConnectionDetails sfdc = ApplicationData.Instance.ViewModel.IConnect.IConnectionString as SFDCConnectionDetails;
             bool done = false;
 
             var auth = new AuthenticationClient();
             // The username-password flow expects the security token appended directly to the
             // password.
-            await auth.UsernamePasswordAsync(v.consumerkey, v.consumersecret, v.Username, v.Password + v.SecurityToken, v.Url);
+            await auth.UsernamePasswordAsync(sfdc.consumerkey, sfdc.consumersecret, sfdc.Username, sfdc.Password + sfdc.SecurityToken, sfdc.Url);
 
             var client = new ForceClient(auth.InstanceUrl, auth.AccessToken, auth.ApiVersion);
 
@@ -96,7 +96,7 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Commands
                 }
                 results = await client.QueryContinuationAsync<SFObject>(results.NextRecordsUrl);
             }
-            var AttributeValueManager = new AttributeValueManager(EntityName, engine.Parser<SetClauseParser>().Tokens);
+            var attributeValueManager = new AttributeValueManager(EntityName, engine.Parser<SetClauseParser>().Tokens);
             int rowsChanged = 0;
             foreach (var row in updatedSObjects)
             {
@@ -105,7 +105,7 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Commands
                     // A fresh object per row holds only the SET fields. The record id goes to
                     // UpdateAsync separately, and the body is the same for every row.
                     dynamic saveRecord = new ExpandoObject();
-                    await AttributeValueManager.UpdateEntity(saveRecord, AttributeValueManager.Pairs, context);
+                    await attributeValueManager.UpdateEntity(saveRecord, attributeValueManager.Pairs, context);
 
                     // Debug mode only shows the JSON that would be sent and never calls the API.
                     if (context.DocumentContext.IsDebug)
