@@ -41,7 +41,7 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Commands
                 if (childQueryExpressions.Count > 0)
                 {
                     // A non-empty criteria expression must already begin with WHERE, because child
-                    // criteria are only joined on with AND here. Line 50 adds WHERE itself only
+                    // criteria are only joined on with AND here. The else branch adds WHERE itself only
                     // when there is no main criteria.
                     selectQuery += Environment.NewLine + "AND" + Environment.NewLine + string.Join(Environment.NewLine, childQueryExpressions);
                 }
