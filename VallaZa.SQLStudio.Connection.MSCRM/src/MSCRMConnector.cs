@@ -95,7 +95,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM
       }
       catch (FaultException<OrganizationServiceFault> ex)
       {
-        throw new InfoExcepion("MSCRM API: " + ex.Message);
+        throw new InfoException("MSCRM API: " + ex.Message);
       }
       catch
       {
@@ -116,7 +116,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM
       }
       catch (FaultException<OrganizationServiceFault> ex)
       {
-        throw new InfoExcepion("MSCRM API: " + ex.Message);
+        throw new InfoException("MSCRM API: " + ex.Message);
       }
       catch
       {

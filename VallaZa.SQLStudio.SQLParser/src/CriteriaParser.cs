@@ -97,7 +97,7 @@ namespace VallaZa.SQLStudio.SQLParser
                         }
                         else
                         {
-                            throw new InfoExcepion("Invalid syntax: " + token);
+                            throw new InfoException("Invalid syntax: " + token);
                         }
                         // The attribute token is removed before the operator is inspected;
                         // nextToken was read earlier, so each branch below removes the operator
@@ -247,7 +247,7 @@ namespace VallaZa.SQLStudio.SQLParser
                         {
                             // Any attribute not followed by a known operator ends parsing with an
                             // error.
-                            throw new InfoExcepion("Unknown Operator: " + nextToken);
+                            throw new InfoException("Unknown Operator: " + nextToken);
                         }
                     }
                 }

@@ -48,28 +48,28 @@ namespace VallaZa.SQLStudio.SQLParser
                     case "SELECT":
                         {
                             var parsed = RemoteExecutor.Setup(RemoteExecutorCommandType.SELECT, statement);
-                            scope.Add(parsed ?? throw new InfoExcepion(statement[0].ToUpper() + " is not supported by this connection"));
+                            scope.Add(parsed ?? throw new InfoException(statement[0].ToUpper() + " is not supported by this connection"));
                             scopeStack.RemoveAt(0);
                         }
                         break;
                     case "UPDATE":
                         {
                             var parsed = RemoteExecutor.Setup(RemoteExecutorCommandType.UPDATE, statement);
-                            scope.Add(parsed ?? throw new InfoExcepion(statement[0].ToUpper() + " is not supported by this connection"));
+                            scope.Add(parsed ?? throw new InfoException(statement[0].ToUpper() + " is not supported by this connection"));
                             scopeStack.RemoveAt(0);
                         }
                         break;
                     case "INSERT":
                         {
                             var parsed = RemoteExecutor.Setup(RemoteExecutorCommandType.INSERT, statement);
-                            scope.Add(parsed ?? throw new InfoExcepion(statement[0].ToUpper() + " is not supported by this connection"));
+                            scope.Add(parsed ?? throw new InfoException(statement[0].ToUpper() + " is not supported by this connection"));
                             scopeStack.RemoveAt(0);
                         }
                         break;
                     case "DELETE":
                         {
                             var parsed = RemoteExecutor.Setup(RemoteExecutorCommandType.DELETE, statement);
-                            scope.Add(parsed ?? throw new InfoExcepion(statement[0].ToUpper() + " is not supported by this connection"));
+                            scope.Add(parsed ?? throw new InfoException(statement[0].ToUpper() + " is not supported by this connection"));
                             scopeStack.RemoveAt(0);
                         }
                         break;
@@ -101,7 +101,7 @@ namespace VallaZa.SQLStudio.SQLParser
                         // Requires a following group whose first token is BEGIN.
                         if (scopeStack.Count < 2 || !scopeStack[1][0].Is("BEGIN"))
                         {
-                            throw new InfoExcepion("WHILE Statement must start with a BEGIN");
+                            throw new InfoException("WHILE Statement must start with a BEGIN");
                         }
 
                         var whileGroup = new WhileStatementGroup(statement)
@@ -116,7 +116,7 @@ namespace VallaZa.SQLStudio.SQLParser
                     case "IF":
                         if (scopeStack.Count < 2 || !scopeStack[1][0].Is("BEGIN"))
                         {
-                            throw new InfoExcepion("IF must start with a BEGIN");
+                            throw new InfoException("IF must start with a BEGIN");
                         }
 
                         var ifGroup = new ConditionalStatementGroup(statement)
@@ -136,7 +136,7 @@ namespace VallaZa.SQLStudio.SQLParser
                         if (!(scope is ConditionalStatementGroup) &&
                             !(scope is WhileStatementGroup))
                         {
-                            throw new InfoExcepion("Invalid location for a BEGIN");
+                            throw new InfoException("Invalid location for a BEGIN");
                         }
                         break;
                     case "ELSE":
@@ -144,12 +144,12 @@ namespace VallaZa.SQLStudio.SQLParser
                         if (scopeStack.Count < 2 || !(scopeStack[1][0].Is("IF")) &&
                             !(scopeStack[1][0].Is("BEGIN")))
                         {
-                            throw new InfoExcepion("ELSE must start with a  BEGIN");
+                            throw new InfoException("ELSE must start with a  BEGIN");
                         }
                         var prev = scope as ConditionalStatementGroup;
                         if (prev == null)
                         {
-                            throw new InfoExcepion("Invalid location for a ELSE");
+                            throw new InfoException("Invalid location for a ELSE");
                         }
                         // A second ELSE on the same IF is refused because the group is already
                         // collecting its false branch.
@@ -194,13 +194,13 @@ namespace VallaZa.SQLStudio.SQLParser
                         {
                             if (scope.Parent == null)
                             {
-                                throw new InfoExcepion("Unbalanced BEGIN/END pairs");
+                                throw new InfoException("Unbalanced BEGIN/END pairs");
                             }
                             scope = scope.Parent;
                         }
                         break;
                     default:
-                        throw new InfoExcepion("Syntax Error: " + statement[0]);
+                        throw new InfoException("Syntax Error: " + statement[0]);
                 }
             }
 
@@ -208,7 +208,7 @@ namespace VallaZa.SQLStudio.SQLParser
             // matching END.
             if (scope.Parent != null)
             {
-                throw new InfoExcepion("Unbalanced BEGIN/END pairs");
+                throw new InfoException("Unbalanced BEGIN/END pairs");
             }
 
             await (scope as IStatement).Execute(context);

@@ -87,7 +87,7 @@ namespace VallaZa.SQLStudio.SQLParser
                 // the arguments are read.
                 if (context.Stack[1] != "(")
                 {
-                    throw new InfoExcepion("Invalid call: " + context.Stack[0]);
+                    throw new InfoException("Invalid call: " + context.Stack[0]);
                 }
                 context.Stack.RemoveAt(0);
                 context.Stack.RemoveAt(0);
@@ -135,7 +135,7 @@ namespace VallaZa.SQLStudio.SQLParser
                 // argument count.
                 if (context.Stack.Count == 0 || context.Stack[0] != ")")
                 {
-                    throw new InfoExcepion("Wrong number of arguments for: " + function.Name);
+                    throw new InfoException("Wrong number of arguments for: " + function.Name);
                 }
                 context.Stack.RemoveAt(0);
             }

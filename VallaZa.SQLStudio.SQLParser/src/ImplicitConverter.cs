@@ -44,7 +44,7 @@ namespace VallaZa.SQLStudio.SQLParser
                 }
                 // Reached when a numeric target gets a type other than int, long or decimal, and
                 // for target types that have no case.
-                throw new InfoExcepion("Can not implicity convert " + obj.GetType().Name + " to a " + RequestedType.ToString());
+                throw new InfoException("Can not implicity convert " + obj.GetType().Name + " to a " + RequestedType.ToString());
             }
             return obj;
         }

@@ -44,7 +44,7 @@ namespace VallaZa.SQLStudio.SQLParser
 
             // Any token still left after every parser has run means the statement did not parse.
             if (tokens.Count > 0)
-                throw new InfoExcepion("Could not correctly parse statement near: " + tokens[0]);
+                throw new InfoException("Could not correctly parse statement near: " + tokens[0]);
         }
     }
 }

@@ -184,7 +184,7 @@ namespace VallaZa.Tests
         [InlineData("INSERT INTO account SET bogus = 1", "bogus could not be found in the local metadata cache")]
         public async Task MistakesAreReported(string sql, string message)
         {
-            var e = await Assert.ThrowsAsync<InfoExcepion>(() => Run(sql));
+            var e = await Assert.ThrowsAsync<InfoException>(() => Run(sql));
             Assert.Equal(message, e.Message);
         }
 

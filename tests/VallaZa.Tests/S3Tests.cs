@@ -135,7 +135,7 @@ namespace VallaZa.Tests
         {
             await Bucket("../escape.txt");
             var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            var ex = await Assert.ThrowsAsync<InfoExcepion>(() => Run(string.Format(sql, bucket, dir)));
+            var ex = await Assert.ThrowsAsync<InfoException>(() => Run(string.Format(sql, bucket, dir)));
             Assert.Contains(message, ex.Message);
             Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "escape.txt")));
         }

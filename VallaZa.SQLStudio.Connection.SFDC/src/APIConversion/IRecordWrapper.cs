@@ -66,7 +66,7 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion
 
                 if (field == null || field.relationshipName == null)
                 {
-                    throw new InfoExcepion($"[{name}] is not part of a relationship");
+                    throw new InfoException($"[{name}] is not part of a relationship");
                 }
                 return (ContextOf[field.relationshipName] as JObject)?["Name"]?.ToString();
             }

@@ -23,14 +23,14 @@ namespace VallaZa.SQLStudio.SQLParser.Commands
             type = tokens[2].ToLower();
             if (name[0] != '@')
             {
-                throw new InfoExcepion($"Variable names must start with an '@'");
+                throw new InfoException($"Variable names must start with an '@'");
             }
             tokens.RemoveAt(0); tokens.RemoveAt(0); tokens.RemoveAt(0);
             if (type.Is("CURSOR"))
             {
                 if (!tokens[0].Is("for"))
                 {
-                    throw new InfoExcepion("CURSOR requires a FOR");
+                    throw new InfoException("CURSOR requires a FOR");
                 }
                 tokens.RemoveAt(0);
                 // The cursor keeps the rest of the token list as its query; it is passed on as-is
@@ -49,7 +49,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands
                 }
                 if (tokens.Count > 0)
                 {
-                    throw new InfoExcepion("Syntax Error near:" + tokens[0]);
+                    throw new InfoException("Syntax Error near:" + tokens[0]);
                 }
             }
         }

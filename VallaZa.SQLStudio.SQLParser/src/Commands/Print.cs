@@ -36,7 +36,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands
             // Leftover tokens are reported only after printing, so the message still appears.
             if (stack.Count > 0)
             {
-                throw new InfoExcepion("Invalid [Print] Syntax near: " + stack[0]);
+                throw new InfoException("Invalid [Print] Syntax near: " + stack[0]);
             }
         }
     }

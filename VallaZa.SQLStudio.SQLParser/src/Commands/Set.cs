@@ -22,7 +22,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands
             expression = parser.Parse(tokens);
             if (tokens.Count > 0)
             {
-                throw new InfoExcepion("Syntax Error near:" + tokens[0]);
+                throw new InfoException("Syntax Error near:" + tokens[0]);
             }
         }
         public async Task Execute(IStatementContext context)
@@ -35,7 +35,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands
             var declarataion = context.Variables[variable];
             if(declarataion.Type== VariableType.CURSOR)
             {
-                throw new InfoExcepion("CURSOR's can't be SET");
+                throw new InfoException("CURSOR's can't be SET");
             }
             // The value is evaluated in the declared type and stored directly, with no quoting
             // applied.

@@ -64,7 +64,7 @@ namespace VallaZa.SQLStudio.SQLParser.Expressions
             if (context.ContextOf != null)
                 return await Task.FromResult(context.ContextOf.Value(this.TableAlias, this.Column, this.IsNameOf));
             else
-                throw new InfoExcepion("Entity '" + TableAlias + "." + Column + "' are not available at this point in the query context");
+                throw new InfoException("Entity '" + TableAlias + "." + Column + "' are not available at this point in the query context");
         }
     }
 }

@@ -43,19 +43,19 @@ namespace VallaZa.SQLStudio.SQLParser.Expressions
                         case VariableType.Guid:
                             Guid tempGuid = Guid.Empty;
                             if (!Guid.TryParse(RealValue, out tempGuid))
-                                throw new InfoExcepion($"Can't convert {Value} into {RequestedType.Value}");
+                                throw new InfoException($"Can't convert {Value} into {RequestedType.Value}");
                             return tempGuid;
 
                         case VariableType.Date:
                             DateTime dtTemp = DateTime.MinValue;
                             if (!DateTime.TryParse(RealValue, out dtTemp))
-                                throw new InfoExcepion($"Can't convert {Value} into {RequestedType.Value}");
+                                throw new InfoException($"Can't convert {Value} into {RequestedType.Value}");
                             return dtTemp;
 
                         case VariableType.Decimal:
                             decimal decTemp = 0;
                             if (!decimal.TryParse(RealValue, out decTemp))
-                                throw new InfoExcepion($"Can't convert {Value} into {RequestedType.Value}");
+                                throw new InfoException($"Can't convert {Value} into {RequestedType.Value}");
                             return decTemp;
 
                         case VariableType.Int:
@@ -67,13 +67,13 @@ namespace VallaZa.SQLStudio.SQLParser.Expressions
                             {
                                 decimal Integer = 0;
                                 if (!decimal.TryParse(RealValue, out Integer))
-                                    throw new InfoExcepion($"Can't convert {Value} into {RequestedType.Value}");
+                                    throw new InfoException($"Can't convert {Value} into {RequestedType.Value}");
                                 return (int)Integer;
                             }
                         case VariableType.Long:
                             long Long = 0;
                             if (!long.TryParse(RealValue, out Long))
-                                throw new InfoExcepion($"Can't convert {Value} into {RequestedType.Value}");
+                                throw new InfoException($"Can't convert {Value} into {RequestedType.Value}");
                             return Long;
 
                         case VariableType.Bool:
@@ -82,7 +82,7 @@ namespace VallaZa.SQLStudio.SQLParser.Expressions
                             return Value == "1" || Value.Is("true");
 
                         default:
-                            throw new InfoExcepion($"Can't implicity convert {Value} into {RequestedType.Value}");
+                            throw new InfoException($"Can't implicity convert {Value} into {RequestedType.Value}");
                     }
                 }
                 else if (Value.IsQuoted())
@@ -101,7 +101,7 @@ namespace VallaZa.SQLStudio.SQLParser.Expressions
                 else if (IsBool(Value))
                     return bool.Parse(Value);
                 else
-                    throw new InfoExcepion("Could not identify type of: " + Value);
+                    throw new InfoException("Could not identify type of: " + Value);
             }
             // Only reached when Value is null.
             return await Task.FromResult((string)null);

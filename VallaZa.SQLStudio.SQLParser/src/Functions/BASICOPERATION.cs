@@ -201,13 +201,13 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                     {
                         retValue = !string.Equals(leftValue.ToString(), rightValue.ToString(), StringComparison.CurrentCultureIgnoreCase);
                     }
-                    else { throw new InfoExcepion($"'{operation}' can't be evaluated on Strings"); }
+                    else { throw new InfoException($"'{operation}' can't be evaluated on Strings"); }
                 }
-                else { throw new InfoExcepion("BASICOPERATION Can't work with string and " + rightValue.GetType().Name); }
+                else { throw new InfoException("BASICOPERATION Can't work with string and " + rightValue.GetType().Name); }
             }
             else
             {
-                throw new InfoExcepion("BASICOPERATION doesnt' support " + leftValue.GetType().Name);
+                throw new InfoException("BASICOPERATION doesnt' support " + leftValue.GetType().Name);
             }
 
             // An operator that matched no branch leaves retValue null, and the node then returns

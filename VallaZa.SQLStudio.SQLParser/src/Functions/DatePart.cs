@@ -21,14 +21,14 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         {
 
             if (this.args.Count != 2)
-                throw new InfoExcepion("Wrong Number of arguments for DATEADD");
+                throw new InfoException("Wrong Number of arguments for DATEADD");
 
             // The amount must convert to an int; a null result is rejected with an error instead
             // of being treated as zero.
             var aa = await this.args[0].Evaluate(context, VariableType.Int);
             int? len = (int?)ImplicitConverter.Convert(VariableType.Int,aa);
             if (!len.HasValue)
-                throw new InfoExcepion("DATEADD must be supplied with valid number");
+                throw new InfoException("DATEADD must be supplied with valid number");
 
             var v = await this.args[1].Evaluate(context, VariableType.Date);
             // A null date gives a null result, as SQL does, and no error is raised.
@@ -36,7 +36,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                 return null;
 
             if (!(v is DateTime))
-                throw new InfoExcepion("DATEADD must be supplied with a DateTime");
+                throw new InfoException("DATEADD must be supplied with a DateTime");
 
             DateTime dt = (DateTime)v;
 
@@ -64,7 +64,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                     return dt.AddMilliseconds(len.Value);
                 default:
                     // week and none reach this branch, so adding weeks fails here.
-                    throw new InfoExcepion("DATEADD does not support " + mode.ToString());
+                    throw new InfoException("DATEADD does not support " + mode.ToString());
             }
         }
     }
@@ -161,7 +161,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                             mode = addmode.millisecond;
                             break;
                         default:
-                            throw new InfoExcepion("Invalid datepart " + context.Stack[0]);
+                            throw new InfoException("Invalid datepart " + context.Stack[0]);
                     }
                     // The keyword is removed so that it is not also taken as an ordinary argument.
                     context.Stack.RemoveAt(0);
@@ -181,7 +181,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         {
             // This await exists only so the method stays async; the call always throws.
             await Task.FromResult(true);
-            throw new InfoExcepion(GetType().Name + " is not yet supported");
+            throw new InfoException(GetType().Name + " is not yet supported");
         }
     }
 
@@ -195,7 +195,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         public async Task<object> Evaluate(IStatementContext context, VariableType? RequestedType)
         {
             await Task.FromResult(true);
-            throw new InfoExcepion(GetType().Name + " is not yet supported");
+            throw new InfoException(GetType().Name + " is not yet supported");
         }
     }
 
@@ -211,7 +211,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             // Only the date is an argument here, because the unit has already been taken from the
             // stack.
             if (this.args.Count != 1)
-                throw new InfoExcepion("Wrong Number of arguments for DATEPART");
+                throw new InfoException("Wrong Number of arguments for DATEPART");
 
 
             var v = await this.args[0].Evaluate(context, VariableType.Date);
@@ -219,7 +219,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                 return null;
 
             if (!(v is DateTime))
-                throw new InfoExcepion("DATEPART must be supplied with a DateTime");
+                throw new InfoException("DATEPART must be supplied with a DateTime");
 
             DateTime dt = (DateTime)v;
 
@@ -249,7 +249,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                 case addmode.millisecond:
                     return dt.Millisecond;
                 default:
-                    throw new InfoExcepion("DATEPART does not support " + mode.ToString());
+                    throw new InfoException("DATEPART does not support " + mode.ToString());
             }
         }
     }
@@ -266,14 +266,14 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         public async Task<object> Evaluate(IStatementContext context, VariableType? RequestedType)
         {
             if (this.args.Count != 1)
-                throw new InfoExcepion("Wrong Number of arguments for DAY");
+                throw new InfoException("Wrong Number of arguments for DAY");
 
             var v =  await this.args[0].Evaluate(context, VariableType.Date);
 
             // A null argument is not a DateTime, so DAY throws on null where DATEPART returns
             // null.
             if (!(v is DateTime))
-                throw new InfoExcepion("DAY must be supplied with a DateTime");
+                throw new InfoException("DAY must be supplied with a DateTime");
 
             return ((DateTime)v).Day;
         }
@@ -291,12 +291,12 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         public async Task<object> Evaluate(IStatementContext context, VariableType? RequestedType)
         {
             if (this.args.Count != 1)
-                throw new InfoExcepion("Wrong Number of arguments for MONTH");
+                throw new InfoException("Wrong Number of arguments for MONTH");
 
             var v = await this.args[0].Evaluate(context, VariableType.Date);
 
             if (!(v is DateTime))
-                throw new InfoExcepion("MONTH must be supplied with a DateTime");
+                throw new InfoException("MONTH must be supplied with a DateTime");
 
             return ((DateTime)v).Month;
         }
@@ -313,12 +313,12 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         public async Task<object> Evaluate(IStatementContext context, VariableType? RequestedType)
         {
             if (this.args.Count != 1)
-                throw new InfoExcepion("Wrong Number of arguments for YEAR");
+                throw new InfoException("Wrong Number of arguments for YEAR");
 
             var v = await this.args[0].Evaluate(context, VariableType.Date);
 
             if (!(v is DateTime))
-                throw new InfoExcepion("YEAR must be supplied with a DateTime");
+                throw new InfoException("YEAR must be supplied with a DateTime");
 
             return ((DateTime)v).Year;
         }

@@ -16,7 +16,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             // A second argument is rejected here, at parse time, not at evaluation.
             if (cursor != null)
             {
-                throw new InfoExcepion("FETCHNEXT only accepts one argument");
+                throw new InfoException("FETCHNEXT only accepts one argument");
             }
             cursor = arg;
         }

@@ -12,7 +12,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
     {
         public void AddArgument(IExpression arg)
         {
-            throw new InfoExcepion("GETDATE does not take any arguments");
+            throw new InfoException("GETDATE does not take any arguments");
         }
         public async Task<object> Evaluate(IStatementContext context, VariableType? RequestedType)
         {

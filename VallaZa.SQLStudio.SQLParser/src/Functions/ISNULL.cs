@@ -19,7 +19,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         {
             if (args.Count != 2)
             {
-                throw new InfoExcepion("ISNULL requires 2 arguments");
+                throw new InfoException("ISNULL requires 2 arguments");
             }
             // Both arguments are evaluated with the caller's requested type.
             var arg1 = await args[0].Evaluate(context, RequestedType);

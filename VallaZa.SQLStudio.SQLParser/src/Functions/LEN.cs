@@ -19,7 +19,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         {
             if (args.Count != 1)
             {
-                throw new InfoExcepion("Wrong Number of arguments for LEN");
+                throw new InfoException("Wrong Number of arguments for LEN");
             }
 
             var doEval = await args[0].Evaluate(context, VariableType.String);

@@ -16,7 +16,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             }
             else
             {
-                throw new InfoExcepion("Wrong number of arguments for ABS");
+                throw new InfoException("Wrong number of arguments for ABS");
             }
         }
 
@@ -74,7 +74,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             }
             else
             {
-                throw new InfoExcepion("Wrong number of arguments for CEILING");
+                throw new InfoException("Wrong number of arguments for CEILING");
             }
         }
 
@@ -132,7 +132,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             }
             else
             {
-                throw new InfoExcepion("Wrong number of arguments for EXP");
+                throw new InfoException("Wrong number of arguments for EXP");
             }
         }
 
@@ -171,7 +171,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             }
             else
             {
-                throw new InfoExcepion("Wrong number of arguments for FLOOR");
+                throw new InfoException("Wrong number of arguments for FLOOR");
             }
         }
 
@@ -235,7 +235,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             }
             else
             {
-                throw new InfoExcepion("Wrong number of arguments for POWER");
+                throw new InfoException("Wrong number of arguments for POWER");
             }
         }
 
@@ -289,7 +289,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             }
             else
             {
-                throw new InfoExcepion("Wrong number of arguments for ROUND");
+                throw new InfoException("Wrong number of arguments for ROUND");
             }
         }
 
@@ -355,7 +355,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             }
             else
             {
-                throw new InfoExcepion("Wrong number of arguments for LOG");
+                throw new InfoException("Wrong number of arguments for LOG");
             }
         }
 
@@ -398,7 +398,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             }
             else
             {
-                throw new InfoExcepion("Wrong number of arguments for SQRT");
+                throw new InfoException("Wrong number of arguments for SQRT");
             }
         }
 

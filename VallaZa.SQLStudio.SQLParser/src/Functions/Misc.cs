@@ -19,7 +19,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                 this.formatExpression = arg;
                 return;
             }
-            throw new InfoExcepion("Wrong number of arguments for FORMAT");
+            throw new InfoException("Wrong number of arguments for FORMAT");
         }
 
         private IExpression value;
@@ -61,7 +61,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
     {
         public void AddArgument(IExpression arg)
         {
-            throw new InfoExcepion("GETUTCDATE does not take any arguments");
+            throw new InfoException("GETUTCDATE does not take any arguments");
         }
 
 

@@ -11,7 +11,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
     {
         public void AddArgument(IExpression arg)
         {
-            throw new InfoExcepion("NEWID does not take any arguments");
+            throw new InfoException("NEWID does not take any arguments");
         }
         public async Task<object> Evaluate(IStatementContext context, VariableType? RequestedType)
         {
@@ -26,7 +26,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                 return await Task.FromResult(Guid.NewGuid().ToString());
             }
             // Any other requested type throws rather than giving null.
-            throw new InfoExcepion("NEWID returns the wrong type");
+            throw new InfoException("NEWID returns the wrong type");
         }
     }
 }

@@ -15,7 +15,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         public async Task<object> Evaluate(IStatementContext context, VariableType? RequestedType)
         {
             await Task.FromResult(true);
-            throw new InfoExcepion(this.GetType().Name + " is not yet supported");
+            throw new InfoException(this.GetType().Name + " is not yet supported");
         }
     }
 }

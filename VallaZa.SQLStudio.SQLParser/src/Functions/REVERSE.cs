@@ -20,13 +20,13 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         {
             if (args.Count != 1)
             {
-                throw new InfoExcepion("Wrong Number of arguments for REVERSE");
+                throw new InfoException("Wrong Number of arguments for REVERSE");
             }
             // The caller's requested type is checked before the argument is evaluated; anything
             // other than string fails here.
             if (RequestedType.HasValue && RequestedType.Value != VariableType.String)
             {
-                throw new InfoExcepion("REVERSE returns a string");
+                throw new InfoException("REVERSE returns a string");
             }
             var doEval = await args[0].Evaluate(context, VariableType.String);
             // A null input gives null rather than an error.
@@ -36,7 +36,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                 // Reverses UTF-16 code units, so "abc" becomes "cba".
                 return new string(doEval.ToString().Reverse().ToArray());
             }
-            throw new InfoExcepion("REVERSE can only be run on a string");
+            throw new InfoException("REVERSE can only be run on a string");
         }
     }
 }

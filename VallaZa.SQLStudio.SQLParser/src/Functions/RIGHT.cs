@@ -21,7 +21,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         {
             if (args.Count != 2)
             {
-                throw new InfoExcepion("Wrong Number of arguments for RIGHT");
+                throw new InfoException("Wrong Number of arguments for RIGHT");
             }
             // The text is requested as a string and is turned into text with ToString whatever
             // type comes back; a null text gives null.
@@ -35,7 +35,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             var length = (int?)ImplicitConverter.Convert(VariableType.Int, arg2);
             if (!length.HasValue)
             {
-                throw new InfoExcepion("Needs a length");
+                throw new InfoException("Needs a length");
             }
             // Takes the tail from the end: "abcdef" with 2 starts at index 4 and gives "ef"; a count
             // past the length gives the whole text.

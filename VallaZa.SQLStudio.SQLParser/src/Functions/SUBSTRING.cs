@@ -19,7 +19,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         {
             if (args.Count != 3)
             {
-                throw new InfoExcepion("Wrong Number of arguments for SUBSTRING");
+                throw new InfoException("Wrong Number of arguments for SUBSTRING");
             }
 
             object eval1 = await args[0].Evaluate(context, VariableType.String);
@@ -38,15 +38,15 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
 
             if (!(eval1 is string))
             {
-                throw new InfoExcepion("SUBSTRING runs on a string");
+                throw new InfoException("SUBSTRING runs on a string");
             }
             if (!(eval2 is int))
             {
-                throw new InfoExcepion("SUBSTRING Start must be an int");
+                throw new InfoException("SUBSTRING Start must be an int");
             }
             if (!(eval3 is int))
             {
-                throw new InfoExcepion("SUBSTRING Length must be an int");
+                throw new InfoException("SUBSTRING Length must be an int");
             }
             var rtn = eval1.ToString();
             // Converts to a 0-based index: a start of 1 is the first character.

@@ -17,7 +17,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         public async Task<object> Evaluate(IStatementContext context, VariableType? RequestedType)
         {
             if (this.args.Count != 2)
-                throw new InfoExcepion("Wrong Number of arguments for LEFT");
+                throw new InfoException("Wrong Number of arguments for LEFT");
 
             // The string is evaluated before its length; a null string gives null.
             var i = await this.args[0].Evaluate(context,VariableType.String);
@@ -27,7 +27,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
 
             int? len = (int?)ImplicitConverter.Convert(VariableType.Int, await this.args[1].Evaluate(context, VariableType.Int));
             if (!len.HasValue)
-                throw new InfoExcepion("Needs a length");
+                throw new InfoException("Needs a length");
 
 
             // A length longer than the string is capped at the string's length, but a negative
@@ -47,7 +47,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         public async Task< object> Evaluate(IStatementContext context, VariableType? RequestedType)
         {
             if (this.args.Count != 1)
-                throw new InfoExcepion("Wrong Number of arguments for LOWER");
+                throw new InfoException("Wrong Number of arguments for LOWER");
 
             // ToLower uses the current culture; a null argument gives null.
             return ( await this.args[0].Evaluate(context, VariableType.String))?.ToString().ToLower();
@@ -65,7 +65,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         public async Task<object> Evaluate(IStatementContext context, VariableType? RequestedType)
         {
             await Task.FromResult (true);
-            throw new InfoExcepion(GetType().Name + " is not yet supported");
+            throw new InfoException(GetType().Name + " is not yet supported");
         }
     }
 }

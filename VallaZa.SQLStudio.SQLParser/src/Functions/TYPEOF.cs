@@ -18,7 +18,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         {
             if (args.Count != 1)
             {
-                throw new InfoExcepion("Wrong Number of arguments for TYPEOF");
+                throw new InfoException("Wrong Number of arguments for TYPEOF");
             }
 
             // No requested type is given, so the argument keeps its natural type.

@@ -60,7 +60,7 @@ namespace VallaZa.SQLStudio.SQLParser.Scopes
             this.expression = expr.Parse(tokens);
             if (tokens.Count > 0)
             {
-                throw new InfoExcepion("Syntax Error near:" + tokens[0]);
+                throw new InfoException("Syntax Error near:" + tokens[0]);
             }
         }
 
@@ -72,7 +72,7 @@ namespace VallaZa.SQLStudio.SQLParser.Scopes
             // The condition is evaluated in the outer context, not the child one.
             object result = await expression.Evaluate(context, VariableType.Bool);
             if (result != null && !(result is bool))
-                throw new InfoExcepion("An expression of non-boolean type specified");
+                throw new InfoException("An expression of non-boolean type specified");
 
             // A null condition counts as false and runs the FALSE branch. Any other non-bool value
             // raises an error above.

@@ -33,7 +33,7 @@ namespace VallaZa.SQLStudio.SQLParser.Scopes
             this.Condition = parser.Parse(tokens);
             if (tokens.Count > 0)
             {
-                throw new InfoExcepion("Syntax Error near:" + tokens[0]);
+                throw new InfoException("Syntax Error near:" + tokens[0]);
             }
         }
 
@@ -63,7 +63,7 @@ namespace VallaZa.SQLStudio.SQLParser.Scopes
                 if (context.DocumentContext.CancellationToken.IsCancellationRequested) break;
                 object result = await this.Condition.Evaluate(childContext, VariableType.Bool);
                 // Unlike IF, a null condition raises an error here instead of counting as false.
-                if (!(result is bool)) throw new InfoExcepion("WHILE loop condition must evalulate to a bool");
+                if (!(result is bool)) throw new InfoException("WHILE loop condition must evalulate to a bool");
                 //If we exit the cycle
                 if (!((bool)result)) break;
 

@@ -40,9 +40,9 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Commands
             // Both FILE and KEY must be assigned with a value, else the insert stops before any
             // connection is made.
             if (file == null || file.Value == null)
-                throw new InfoExcepion("INSERT requires a FILE");
+                throw new InfoException("INSERT requires a FILE");
             if ( key == null || key.Value == null)
-                throw new InfoExcepion("INSERT requires a KEY");
+                throw new InfoException("INSERT requires a KEY");
 
             S3ConnectionDetails connectionDetails = ApplicationData.Instance.ViewModel.IConnect.IConnectionString as S3ConnectionDetails;
             AmazonS3Client client = connectionDetails.Get3Client();

@@ -131,9 +131,9 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Commands
                     }
                     catch (Amazon.S3.AmazonS3Exception amazonS3Exception)
                     {
-                        // S3 service errors are rethrown as InfoExcepion with only the message;
+                        // S3 service errors are rethrown as InfoException with only the message;
                         // other exceptions pass through unchanged.
-                        throw new VallaZa.SQLStudio.Connection.InfoExcepion(amazonS3Exception.Message);
+                        throw new VallaZa.SQLStudio.Connection.InfoException(amazonS3Exception.Message);
                     }
                     catch
                     {

@@ -32,12 +32,12 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Execution
             CriteriaExpression exp = ParseExpressions(whereTokens.ToList(), context);
             if (exp.Tokens.Count != 1 || exp.Expressions.Count > 0)
             {
-                throw new InfoExcepion("Only Prefix can be filtered");
+                throw new InfoException("Only Prefix can be filtered");
             }
 
             if (!exp.Tokens[0].Attribute.Is("Prefix"))
             {
-                throw new InfoExcepion("Only Prefix can be filtered");
+                throw new InfoException("Only Prefix can be filtered");
             }
 
             // Only the first value is used. A null result would throw on ToString.
@@ -48,7 +48,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Execution
             }
             else
             {
-                throw new InfoExcepion("Prefix only supports Equals (=)");
+                throw new InfoException("Prefix only supports Equals (=)");
             }
 
         }

@@ -50,7 +50,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Functions
                 // the target folder.
                 if (!IsInsideFolder(baseFolder, path))
                 {
-                    throw new InfoExcepion(string.Format("Key [{0}] does not resolve to a location inside the target folder", key));
+                    throw new InfoException(string.Format("Key [{0}] does not resolve to a location inside the target folder", key));
                 }
             }
 

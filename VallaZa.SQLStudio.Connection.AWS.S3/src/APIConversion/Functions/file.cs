@@ -33,7 +33,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Functions
             this.context = context;
             if (args.Count != 1)
             {
-                throw new InfoExcepion("FILE must take 1 argument");
+                throw new InfoException("FILE must take 1 argument");
             }
 
             foreach (var arg in args)
@@ -41,7 +41,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Functions
                 object result = await arg.Evaluate(context, VariableType.String);
                 if (!System.IO.File.Exists(result.ToString()))
                 {
-                    throw new InfoExcepion(string.Format("File [{0}] does not exist", result.ToString()));
+                    throw new InfoException(string.Format("File [{0}] does not exist", result.ToString()));
                 }
             }
             return await Task.FromResult(true);

@@ -203,7 +203,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Commands
                                         }
                                         else
                                         {
-                                            throw new InfoExcepion(attribute.Key + " can't be part of this DisassociateRequest");
+                                            throw new InfoException(attribute.Key + " can't be part of this DisassociateRequest");
                                         }
                                     }
                                 }

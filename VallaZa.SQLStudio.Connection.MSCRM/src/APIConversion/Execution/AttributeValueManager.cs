@@ -56,13 +56,13 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
 
             if (metadata == null)
             {
-                throw new InfoExcepion(entity.LogicalName + " is not a valid entity");
+                throw new InfoException(entity.LogicalName + " is not a valid entity");
             }
             
             foreach (KeyValuePair pair in tokens)
             {
                 var attribute = metadata.Atributes.FirstOrDefault(g => g.LogicalName.Is(pair.Key));
-                if (attribute == null) throw new InfoExcepion(pair.Key + " could not be found in the local metadata cache");
+                if (attribute == null) throw new InfoException(pair.Key + " could not be found in the local metadata cache");
 
                 if (pair.Value == null)
                 {
@@ -89,7 +89,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                                 }
                                 else
                                 {
-                                    throw new InfoExcepion(String.Format("{0} must be an EntityReference", attribute.LogicalName));
+                                    throw new InfoException(String.Format("{0} must be an EntityReference", attribute.LogicalName));
                                 }
                             }
                             else if (value is string)
@@ -105,7 +105,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                                     }
                                     else
                                     {
-                                        throw new InfoExcepion(String.Format("{0} must be an EntityReference", attribute.LogicalName));
+                                        throw new InfoException(String.Format("{0} must be an EntityReference", attribute.LogicalName));
                                     }
                                 }
                                 else if (valueParts.Length == 2)
@@ -176,11 +176,11 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                 EntityReference r;
 
                 var attribute = metadata.Atributes.FirstOrDefault(g => g.LogicalName.Is(pair.Key));
-                if (attribute == null) throw new InfoExcepion(pair.Key + " could not be found in the local metadata cache");
+                if (attribute == null) throw new InfoException(pair.Key + " could not be found in the local metadata cache");
 
                 // Association needs concrete references on both sides, so a null has no meaning
                 // here.
-                if (pair.Value == null) throw new InfoExcepion("AssociateRequest does not support null attributes ("+pair.Key+")");
+                if (pair.Value == null) throw new InfoException("AssociateRequest does not support null attributes ("+pair.Key+")");
 
                 {
                     var value = await pair.Value.Evaluate(context, VariableType.String);
@@ -205,7 +205,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                             }
                             else
                             {
-                                throw new InfoExcepion(String.Format("{0} must be an EntityReference", attribute.LogicalName));
+                                throw new InfoException(String.Format("{0} must be an EntityReference", attribute.LogicalName));
                             }
                         }
                         else if (valueParts.Length == 2)
@@ -214,9 +214,9 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
 
                              r = new EntityReference(valueParts[0],id.Value);
                         }
-                        else throw new InfoExcepion("Invalid Entity Reference Format");
+                        else throw new InfoException("Invalid Entity Reference Format");
                     }
-                    else throw new InfoExcepion("Invalid Entity Reference Format");
+                    else throw new InfoException("Invalid Entity Reference Format");
 
 
                     // Only bare ids reach this point. The record type is found through the record
@@ -234,7 +234,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
 
                     if (r == null)
                     {
-                        throw new InfoExcepion(String.Format("{0} must be an EntityReference", attribute.LogicalName));
+                        throw new InfoException(String.Format("{0} must be an EntityReference", attribute.LogicalName));
                     }
                     
                 }
@@ -260,7 +260,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
 
             foreach (KeyValuePair pair in tokens)
             {
-                if (pair.Value == null) throw new InfoExcepion("AddListMembersListRequest does not support null attributes (" + pair.Key + ")");
+                if (pair.Value == null) throw new InfoException("AddListMembersListRequest does not support null attributes (" + pair.Key + ")");
                 var value = await pair.Value.Evaluate(context, VariableType.String);
 
                 if (pair.Key.Is("listid"))
@@ -283,7 +283,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                             req.ListId = Guid.Parse(valueParts[1]);
                         }
                     }
-                    else throw new InfoExcepion("Wrong datatype of ListId");
+                    else throw new InfoException("Wrong datatype of ListId");
                 }
                 else if(pair.Key.Is("entityid"))
                 {
@@ -303,11 +303,11 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                             req.MemberIds = new[] { Guid.Parse(valueParts[1]) };
                         }
                     }
-                    else throw new InfoExcepion("Wrong datatype of entityid");
+                    else throw new InfoException("Wrong datatype of entityid");
                 }
                 else
                 {
-                    throw new InfoExcepion("AddListMembersListRequest does not support (" + pair.Key + ")");
+                    throw new InfoException("AddListMembersListRequest does not support (" + pair.Key + ")");
                 }
             }
         }
@@ -397,7 +397,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
         {
             List<KeyValuePair> results = new List<KeyValuePair>();
             var metadata = await metadataCache.GetEntityDetails(LogicalName);
-            if (metadata == null) throw new InfoExcepion(LogicalName + " is not a valid entity");
+            if (metadata == null) throw new InfoException(LogicalName + " is not a valid entity");
             
             ExpressionParser parser = new ExpressionParser(null);
             while (tokens.Count > 0)

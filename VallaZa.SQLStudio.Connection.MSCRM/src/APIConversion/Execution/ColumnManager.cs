@@ -59,7 +59,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                 {
                     if (!FindAlias(Source, columnRequest.Alias))
                     {
-                        throw new InfoExcepion(string.Format("[{0}] is not a valid table alias",columnRequest.Alias));
+                        throw new InfoException(string.Format("[{0}] is not a valid table alias",columnRequest.Alias));
                     }
                 }
             }

@@ -161,7 +161,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
 
         /// <summary>
         /// Builds one condition. An attribute that is not in the entity metadata stops the whole
-        /// conversion with an InfoExcepion that reports the attribute and entity names.
+        /// conversion with an InfoException that reports the attribute and entity names.
         /// </summary>
         private async Task<ConditionExpression> ConvertToken(CriteriaToken token, string EntityName, string Alias, IStatementContext context)
         {
@@ -171,7 +171,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
             var metadata = x.Atributes.FirstOrDefault(g => g.LogicalName.Is(token.Attribute));
 
             if (metadata == null)
-                throw new InfoExcepion(string.Format("[{0}] does not exist on [{1}]", token.Attribute, EntityName));
+                throw new InfoException(string.Format("[{0}] does not exist on [{1}]", token.Attribute, EntityName));
 
             var c = new ConditionExpression();
 

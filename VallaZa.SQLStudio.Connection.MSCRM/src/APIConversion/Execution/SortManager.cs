@@ -51,10 +51,10 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
                     if (Source != null && ss[0] == (Source.Alias ?? Source.Name))
                         qe.AddOrder(ss[1], (o.Item2 ? OrderType.Ascending : OrderType.Descending));
                     else
-                        throw new InfoExcepion(string.Format("Can't refrence attribute {0} in this ORDER BY", o.Item1));
+                        throw new InfoException(string.Format("Can't refrence attribute {0} in this ORDER BY", o.Item1));
                 }
                 else
-                    throw new InfoExcepion("Invalid syntax: " + o.Item1);
+                    throw new InfoException("Invalid syntax: " + o.Item1);
             }
         }
     }

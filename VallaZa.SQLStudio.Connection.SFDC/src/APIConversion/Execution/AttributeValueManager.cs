@@ -79,7 +79,7 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Execution
                 var field = metadata.fields.FirstOrDefault(g => g.name.Is(kv.Key));
 
                 if (field == null)
-                    throw new InfoExcepion(kv.Key + " could not be found in the local metadata cache");
+                    throw new InfoException(kv.Key + " could not be found in the local metadata cache");
 
                 // A null value expression means an explicit NULL assignment, so the field is
                 // cleared.

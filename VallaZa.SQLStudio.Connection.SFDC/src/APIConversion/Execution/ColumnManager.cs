@@ -46,7 +46,7 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Execution
                 // SOQL queries one object, so any alias other than the source alias (or the source
                 // name when no alias is set) is rejected.
                 if (!string.IsNullOrEmpty(s.Alias) && !s.Alias.Is(Source.Alias ?? Source.Name))
-                    throw new InfoExcepion($"SOQL can't select from [{s.Alias}]");
+                    throw new InfoException($"SOQL can't select from [{s.Alias}]");
 
                 if (s.Name == "*")
                     foreach (var col in await expander.Expand(Source.Name))
@@ -61,7 +61,7 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Execution
                     // lookup with a relationshipName; e.g. a field with relationshipName "Owner"
                     // adds "Owner.name".
                     if (field == null || field.relationshipName == null)
-                        throw new InfoExcepion($"[{s.Name}] is not part of a relationship");
+                        throw new InfoException($"[{s.Name}] is not part of a relationship");
 
                     if (!fields.Contains(field.relationshipName + ".name"))
                         fields.Add(field.relationshipName + ".name");

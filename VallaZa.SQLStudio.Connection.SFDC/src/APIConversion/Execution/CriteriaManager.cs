@@ -72,7 +72,7 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Execution
             var field = metadata.fields.FirstOrDefault(g => g.name.Is(token.Attribute));
 
             if (field == null)
-                throw new InfoExcepion($"[{token.Attribute}] does not exist on [{Source.Name}]");
+                throw new InfoException($"[{token.Attribute}] does not exist on [{Source.Name}]");
 
             switch (token.Operator)
             {
@@ -117,7 +117,7 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Execution
                         return $"{field.name} NOT IN ({string.Join(",", convertedNot)})";
                     }
                 default:
-                    throw new InfoExcepion($"{token.Operator} operator not supported");
+                    throw new InfoException($"{token.Operator} operator not supported");
             }
         }
 
@@ -141,7 +141,7 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Execution
             if (solved is decimal || solved is int) return solved.ToString();
             // Boolean literals are rendered upper case, TRUE or FALSE.
             if (solved is bool) return solved.ToString().ToUpper();
-            throw new InfoExcepion(string.Format("Could not convert '{0}' into SOQL", solved));
+            throw new InfoException(string.Format("Could not convert '{0}' into SOQL", solved));
         }
     }
 }

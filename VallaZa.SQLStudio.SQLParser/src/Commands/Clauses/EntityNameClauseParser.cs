@@ -56,7 +56,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                     stack.RemoveAt(0);
                     if (stack.Count == 0)
                     {
-                        throw new InfoExcepion($"{this.label[parseIndex]} requires an entity name");
+                        throw new InfoException($"{this.label[parseIndex]} requires an entity name");
                     }
                     name = stack[0];
                     if (name.IsQuoted())
@@ -98,7 +98,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                 // the primary record moved.
                 if (oldSource != null && !oldSource.Name.Is(this.Source.Name, this.Source.Alias))
                 {
-                    throw new InfoExcepion($"Primary record must be the first in the {this.label[parseIndex]}");
+                    throw new InfoException($"Primary record must be the first in the {this.label[parseIndex]}");
                 }
 
                 
@@ -113,12 +113,12 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                     // present.
                     if (inner && (this.SupportedJoin & JoinTypes.INNER) != JoinTypes.INNER)
                     {
-                        throw new InfoExcepion($"INNER JOINS are not supported");
+                        throw new InfoException($"INNER JOINS are not supported");
 
                     }
                     if (!inner && (this.SupportedJoin & JoinTypes.LEFT) != JoinTypes.LEFT)
                     {
-                        throw new InfoExcepion($"LEFT JOINS are not supported");
+                        throw new InfoException($"LEFT JOINS are not supported");
                     }
 
                     stack.RemoveAt(0);
@@ -142,28 +142,28 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                     }
 
                     if(stack.Count == 0 || !stack[0].Is("on"))
-                        throw new InfoExcepion("syntax error");
+                        throw new InfoException("syntax error");
 
                     // Removes ON; joins are keyed by alias, falling back to name, so two unaliased
                     // joins of one table clash.
                     stack.RemoveAt(0);
                     if (tableList.Any(g => (g.Alias ?? g.Name) == (joinTo.Alias ?? joinTo.Name)))
                     {
-                        throw new InfoExcepion("Can not have the same alias: " + (joinTo.Alias ?? joinTo.Name));
+                        throw new InfoException("Can not have the same alias: " + (joinTo.Alias ?? joinTo.Name));
                     }
                     tableList.Add(joinTo);
                     if (stack.Count == 0)
                     {
-                        throw new InfoExcepion("syntax error");
+                        throw new InfoException("syntax error");
                     }
                     // The ON criterion must be exactly three tokens, like "a.Id = b.AId".
                     if (stack.Count < 3)
                     { 
-                        throw new InfoExcepion("syntax error near: " + stack[0]);
+                        throw new InfoException("syntax error near: " + stack[0]);
                     }
                     if (stack[1] != "=")
                     {
-                        throw new InfoExcepion("syntax error near: " + stack[1]);
+                        throw new InfoException("syntax error near: " + stack[1]);
                     }
                     var left = stack[0].Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
                     var right = stack[2].Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
@@ -172,11 +172,11 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                     // ["o","CustomerId"].
                     if (left.Length == 1)
                     {
-                        throw new InfoExcepion("Must explicitly declare alias: " + left[0]);
+                        throw new InfoException("Must explicitly declare alias: " + left[0]);
                     }
                     if (right.Length == 1)
                     {
-                        throw new InfoExcepion("Must explicitly declare alias: " + right[0]);
+                        throw new InfoException("Must explicitly declare alias: " + right[0]);
                     }
                     // Lookups return null for an unknown alias; if both are unknown they compare
                     // equal and report a self-join.
@@ -184,7 +184,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                     var rightTable = tableList.FirstOrDefault(g => (g.Alias ?? g.Name).Is(right[0]));
                     if (leftTable == rightTable)
                     {
-                        throw new InfoExcepion("Cann't join to self : " + left[0]);
+                        throw new InfoException("Cann't join to self : " + left[0]);
                     }
 
                     // Whichever side names the new table supplies JoinField; the other side's
@@ -203,7 +203,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                     }
                     else
                     {
-                        throw new InfoExcepion("Invalid Join Criteria");
+                        throw new InfoException("Invalid Join Criteria");
                     
                     }
                     // Drops the left operand, the equals sign and the right operand of the

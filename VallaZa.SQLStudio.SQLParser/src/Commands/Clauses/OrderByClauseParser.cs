@@ -16,14 +16,14 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
             {
                 stack.RemoveAt(0);
                 if (stack.Count == 0 || !stack[0].Is("BY"))
-                    throw new InfoExcepion("ORDER BY Syntax error");
+                    throw new InfoException("ORDER BY Syntax error");
                 // Each pass removes BY on the first run and the comma on later ones before the
                 // column.
                 do
                 {
                     stack.RemoveAt(0);
                     if (stack.Count == 0)
-                        throw new InfoExcepion("ORDER BY Syntax error");
+                        throw new InfoException("ORDER BY Syntax error");
 
                     OrderByToken token = new OrderByToken();
                     token.Columns = stack[0];

@@ -54,13 +54,13 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
 
                     if (stack.Count == 0)
                     {
-                        throw new Connection.InfoExcepion("Syntax Error in select clause");
+                        throw new Connection.InfoException("Syntax Error in select clause");
                     }
                     // FROM directly at an item's position means the item is missing, e.g. a
                     // trailing comma.
                     if (stack[0].Is("FROM"))
                     {
-                        throw new Connection.InfoExcepion("Invalid syntax near FROM");
+                        throw new Connection.InfoException("Invalid syntax near FROM");
                     }
 
                     token.Expression = parser.Parse(this.ParserContext);

@@ -40,12 +40,12 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                         // a syntax error is raised.
                         if (stack.Count == 0 || stack[0] != "=")
                         {
-                            throw new InfoExcepion("Invalid Syntax in SET clause");
+                            throw new InfoException("Invalid Syntax in SET clause");
                         }
                         stack.RemoveAt(0);//remove = sign
                         if (stack.Count == 0)
                         {
-                            throw new InfoExcepion("Invalid Syntax in SET clause");
+                            throw new InfoException("Invalid Syntax in SET clause");
                         }
                         var expression = parser.Parse(this.ParserContext);
 

@@ -17,7 +17,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                 stack.RemoveAt(0);
                 if (stack.Count == 0)
                 {
-                    throw new InfoExcepion("TOP requires a number");
+                    throw new InfoException("TOP requires a number");
                 }
                 int result;
                 // Only a plain integer literal is accepted; an expression or decimal is rejected.
@@ -28,7 +28,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                 }
                 else
                 {
-                    throw new InfoExcepion("TOP only accepts integers");
+                    throw new InfoException("TOP only accepts integers");
                 }
 
                 stack.RemoveAt(0);

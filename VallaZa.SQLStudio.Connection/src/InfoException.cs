@@ -5,9 +5,9 @@ namespace VallaZa.SQLStudio.Connection
     /// <summary>
     /// Carries only a message; it has no inner exception or extra data.
     /// </summary>
-    public class InfoExcepion : Exception
+    public class InfoException : Exception
     {
-        public InfoExcepion(string message)
+        public InfoException(string message)
             : base(message)
         { }
     }
