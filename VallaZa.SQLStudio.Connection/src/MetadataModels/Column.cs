@@ -34,7 +34,7 @@ namespace VallaZa.SQLStudio.Connection.MetadataModels
         public string DragText
         {
             // Formats the name through the owning Database, so Database must be non-null here.
-            get { return this.Database.SystemFormater(Name); }
+            get { return this.Database.SystemFormatter(Name); }
         }
 
         public string IconPath

@@ -28,9 +28,9 @@ namespace VallaZa.SQLStudio.Connection.MetadataModels
             set { if (_IsSelected != value) { _IsSelected = value; RaisePropertyChanged("IsSelected"); } }
         }
 
-        public Func<string, string> SystemFormater { get; }
+        public Func<string, string> SystemFormatter { get; }
 
-        public Database(string Name, IConnectionString Source, bool IsSelected, Func<string, string> SystemFormater, bool groupbyschema, IMetadataActionSource actionsource, IMetadataExpandoSource expandoSource = null)
+        public Database(string Name, IConnectionString Source, bool IsSelected, Func<string, string> SystemFormatter, bool groupbyschema, IMetadataActionSource actionsource, IMetadataExpandoSource expandoSource = null)
         {
             this.Name = Name;
             this.Source = Source;
@@ -38,7 +38,7 @@ namespace VallaZa.SQLStudio.Connection.MetadataModels
             // Set through the property so the setter's change check runs; no handler can be
             // attached yet, so no event is seen here.
             this.IsSelected = IsSelected;
-            this.SystemFormater = SystemFormater;
+            this.SystemFormatter = SystemFormatter;
             this.GroupBySchema = groupbyschema;
             this.ExpandoSource = expandoSource;    
 
@@ -61,9 +61,9 @@ namespace VallaZa.SQLStudio.Connection.MetadataModels
        public string DisplayName { get { return string.Format("{0}", Name); } }
 
         /// <summary>
-        /// Recomputed on every read by passing Name through SystemFormater.
+        /// Recomputed on every read by passing Name through SystemFormatter.
         /// </summary>
-        public string DragText { get{ return SystemFormater(Name); } }
+        public string DragText { get{ return SystemFormatter(Name); } }
 
         public string IconPath => "/Resources/database.png"; 
 

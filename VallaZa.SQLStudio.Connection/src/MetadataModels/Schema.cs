@@ -26,7 +26,7 @@ namespace VallaZa.SQLStudio.Connection.MetadataModels
 
         public List<MetadataAction> Actions => actionsource != null ? actionsource.Actions(this) : new List<MetadataAction>();
 
-        public string DragText => database != null ? database.SystemFormater(DisplayName) : DisplayName;
+        public string DragText => database != null ? database.SystemFormatter(DisplayName) : DisplayName;
 
         public string IconPath => "/Resources/folder.png";
 

@@ -29,7 +29,7 @@ namespace VallaZa.SQLStudio.Connection.MetadataModels
 
         public string DisplayName => string.Format("{0}.{1}", Schema, Name);
 
-        public string DragText => string.Format("{0}.{1}", Database.SystemFormater(Schema), Database.SystemFormater(Name));
+        public string DragText => string.Format("{0}.{1}", Database.SystemFormatter(Schema), Database.SystemFormatter(Name));
 
         public List<MetadataAction> Actions => actionsource != null ? actionsource.Actions(this) : new List<MetadataAction>();
 

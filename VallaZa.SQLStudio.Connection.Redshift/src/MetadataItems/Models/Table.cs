@@ -24,7 +24,7 @@ namespace VallaZa.SQLStudio.Connection.Redshift.MetadataItems.Models
         }
 
         public string DisplayName => Schema + "." + Name;
-        public string DragText => Database.SystemFormater(Schema) + "." + Database.SystemFormater(Name);
+        public string DragText => Database.SystemFormatter(Schema) + "." + Database.SystemFormatter(Name);
         public string IconPath => "/Resources/insert-table-2.png";
         public bool ShowRefresh => true;
         public bool ShowFilter => false;
