@@ -134,77 +134,77 @@ namespace VallaZa.SQLStudio.Connection
                 {
                     return value;
                 }
-                if (c == ConvertTypes[3])
+                if (c == ConvertTypes[(int)TypeCode.Boolean])
                 {
                     return value.ToBoolean(provider);
                 }
-                if (c == ConvertTypes[4])
+                if (c == ConvertTypes[(int)TypeCode.Char])
                 {
                     return value.ToChar(provider);
                 }
-                if (c == ConvertTypes[5])
+                if (c == ConvertTypes[(int)TypeCode.SByte])
                 {
                     return value.ToSByte(provider);
                 }
-                if (c == ConvertTypes[6])
+                if (c == ConvertTypes[(int)TypeCode.Byte])
                 {
                     return value.ToByte(provider);
                 }
-                if (c == ConvertTypes[7])
+                if (c == ConvertTypes[(int)TypeCode.Int16])
                 {
                     return value.ToInt16(provider);
                 }
-                if (c == ConvertTypes[8])
+                if (c == ConvertTypes[(int)TypeCode.UInt16])
                 {
                     return value.ToUInt16(provider);
                 }
-                if (c == ConvertTypes[9])
+                if (c == ConvertTypes[(int)TypeCode.Int32])
                 {
                     return value.ToInt32(provider);
                 }
-                if (c == ConvertTypes[10])
+                if (c == ConvertTypes[(int)TypeCode.UInt32])
                 {
                     return value.ToUInt32(provider);
                 }
-                if (c == ConvertTypes[11])
+                if (c == ConvertTypes[(int)TypeCode.Int64])
                 {
                     return value.ToInt64(provider);
                 }
-                if (c == ConvertTypes[12])
+                if (c == ConvertTypes[(int)TypeCode.UInt64])
                 {
                     return value.ToUInt64(provider);
                 }
-                if (c == ConvertTypes[13])
+                if (c == ConvertTypes[(int)TypeCode.Single])
                 {
                     return value.ToSingle(provider);
                 }
-                if (c == ConvertTypes[14])
+                if (c == ConvertTypes[(int)TypeCode.Double])
                 {
                     return value.ToDouble(provider);
                 }
-                if (c == ConvertTypes[15])
+                if (c == ConvertTypes[(int)TypeCode.Decimal])
                 {
                     return value.ToDecimal(provider);
                 }
-                if (c == ConvertTypes[16])
+                if (c == ConvertTypes[(int)TypeCode.DateTime])
                 {
                     return value.ToDateTime(provider);
                 }
                 // A String target is routed to ToString(provider), which throws.
-                if (c == ConvertTypes[18])
+                if (c == ConvertTypes[(int)TypeCode.String])
                 {
                     return value.ToString(provider);
                 }
-                if (c == ConvertTypes[1])
+                if (c == ConvertTypes[(int)TypeCode.Object])
                 {
                     return value;
                 }
                 // A DBNull target throws even though GetTypeCode reports DBNull.
-                if (c == ConvertTypes[2])
+                if (c == ConvertTypes[(int)TypeCode.DBNull])
                 {
                     throw new InvalidCastException("InvalidCast_DBNull");
                 }
-                if (c == ConvertTypes[0])
+                if (c == ConvertTypes[(int)TypeCode.Empty])
                 {
                     throw new InvalidCastException("InvalidCast_Empty");
                 }
