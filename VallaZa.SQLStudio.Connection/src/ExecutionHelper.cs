@@ -67,9 +67,8 @@ namespace VallaZa.SQLStudio.Connection
             metadataTable.Columns.Add("Rows", typeof(long));
             metadataTable.Columns.Add("SQL", typeof(string));
 
-            var batchList = batches;
             // Execute all batches
-            foreach (string batch in batchList)
+            foreach (string batch in batches)
             {
                 current.CommandText = batch;
 
