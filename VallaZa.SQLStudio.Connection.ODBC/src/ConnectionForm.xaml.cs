@@ -15,12 +15,12 @@ namespace VallaZa.SQLStudio.Connection.ODBC
             DataContext = details;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void AddButton_Click(object sender, RoutedEventArgs e)
         {
             ((ODBCConnectionDetails)DataContext).Parts.Add(new ConnectionStringPart());
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void RemoveButton_Click(object sender, RoutedEventArgs e)
         {
             // Does nothing when no row is selected or the selection is not a ConnectionStringPart,
             // such as the grid's new-item placeholder.
