@@ -11,7 +11,7 @@ namespace Microsoft.Xrm.Client.Services
     /// Runs the blocking discovery Execute on a thread-pool task, so the UI thread stays free while
     /// callers await it.
     /// </summary>
-    public static class DiscoveryServiceAync
+    public static class DiscoveryServiceAsync
     {
         #region Methods
 
