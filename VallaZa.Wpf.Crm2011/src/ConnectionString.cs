@@ -229,7 +229,7 @@ namespace VallaZa.Wpf.Crm2011
                         this.Organization = value.UniqueName;
                         this.OrganizationFriendlyName = value.FriendlyName;
                         // Setting the organization service endpoint also makes
-                        // TechniciallyComplete true.
+                        // TechnicallyComplete true.
                         this.OrganizationServiceUrl = value.Endpoints[EndpointType.OrganizationService];
                         this.OrganizationVersion = value.OrganizationVersion;
                     }
@@ -257,7 +257,7 @@ namespace VallaZa.Wpf.Crm2011
         }
 
         [XmlIgnore]
-        public bool TechniciallyComplete
+        public bool TechnicallyComplete
         {
             get
             {
@@ -298,7 +298,7 @@ namespace VallaZa.Wpf.Crm2011
                 {
                     _Url = value;
                     RaisePropertyChanged("Url");
-                    RaisePropertyChanged("TechniciallyComplete");
+                    RaisePropertyChanged("TechnicallyComplete");
                 }
             }
         }
@@ -317,7 +317,7 @@ namespace VallaZa.Wpf.Crm2011
                 {
                     _OrganizationServiceUrl = value;
                     RaisePropertyChanged("OrganizationServiceUrl");
-                    RaisePropertyChanged("TechniciallyComplete");
+                    RaisePropertyChanged("TechnicallyComplete");
                 }
             }
         }
