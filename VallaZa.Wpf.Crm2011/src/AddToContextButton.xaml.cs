@@ -64,7 +64,7 @@ namespace VallaZa.Wpf.Crm2011 {
                 // Prefers the In operator when the attribute offers it, falling back to Equal; the
                 // value manager is then chosen for that operator, so it must be set after
                 // Operator.
-                if (condition.AvailibleOperators.FirstOrDefault(g => g.Value == ConditionOperator.In) != null) {
+                if (condition.AvailableOperators.FirstOrDefault(g => g.Value == ConditionOperator.In) != null) {
                     condition.Operator = ConditionOperator.In;
                 }
                 else {

@@ -305,7 +305,7 @@ namespace VallaZa.Wpf.Crm2011
                         };
                         // The condition starts as Equal and is switched to In whenever the
                         // attribute's available operators include In.
-                        if (ce.AvailibleOperators.FirstOrDefault(g => g.Value == VallaZa.Wpf.Crm2011.Models.ConditionOperator.In) != null)
+                        if (ce.AvailableOperators.FirstOrDefault(g => g.Value == VallaZa.Wpf.Crm2011.Models.ConditionOperator.In) != null)
                         {
                             ce.Operator = VallaZa.Wpf.Crm2011.Models.ConditionOperator.In;
                         }

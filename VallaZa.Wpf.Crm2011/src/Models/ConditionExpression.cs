@@ -123,7 +123,7 @@ namespace VallaZa.Wpf.Crm2011.Models
         /// A compilation of the Operators avalible for this attribute
         /// </summary>
         [XmlIgnore]
-        public List<NamedConditionOperator> AvailibleOperators
+        public List<NamedConditionOperator> AvailableOperators
         {
             get
             {
