@@ -120,7 +120,7 @@ namespace VallaZa.Wpf.Crm2011
         /// opposite operator after the switch, e.g. an AND group becomes OR and the item then reads
         /// "Change to AND".
         /// </summary>
-        private void Toogle(Tuple<MenuItem, VallaZa.Wpf.Crm2011.Models.FilterExpression> m)
+        private void Toggle(Tuple<MenuItem, VallaZa.Wpf.Crm2011.Models.FilterExpression> m)
         {
             if (m.Item2.FilterOperator == VallaZa.Wpf.Crm2011.Models.LogicalOperator.And)
             {
@@ -135,7 +135,7 @@ namespace VallaZa.Wpf.Crm2011
         }
 
         /// <summary>
-        /// The tuple holds the MenuItem being created, so Toogle can relabel the exact item that
+        /// The tuple holds the MenuItem being created, so Toggle can relabel the exact item that
         /// was clicked.
         /// </summary>
         public static MenuItem RelayCommandBuilder(string header, RelayCommand<Tuple<MenuItem, VallaZa.Wpf.Crm2011.Models.FilterExpression>> rc, VallaZa.Wpf.Crm2011.Models.FilterExpression param)
@@ -157,11 +157,11 @@ namespace VallaZa.Wpf.Crm2011
             
             if (fe.FilterOperator == LogicalOperator.And)
             {
-                menu.Add(RelayCommandBuilder("Change to OR", new RelayCommand<Tuple<MenuItem, VallaZa.Wpf.Crm2011.Models.FilterExpression>>(Toogle), fe));
+                menu.Add(RelayCommandBuilder("Change to OR", new RelayCommand<Tuple<MenuItem, VallaZa.Wpf.Crm2011.Models.FilterExpression>>(Toggle), fe));
             }
             else
             {
-                menu.Add(RelayCommandBuilder("Change to AND", new RelayCommand<Tuple<MenuItem, VallaZa.Wpf.Crm2011.Models.FilterExpression>>(Toogle), fe));
+                menu.Add(RelayCommandBuilder("Change to AND", new RelayCommand<Tuple<MenuItem, VallaZa.Wpf.Crm2011.Models.FilterExpression>>(Toggle), fe));
             }
             menu.Add(new System.Windows.Controls.Separator());
             menu.Add(new MenuItem { Header = "Add Group", CommandParameter = fe, Command = new RelayCommand<VallaZa.Wpf.Crm2011.Models.FilterExpression>((f) => {
