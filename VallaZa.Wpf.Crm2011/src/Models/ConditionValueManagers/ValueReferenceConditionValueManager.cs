@@ -31,7 +31,7 @@ namespace VallaZa.Wpf.Crm2011.Models.ConditionValueManagers
 			get { return Values.Count > 0; }
 		}
 
-		private List<Models.ValueReference> _Value;
+		private List<Models.ValueReference> _Values;
 		/// <summary>
 		/// Only assigning a new list raises a change. Adding to the existing list does not.
 		/// </summary>
@@ -39,13 +39,13 @@ namespace VallaZa.Wpf.Crm2011.Models.ConditionValueManagers
 		{
 			get
 			{
-				return _Value;
+				return _Values;
 			}
 			set
 			{
-				if (_Value != value)
+				if (_Values != value)
 				{
-					_Value = value;
+					_Values = value;
 					RaisePropertyChanged("Values");
 				}
 			}
