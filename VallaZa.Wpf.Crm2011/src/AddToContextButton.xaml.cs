@@ -31,7 +31,7 @@ namespace VallaZa.Wpf.Crm2011 {
         /// Adds the condition to the nearest enclosing link entity's criteria when there is one,
         /// otherwise to the query's top-level criteria.
         /// </summary>
-        private void MenuItem_Click_1(object sender, RoutedEventArgs e) {
+        private void AddCondition_Click(object sender, RoutedEventArgs e) {
 
             var element = this.DataContext;
 
@@ -77,7 +77,7 @@ namespace VallaZa.Wpf.Crm2011 {
             }
         }
 
-        private void MenuItem_Click_2(object sender, RoutedEventArgs e) {
+        private void AddLinkEntity_Click(object sender, RoutedEventArgs e) {
 
             var element = this.DataContext;
 
