@@ -334,9 +334,9 @@ namespace VallaZa.Wpf.Crm2011
     {
         public static DeviceDetails GetDevice(string url)
         {
-            string applicationdata1 = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "VallaZa");
-            if (!System.IO.Directory.Exists(applicationdata1)) System.IO.Directory.CreateDirectory(applicationdata1);
-            string file = System.IO.Path.Combine(applicationdata1, "Devices.xml");
+            string directory = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "VallaZa");
+            if (!System.IO.Directory.Exists(directory)) System.IO.Directory.CreateDirectory(directory);
+            string file = System.IO.Path.Combine(directory, "Devices.xml");
             try
             {
                 if (System.IO.File.Exists(file))
