@@ -107,7 +107,7 @@ namespace VallaZa.Wpf.Crm2011
 #pragma warning disable SA1118 // ParameterMustNotSpanMultipleLines
                     (conditionExpression.ValueManager as ValueReferenceConditionValueManager).Values =
                         new List<ValueReference>(
-                            ((List<Option>)os.lb.SelectedItems.Cast<Option>().OrderBy(f => f.Label).ToList()).Select(
+                            os.lb.SelectedItems.Cast<Option>().OrderBy(f => f.Label).ToList().Select(
                                 f => new ValueReference()
                                 {
                                     Name = f.Label,
@@ -154,7 +154,7 @@ namespace VallaZa.Wpf.Crm2011
 #pragma warning disable SA1118 // ParameterMustNotSpanMultipleLines
                         (conditionExpression.ValueManager as ValueReferenceConditionValueManager).Values =
                             new List<ValueReference>(
-                                ( (List<Option>)os.lb.SelectedItems.Cast<Option>().OrderBy(f => f.Label).ToList()).Select(
+                                os.lb.SelectedItems.Cast<Option>().OrderBy(f => f.Label).ToList().Select(
                                     f => new ValueReference(
                                         f.Label,
                                         int.Parse(f.Value))));

@@ -144,7 +144,7 @@ namespace VallaZa.Wpf.Crm2011
                         Release = OrganizationRelease.Current
                     };
 
-                    RetrieveOrganizationsResponse orgResponse = (RetrieveOrganizationsResponse)await discoveryProxy.ExecuteAsync<RetrieveOrganizationsResponse>(orgRequest);
+                    RetrieveOrganizationsResponse orgResponse = await discoveryProxy.ExecuteAsync<RetrieveOrganizationsResponse>(orgRequest);
                     this.ConnectionString.OrganizationOptions = orgResponse.Details;
                     return true;
                 }

@@ -281,10 +281,10 @@ namespace VallaZa.Wpf.Crm2011.Models.IMetadata
 								// Options keep the server's order. Each option needs a
 								// user-localized label and a value, or the whole attribute is
 								// dropped.
-								meta2.Options = new Option[((EnumAttributeMetadata)pam).OptionSet.Options.Count];
-								for (var v = 0; v < ((EnumAttributeMetadata)pam).OptionSet.Options.Count; v++)
+								meta2.Options = new Option[pam.OptionSet.Options.Count];
+								for (var v = 0; v < pam.OptionSet.Options.Count; v++)
 								{
-									var o = ((EnumAttributeMetadata)pam).OptionSet.Options[v];
+									var o = pam.OptionSet.Options[v];
 									meta2.Options[v] = new Option(o.Label.UserLocalizedLabel.Label, o.Value.Value);
 								}
 							}
@@ -302,20 +302,20 @@ namespace VallaZa.Wpf.Crm2011.Models.IMetadata
 							else if (a.AttributeType.Value == AttributeTypeCode.State)
 							{
 								StateAttributeMetadata sam = a as StateAttributeMetadata;
-								meta2.Options = new Option[((EnumAttributeMetadata)sam).OptionSet.Options.Count];
-								for (var v = 0; v < ((EnumAttributeMetadata)sam).OptionSet.Options.Count; v++)
+								meta2.Options = new Option[sam.OptionSet.Options.Count];
+								for (var v = 0; v < sam.OptionSet.Options.Count; v++)
 								{
-									var o = ((EnumAttributeMetadata)sam).OptionSet.Options[v];
+									var o = sam.OptionSet.Options[v];
 									meta2.Options[v] = new Option(o.Label.UserLocalizedLabel.Label, o.Value.Value);
 								}
 							}
 							else if (a.AttributeType.Value == AttributeTypeCode.Status)
 							{
 								StatusAttributeMetadata sam = a as StatusAttributeMetadata;
-								meta2.Options = new Option[((EnumAttributeMetadata)sam).OptionSet.Options.Count];
-								for (var v = 0; v < ((EnumAttributeMetadata)sam).OptionSet.Options.Count; v++)
+								meta2.Options = new Option[sam.OptionSet.Options.Count];
+								for (var v = 0; v < sam.OptionSet.Options.Count; v++)
 								{
-									var o = ((EnumAttributeMetadata)sam).OptionSet.Options[v];
+									var o = sam.OptionSet.Options[v];
 									meta2.Options[v] = new Option(o.Label.UserLocalizedLabel.Label, o.Value.Value);
 								}
 							}
