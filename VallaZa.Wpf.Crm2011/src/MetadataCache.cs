@@ -168,7 +168,7 @@ namespace VallaZa.Wpf.Crm2011
                 if (remote != RemoteMetadata.None)
                 {
                     //if we have never loaded or the hash is expired.
-                    if (!loaded || Current == null || Current.FileVersion != 3 || freshHash != Current.Hash || string.IsNullOrEmpty(Current.CRMVersion))
+                    if (!loaded || Current == null || Current.FileVersion != EntityMetadataCache.MetadataCacheVersion || freshHash != Current.Hash || string.IsNullOrEmpty(Current.CRMVersion))
                     {
                         mw.lbStatus.Text = "Loading Metadata";
 
@@ -199,7 +199,7 @@ namespace VallaZa.Wpf.Crm2011
                         {
                             Entities = temp.ToArray(),
                             Hash = response.Timestamp,
-                            FileVersion = 3
+                            FileVersion = EntityMetadataCache.MetadataCacheVersion
                         };
 
                         // The version is fetched before Fill and Save so the saved file carries
