@@ -33,8 +33,6 @@ namespace VallaZa.Wpf.Crm2011 {
         /// </summary>
         private void AddCondition_Click(object sender, RoutedEventArgs e) {
 
-            var element = this.DataContext;
-
             var queryExpressionEditor = this.GetVisualAncestors<QueryExpressionEditor>().FirstOrDefault();
             var linkEntityEditor = this.GetVisualAncestors<LinkEntityEditor>().FirstOrDefault();
 
@@ -79,10 +77,7 @@ namespace VallaZa.Wpf.Crm2011 {
 
         private void AddLinkEntity_Click(object sender, RoutedEventArgs e) {
 
-            var element = this.DataContext;
-
             var queryExpressionEditor = this.GetVisualAncestors<QueryExpressionEditor>().FirstOrDefault();
-            var linkEntityEditor = this.GetVisualAncestors<LinkEntityEditor>().FirstOrDefault();
 
             // A QueryExpressionEditor ancestor is required here in every case, because it supplies
             // the connection string and the alias counter.
@@ -100,7 +95,6 @@ namespace VallaZa.Wpf.Crm2011 {
             }
             else if (this.DataContext is QueryExpression) {
                 /* Try to set the default of the selector to a new link entity based on the table */
-                element = this.DataContext;
                 // The new link starts from the root query's entity when the button sits directly
                 // on the query.
                 newLinkEntity.EntityName = this.GetVisualAncestors<QueryExpressionEditor>().First().EntityName;

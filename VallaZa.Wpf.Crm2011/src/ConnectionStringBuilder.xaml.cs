@@ -53,10 +53,9 @@ namespace VallaZa.Wpf.Crm2011
 
         private void Clear_Click(object sender, RoutedEventArgs e)
         {
-            var newCS = new ConnectionString();
             // The ConnectionString property now returns the new instance. The instance passed to
             // the constructor is left unchanged.
-            this.DataContext = newCS; //no need to copy back, because they were clearing it anyway.
+            this.DataContext = new ConnectionString(); //no need to copy back, because they were clearing it anyway.
         }
     }
 }

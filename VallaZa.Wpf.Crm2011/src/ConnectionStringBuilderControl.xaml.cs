@@ -117,7 +117,7 @@ namespace VallaZa.Wpf.Crm2011
             {
                 // The candidates are the entered URL and its parent paths, shortest first, and
                 // they are tried until one signs in.
-                var data = await ResolveANDAuthenticate(SanitizeServerURL(this.ConnectionString.Server).ToArray());
+                await ResolveANDAuthenticate(SanitizeServerURL(this.ConnectionString.Server).ToArray());
             }
 
             // Success is judged only by whether OrganizationOptions holds a value.

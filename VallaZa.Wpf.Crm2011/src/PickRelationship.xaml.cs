@@ -243,8 +243,7 @@ namespace VallaZa.Wpf.Crm2011 {
     private void bg2_DoWork(object sender, DoWorkEventArgs e) {
       var service = new OrganizationService(CrmConnection.Parse(this.ConnectionString.GetOrganizationCrmConnectionString()));
       var request = new RetrieveEntityRequest() { EntityFilters = EntityFilters.Relationships, LogicalName = this.EntityName, RetrieveAsIfPublished = false };
-      var response = service.Execute(request) as RetrieveEntityResponse;
-      e.Result = response;
+      e.Result = service.Execute(request) as RetrieveEntityResponse;
     }
 
     /// <summary>
