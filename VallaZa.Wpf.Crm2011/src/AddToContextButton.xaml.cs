@@ -81,26 +81,26 @@ namespace VallaZa.Wpf.Crm2011 {
 
             // A QueryExpressionEditor ancestor is required here in every case, because it supplies
             // the connection string and the alias counter.
-            var newLinkEntity = new PickRelationship();
-            newLinkEntity.ConnectionString = queryExpressionEditor.ConnectionString;
+            var relationshipPicker = new PickRelationship();
+            relationshipPicker.ConnectionString = queryExpressionEditor.ConnectionString;
             // The dialog receives the current alias index, which is advanced only after a
             // confirmed pick, so cancelling leaves the index unchanged.
-            newLinkEntity.LinkEntityIndex = (queryExpressionEditor.DataContext as QueryExpression).AliasIndex;
-            newLinkEntity.Owner = this.GetVisualAncestors<Window>().FirstOrDefault();
+            relationshipPicker.LinkEntityIndex = (queryExpressionEditor.DataContext as QueryExpression).AliasIndex;
+            relationshipPicker.Owner = this.GetVisualAncestors<Window>().FirstOrDefault();
 
 
             if (this.DataContext is LinkEntity) {
                 var linkEntity = this.DataContext as LinkEntity;
-                newLinkEntity.EntityName = linkEntity.LinkToEntityName;
+                relationshipPicker.EntityName = linkEntity.LinkToEntityName;
             }
             else if (this.DataContext is QueryExpression) {
                 /* Try to set the default of the selector to a new link entity based on the table */
                 // The new link starts from the root query's entity when the button sits directly
                 // on the query.
-                newLinkEntity.EntityName = this.GetVisualAncestors<QueryExpressionEditor>().First().EntityName;
+                relationshipPicker.EntityName = this.GetVisualAncestors<QueryExpressionEditor>().First().EntityName;
             }
 
-            var result = newLinkEntity.ShowDialog();
+            var result = relationshipPicker.ShowDialog();
             if (result == true) {
                 (queryExpressionEditor.DataContext as QueryExpression).AliasIndex++;
 
@@ -108,12 +108,12 @@ namespace VallaZa.Wpf.Crm2011 {
                 // notified afterwards so the whole tree view refreshes.
                 if (this.DataContext is LinkEntity) {
                     var linkEntity = this.DataContext as LinkEntity;
-                    linkEntity.LinkEntities.AddNotNull(newLinkEntity.LinkEntity);
+                    linkEntity.LinkEntities.AddNotNull(relationshipPicker.LinkEntity);
                     linkEntity.RaisePropertyChanged("LinkEntities");
                 }
                 else if (this.DataContext is QueryExpression) {
                     var query = this.DataContext as QueryExpression;
-                    query.LinkEntities.AddNotNull(newLinkEntity.LinkEntity);
+                    query.LinkEntities.AddNotNull(relationshipPicker.LinkEntity);
                     query.RaisePropertyChanged("LinkEntities");
                 }
 
