@@ -117,7 +117,7 @@ namespace VallaZa.Wpf.Crm2011
             {
                 // The candidates are the entered URL and its parent paths, shortest first, and
                 // they are tried until one signs in.
-                var data = await ResolveANDAuthenticate(SanitizeServerURL(this.ConnectionString.Server).ToArray());
+                await ResolveANDAuthenticate(SanitizeServerURL(this.ConnectionString.Server).ToArray());
             }
 
             // Success is judged only by whether OrganizationOptions holds a value.
@@ -144,7 +144,7 @@ namespace VallaZa.Wpf.Crm2011
                         Release = OrganizationRelease.Current
                     };
 
-                    RetrieveOrganizationsResponse orgResponse = (RetrieveOrganizationsResponse)await discoveryProxy.ExecuteAsync<RetrieveOrganizationsResponse>(orgRequest);
+                    RetrieveOrganizationsResponse orgResponse = await discoveryProxy.ExecuteAsync<RetrieveOrganizationsResponse>(orgRequest);
                     this.ConnectionString.OrganizationOptions = orgResponse.Details;
                     return true;
                 }
@@ -334,9 +334,9 @@ namespace VallaZa.Wpf.Crm2011
     {
         public static DeviceDetails GetDevice(string url)
         {
-            string applicationdata1 = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "VallaZa");
-            if (!System.IO.Directory.Exists(applicationdata1)) System.IO.Directory.CreateDirectory(applicationdata1);
-            string file = System.IO.Path.Combine(applicationdata1, "Devices.xml");
+            string directory = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "VallaZa");
+            if (!System.IO.Directory.Exists(directory)) System.IO.Directory.CreateDirectory(directory);
+            string file = System.IO.Path.Combine(directory, "Devices.xml");
             try
             {
                 if (System.IO.File.Exists(file))
