@@ -14,7 +14,7 @@ namespace VallaZa.SQLStudio.ObjectExploration
 {
     /// <summary>
     /// Tree node for one metadata item; filtering swaps the Children collection contents while the
-    /// full list is kept in unfilteredChildern.
+    /// full list is kept in unfilteredChildren.
     /// </summary>
     public class MetadataItemViewModel : TreeViewItemViewModel
     {
@@ -44,9 +44,9 @@ namespace VallaZa.SQLStudio.ObjectExploration
         /// </summary>
         protected override async Task<IEnumerable<TreeViewItemViewModel>> LoadChildren()
         {
-            var childern = await ViewModel.Instance.IMetadata.ExpandMetadata(MetadataItem);
+            var children = await ViewModel.Instance.IMetadata.ExpandMetadata(MetadataItem);
             List<TreeViewItemViewModel> vms = new List<TreeViewItemViewModel>();
-            foreach (var item in childern)
+            foreach (var item in children)
             {
                 vms.Add(new MetadataItemViewModel(item, item.IsExpandable));
             }
@@ -88,14 +88,14 @@ namespace VallaZa.SQLStudio.ObjectExploration
                 if (Children.Cast<MetadataItemViewModel>().Where(g => !(g.MetadataItem is IFilterIgnore)).All(g => g.MetadataItem is ISchemedMetadataItem))
                 {
                     // save unfilter children
-                    if (unfilteredChildern == null)
+                    if (unfilteredChildren == null)
                     {
                         // The full child list is captured only once, so filtering a second time
                         // works from all children rather than from the already filtered ones.
-                        unfilteredChildern = Children.ToArray();
+                        unfilteredChildren = Children.ToArray();
                     }
-                    List<MetadataItemViewModel> unschemed = unfilteredChildern.Cast<MetadataItemViewModel>().Where(g => g.MetadataItem is IFilterIgnore).ToList();
-                    List<MetadataItemViewModel> schemed = unfilteredChildern.Cast<MetadataItemViewModel>().Where(g => !(g.MetadataItem is IFilterIgnore)).ToList();
+                    List<MetadataItemViewModel> unschemed = unfilteredChildren.Cast<MetadataItemViewModel>().Where(g => g.MetadataItem is IFilterIgnore).ToList();
+                    List<MetadataItemViewModel> schemed = unfilteredChildren.Cast<MetadataItemViewModel>().Where(g => !(g.MetadataItem is IFilterIgnore)).ToList();
 
                     FilterWithSchema.Filter f = null;
                     // The previous filter is copied so that cancelling the dialog leaves it
@@ -151,13 +151,13 @@ namespace VallaZa.SQLStudio.ObjectExploration
                     }
                     _filter = filter;
 
-                    if (unfilteredChildern == null)
+                    if (unfilteredChildren == null)
                     {
-                        unfilteredChildern = Children.ToArray();
+                        unfilteredChildren = Children.ToArray();
                     }
                     Children.Clear();
                     // The ToList snapshot finishes the query before Children is changed.
-                    foreach (var v in unfilteredChildern.Where(g => ((MetadataItemViewModel)g).MetadataItem.DisplayName.ToLower().Contains(_filter)).ToList())
+                    foreach (var v in unfilteredChildren.Where(g => ((MetadataItemViewModel)g).MetadataItem.DisplayName.ToLower().Contains(_filter)).ToList())
                     {
                         Children.Add(v);
                     }
@@ -183,7 +183,7 @@ namespace VallaZa.SQLStudio.ObjectExploration
         }
 
         /// <summary>
-        /// Restores the captured children but keeps unfilteredChildern, so a later filter starts
+        /// Restores the captured children but keeps unfilteredChildren, so a later filter starts
         /// from the same full list.
         /// </summary>
         protected virtual async Task CommandRemoveFilterAction()
@@ -191,10 +191,10 @@ namespace VallaZa.SQLStudio.ObjectExploration
                 _filter = null;
                 persistedFilter = null;
                 IsFiltered = false;
-                if (unfilteredChildern != null)
+                if (unfilteredChildren != null)
                 {
                     Children.Clear();
-                    foreach (var v in unfilteredChildern)
+                    foreach (var v in unfilteredChildren)
                     {
                         Children.Add(v);
                     }

@@ -15,7 +15,7 @@ namespace VallaZa.SQLStudio.ObjectExploration
     {
         private static readonly TreeViewItemViewModel DummyChild = new TreeViewItemViewModel();
 
-        protected TreeViewItemViewModel[] unfilteredChildern;
+        protected TreeViewItemViewModel[] unfilteredChildren;
         protected FilterWithSchema.Filter persistedFilter;
         protected string _filter;
         private bool _IsExpanded, _IsSelected, _IsFiltered;
@@ -64,7 +64,7 @@ namespace VallaZa.SQLStudio.ObjectExploration
 
         private async Task Reload()
         {
-            unfilteredChildern = null;
+            unfilteredChildren = null;
             persistedFilter = null;
             _filter = null;
             IsFiltered = false;
