@@ -39,7 +39,7 @@ namespace VallaZa.SQLStudio
 
         Regex currentWordRegex;
         Regex intelliSenseTableWanted;
-        Regex intelliSenseTablesInDocuemnt;
+        Regex intelliSenseTablesInDocument;
         
         [DllImport("user32.dll")]
         private static extern IntPtr GetActiveWindow();
@@ -272,9 +272,9 @@ namespace VallaZa.SQLStudio
                 intelliSenseTableWanted = new Regex(@"(from|join|update|into)\s+(\S+)?$", RegexOptions.Compiled | RegexOptions.IgnoreCase, TimeSpan.FromSeconds(1));
             }
 
-            if (intelliSenseTablesInDocuemnt == null)
+            if (intelliSenseTablesInDocument == null)
             {
-                intelliSenseTablesInDocuemnt = new Regex(@"((from|join|update|into)\s*(\S+))\s+", RegexOptions.Compiled | RegexOptions.IgnoreCase, TimeSpan.FromSeconds(1));
+                intelliSenseTablesInDocument = new Regex(@"((from|join|update|into)\s*(\S+))\s+", RegexOptions.Compiled | RegexOptions.IgnoreCase, TimeSpan.FromSeconds(1));
             }
 
             try
@@ -358,7 +358,7 @@ namespace VallaZa.SQLStudio
                     {
                         //try to list columns for table if just FROM [TABLE] is specified...
 
-                        MatchCollection matches = intelliSenseTablesInDocuemnt.Matches(ate.Document.Text);
+                        MatchCollection matches = intelliSenseTablesInDocument.Matches(ate.Document.Text);
 
                         //distinct table names:
                         List<string> tablesInDocument = new List<string>();
