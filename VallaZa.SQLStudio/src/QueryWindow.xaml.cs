@@ -558,7 +558,7 @@ namespace VallaZa.SQLStudio
                 if (e.Key == Key.R)
                 {
                     logger.Trace("Control r");
-                    ToogleResults();
+                    ToggleResults();
                 }
                 else if (e.Key == Key.J)
                 {
@@ -604,9 +604,9 @@ namespace VallaZa.SQLStudio
             }
         }
 
-        private void ToogleResults()
+        private void ToggleResults()
         {
-            logger.Trace("ToogleResults");
+            logger.Trace("ToggleResults");
 
             // Assumes a Document is set. A null DataContext throws here.
             Document doc = this.DataContext as Document;
