@@ -442,11 +442,11 @@ namespace VallaZa.SQLStudio
         {
             var window = sender as QueryWindow; 
             if (e.OldValue is INotifyPropertyChanged old)
-                old.PropertyChanged -= window.person_PropertyChanged;
+                old.PropertyChanged -= window.DataContext_PropertyChanged;
             var observableObject = e.NewValue as INotifyPropertyChanged; 
             if (observableObject != null) 
             { 
-                observableObject.PropertyChanged += window.person_PropertyChanged; 
+                observableObject.PropertyChanged += window.DataContext_PropertyChanged; 
             } 
             var doc = window.DataContext as Document; 
             if(doc!= null && doc.Text != null)
@@ -496,7 +496,7 @@ namespace VallaZa.SQLStudio
             }
         }
 
-        private void person_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void DataContext_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "ResultsExpanded")
             {
