@@ -22,27 +22,27 @@ namespace VallaZa.SQLStudio.ObjectExploration
             // Borrows the icon of the first open application window, so at least one window must
             // already exist when this dialog is built.
             Icon = Application.Current.Windows[0].Icon;
-            Loaded += InputDialog_Loaded;
-            GotFocus += InputDialog_GotFocus;
-            Activated += InputDialog_Activated;
+            Loaded += FilterWithSchema_Loaded;
+            GotFocus += FilterWithSchema_GotFocus;
+            Activated += FilterWithSchema_Activated;
         }
 
         /// <summary>
         /// Focus is pushed to the text box on load, on activation and on any focus change, so
         /// typing always lands in the name filter.
         /// </summary>
-        private void InputDialog_Activated(object sender, EventArgs e)
+        private void FilterWithSchema_Activated(object sender, EventArgs e)
         {
             tb.Focus();
         }
 
-        private void InputDialog_GotFocus(object sender, RoutedEventArgs e)
+        private void FilterWithSchema_GotFocus(object sender, RoutedEventArgs e)
 
         {
             tb.Focus();
         }
 
-        private void InputDialog_Loaded(object sender, RoutedEventArgs e)
+        private void FilterWithSchema_Loaded(object sender, RoutedEventArgs e)
         {
             tb.Focus();
         }
