@@ -222,15 +222,15 @@ namespace VallaZa.SQLStudio.ObjectExploration
 
                 if (MetadataItem.ShowFilter)
                 {
-                    var plugin = new MenuItem();
-                    plugin.Header = "Filter Settings";
-                    plugin.SetBinding(MenuItem.CommandProperty, "CommandFilterSettings");
-                    menus.Add(plugin);
+                    var menuItem = new MenuItem();
+                    menuItem.Header = "Filter Settings";
+                    menuItem.SetBinding(MenuItem.CommandProperty, "CommandFilterSettings");
+                    menus.Add(menuItem);
 
-                    plugin = new MenuItem();
-                    plugin.Header = "Remove Filter";
-                    plugin.SetBinding(MenuItem.CommandProperty, "CommandRemoveFilter");
-                    menus.Add(plugin);
+                    menuItem = new MenuItem();
+                    menuItem.Header = "Remove Filter";
+                    menuItem.SetBinding(MenuItem.CommandProperty, "CommandRemoveFilter");
+                    menus.Add(menuItem);
                 }
 
                 if (MetadataItem.Actions.Count > 0)
@@ -242,15 +242,15 @@ namespace VallaZa.SQLStudio.ObjectExploration
                         if (item != null)
                         {
                             // if our item isnt null, then contruct the menu item
-                            var plugin = new MenuItem();
-                            plugin.Header = item.DisplayName;
+                            var menuItem = new MenuItem();
+                            menuItem.Header = item.DisplayName;
                             // An action that has neither a delegate to run nor SQL to generate is
                             // shown, but disabled.
-                            plugin.IsEnabled = item.Function != null || item.Action != null;
-                            plugin.Tag = item;
+                            menuItem.IsEnabled = item.Function != null || item.Action != null;
+                            menuItem.Tag = item;
 
-                            plugin.Click += Item_Click;
-                            menus.Add(plugin);
+                            menuItem.Click += Item_Click;
+                            menus.Add(menuItem);
                         }
                         else
                         {
@@ -266,10 +266,10 @@ namespace VallaZa.SQLStudio.ObjectExploration
                 {
                     if (menus.Count > 0) menus.Add(new Separator());
 
-                    var plugin2 = new MenuItem();
-                    plugin2.Header = "Refresh";
-                    plugin2.SetBinding(MenuItem.CommandProperty, "CommandRefresh");
-                    menus.Add(plugin2);
+                    var refreshItem = new MenuItem();
+                    refreshItem.Header = "Refresh";
+                    refreshItem.SetBinding(MenuItem.CommandProperty, "CommandRefresh");
+                    menus.Add(refreshItem);
                 }
 
 
