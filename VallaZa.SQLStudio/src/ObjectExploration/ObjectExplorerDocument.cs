@@ -141,8 +141,7 @@ namespace VallaZa.SQLStudio.ObjectExploration
         private async Task<IMetadataItem[]> LoadDatabases()
         {
             // Passing null asks for the root level, i.e. the databases.
-            var finalresult = (await ViewModel.Instance.IMetadata.ExpandMetadata(null)).ToArray();
-            return finalresult;
+            return (await ViewModel.Instance.IMetadata.ExpandMetadata(null)).ToArray();
         }
     }
 }
