@@ -39,7 +39,7 @@ namespace VallaZa.SQLStudio
 
         Regex currentWordRegex;
         Regex intelliSenseTableWanted;
-        Regex intelliSenseTablesInDocuemnt;
+        Regex intelliSenseTablesInDocument;
         
         [DllImport("user32.dll")]
         private static extern IntPtr GetActiveWindow();
@@ -272,9 +272,9 @@ namespace VallaZa.SQLStudio
                 intelliSenseTableWanted = new Regex(@"(from|join|update|into)\s+(\S+)?$", RegexOptions.Compiled | RegexOptions.IgnoreCase, TimeSpan.FromSeconds(1));
             }
 
-            if (intelliSenseTablesInDocuemnt == null)
+            if (intelliSenseTablesInDocument == null)
             {
-                intelliSenseTablesInDocuemnt = new Regex(@"((from|join|update|into)\s*(\S+))\s+", RegexOptions.Compiled | RegexOptions.IgnoreCase, TimeSpan.FromSeconds(1));
+                intelliSenseTablesInDocument = new Regex(@"((from|join|update|into)\s*(\S+))\s+", RegexOptions.Compiled | RegexOptions.IgnoreCase, TimeSpan.FromSeconds(1));
             }
 
             try
@@ -358,7 +358,7 @@ namespace VallaZa.SQLStudio
                     {
                         //try to list columns for table if just FROM [TABLE] is specified...
 
-                        MatchCollection matches = intelliSenseTablesInDocuemnt.Matches(ate.Document.Text);
+                        MatchCollection matches = intelliSenseTablesInDocument.Matches(ate.Document.Text);
 
                         //distinct table names:
                         List<string> tablesInDocument = new List<string>();
@@ -442,11 +442,11 @@ namespace VallaZa.SQLStudio
         {
             var window = sender as QueryWindow; 
             if (e.OldValue is INotifyPropertyChanged old)
-                old.PropertyChanged -= window.person_PropertyChanged;
+                old.PropertyChanged -= window.DataContext_PropertyChanged;
             var observableObject = e.NewValue as INotifyPropertyChanged; 
             if (observableObject != null) 
             { 
-                observableObject.PropertyChanged += window.person_PropertyChanged; 
+                observableObject.PropertyChanged += window.DataContext_PropertyChanged; 
             } 
             var doc = window.DataContext as Document; 
             if(doc!= null && doc.Text != null)
@@ -496,7 +496,7 @@ namespace VallaZa.SQLStudio
             }
         }
 
-        private void person_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void DataContext_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "ResultsExpanded")
             {
@@ -558,7 +558,7 @@ namespace VallaZa.SQLStudio
                 if (e.Key == Key.R)
                 {
                     logger.Trace("Control r");
-                    ToogleResults();
+                    ToggleResults();
                 }
                 else if (e.Key == Key.J)
                 {
@@ -604,9 +604,9 @@ namespace VallaZa.SQLStudio
             }
         }
 
-        private void ToogleResults()
+        private void ToggleResults()
         {
-            logger.Trace("ToogleResults");
+            logger.Trace("ToggleResults");
 
             // Assumes a Document is set. A null DataContext throws here.
             Document doc = this.DataContext as Document;
