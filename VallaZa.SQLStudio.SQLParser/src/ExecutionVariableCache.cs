@@ -3,7 +3,7 @@ namespace VallaZa.SQLStudio.SQLParser
     using System;
     using System.Collections.Generic;
 
-    public class AttributeAssignemntToken
+    public class AttributeAssignmentToken
     {
         public string Atribute { get; set; }
         public IExpression Value { get; set; }

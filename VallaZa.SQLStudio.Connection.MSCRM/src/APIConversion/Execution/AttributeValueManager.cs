@@ -39,7 +39,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
         /// This overload takes already parsed assignments and does no metadata check; fields are
         /// validated later, when the pairs are applied.
         /// </summary>
-        public AttributeValueManager(MetadataCacheAsync metadataCache, string LogicalName, List<AttributeAssignemntToken> tokens)
+        public AttributeValueManager(MetadataCacheAsync metadataCache, string LogicalName, List<AttributeAssignmentToken> tokens)
         {
             this.metadataCache = metadataCache;
             Pairs = tokens.Select(g => new KeyValuePair(g.Atribute, g.Value)).ToList();

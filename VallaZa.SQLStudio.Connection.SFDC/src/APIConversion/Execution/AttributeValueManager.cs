@@ -17,7 +17,7 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Execution
     {
         private string LogicalName;
         public List<KeyValuePair> Pairs { get; set; }
-        public AttributeValueManager(string LogicalName, List<AttributeAssignemntToken> tokens)
+        public AttributeValueManager(string LogicalName, List<AttributeAssignmentToken> tokens)
         {
             this.LogicalName = LogicalName;
             Pairs = tokens.Select(g => new KeyValuePair(g.Atribute, g.Value)).ToList();

@@ -9,7 +9,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
     /// </summary>
     public class SetClauseParser : IParser
     {
-        public List<AttributeAssignemntToken> Tokens = new List<AttributeAssignemntToken>();
+        public List<AttributeAssignmentToken> Tokens = new List<AttributeAssignmentToken>();
 
         private IExpressionInitialization[] additionalFunctions;
 
@@ -49,7 +49,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                         }
                         var expression = parser.Parse(this.ParserContext);
 
-                        this.Tokens.Add(new AttributeAssignemntToken() { Atribute = attribureName, Value = expression });
+                        this.Tokens.Add(new AttributeAssignmentToken() { Atribute = attribureName, Value = expression });
                     } while (stack.Count != 0 && stack[0] == ",");
                 }
             }
