@@ -5,7 +5,7 @@ namespace VallaZa.SQLStudio.SQLParser
 
     public class AttributeAssignmentToken
     {
-        public string Atribute { get; set; }
+        public string Attribute { get; set; }
         public IExpression Value { get; set; }
     }
 

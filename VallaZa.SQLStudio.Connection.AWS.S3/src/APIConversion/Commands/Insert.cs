@@ -35,8 +35,8 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Commands
         {
             SQLParser.SourceTable source = engine.Parser<SQLParser.Commands.Clauses.EntityNameClauseParser>().Source;
             SQLParser.Commands.Clauses.SetClauseParser set = engine.Parser<SQLParser.Commands.Clauses.SetClauseParser>();
-            SQLParser.AttributeAssignmentToken file = set.Tokens.FirstOrDefault(s => s.Atribute.Is("file"));
-            SQLParser.AttributeAssignmentToken key = set.Tokens.FirstOrDefault(s => s.Atribute.Is("key"));
+            SQLParser.AttributeAssignmentToken file = set.Tokens.FirstOrDefault(s => s.Attribute.Is("file"));
+            SQLParser.AttributeAssignmentToken key = set.Tokens.FirstOrDefault(s => s.Attribute.Is("key"));
             // Both FILE and KEY must be assigned with a value, else the insert stops before any
             // connection is made.
             if (file == null || file.Value == null)

@@ -33,7 +33,7 @@ namespace VallaZa.SQLStudio.Connection.AWS.S3.APIConversion.Commands
             SQLParser.SourceTable source = engine.Parser<SQLParser.Commands.Clauses.EntityNameClauseParser>().Source;
             SQLParser.Commands.Clauses.SetClauseParser set = engine.Parser<SQLParser.Commands.Clauses.SetClauseParser>();
             SQLParser.Commands.Clauses.WhereClauseParser where = engine.Parser<SQLParser.Commands.Clauses.WhereClauseParser>();
-            SQLParser.AttributeAssignmentToken file = set.Tokens.FirstOrDefault(s => s.Atribute.Is("file"));
+            SQLParser.AttributeAssignmentToken file = set.Tokens.FirstOrDefault(s => s.Attribute.Is("file"));
             // Completes at once with no request made, so an UPDATE never changes anything.
             return Task.CompletedTask;
         }

@@ -42,7 +42,7 @@ namespace VallaZa.SQLStudio.Connection.MSCRM.APIConversion.Execution
         public AttributeValueManager(MetadataCacheAsync metadataCache, string LogicalName, List<AttributeAssignmentToken> tokens)
         {
             this.metadataCache = metadataCache;
-            Pairs = tokens.Select(g => new KeyValuePair(g.Atribute, g.Value)).ToList();
+            Pairs = tokens.Select(g => new KeyValuePair(g.Attribute, g.Value)).ToList();
         }
         
         /// <summary>

@@ -20,7 +20,7 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Execution
         public AttributeValueManager(string LogicalName, List<AttributeAssignmentToken> tokens)
         {
             this.LogicalName = LogicalName;
-            Pairs = tokens.Select(g => new KeyValuePair(g.Atribute, g.Value)).ToList();
+            Pairs = tokens.Select(g => new KeyValuePair(g.Attribute, g.Value)).ToList();
         }
 
         private List<KeyValuePair> ConvertToPairs(string LogicalName, List<string> tokens)

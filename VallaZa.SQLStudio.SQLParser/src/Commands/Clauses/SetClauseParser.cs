@@ -49,7 +49,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                         }
                         var expression = parser.Parse(this.ParserContext);
 
-                        this.Tokens.Add(new AttributeAssignmentToken() { Atribute = attribureName, Value = expression });
+                        this.Tokens.Add(new AttributeAssignmentToken() { Attribute = attribureName, Value = expression });
                     } while (stack.Count != 0 && stack[0] == ",");
                 }
             }
