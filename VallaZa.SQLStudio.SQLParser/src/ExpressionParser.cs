@@ -96,7 +96,7 @@ namespace VallaZa.SQLStudio.SQLParser
                 {
                     if (current is IExpressionFunction)
                     {
-                        (current as IExpressionFunction).PreEvaluatation(context);
+                        (current as IExpressionFunction).PreEvaluation(context);
                         if (context.Stack[0] == ",")
                         {
                             context.Stack.RemoveAt(0);

@@ -7,6 +7,6 @@ namespace VallaZa.SQLStudio.SQLParser
     /// </summary>
     public interface IExpressionFunction
     {
-        void PreEvaluatation(ParserContext context);
+        void PreEvaluation(ParserContext context);
     }
 }

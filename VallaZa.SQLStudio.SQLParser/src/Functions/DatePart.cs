@@ -7,7 +7,7 @@ using VallaZa.SQLStudio.Connection;
 namespace VallaZa.SQLStudio.SQLParser.Functions
 {
     /// <summary>
-    /// The datepart unit is taken from the parser stack by PreEvaluatation, and the remaining two
+    /// The datepart unit is taken from the parser stack by PreEvaluation, and the remaining two
     /// arguments are the amount and then the date.
     /// </summary>
     public class DATEADD : DATEPARTEXPRESSION, IExpression
@@ -94,7 +94,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
 
         protected addmode mode = addmode.none;
 
-        public void PreEvaluatation(ParserContext context )
+        public void PreEvaluation(ParserContext context )
         {
 
             // The unit is read only once; if a unit is already set, the stack is left untouched.
