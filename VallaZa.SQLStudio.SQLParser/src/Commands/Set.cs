@@ -32,20 +32,20 @@ namespace VallaZa.SQLStudio.SQLParser.Commands
             {
                 throw new System.NotSupportedException(variable + " must be declared first");
             }
-            var declarataion = context.Variables[variable];
-            if(declarataion.Type== VariableType.CURSOR)
+            var declaration = context.Variables[variable];
+            if(declaration.Type== VariableType.CURSOR)
             {
                 throw new InfoExcepion("CURSOR's can't be SET");
             }
             // The value is evaluated in the declared type and stored directly, with no quoting
             // applied.
-            var eval = await expression.Evaluate(context, declarataion.Type);
+            var eval = await expression.Evaluate(context, declaration.Type);
             if (eval != null)
             {
-                declarataion.Value = eval;
+                declaration.Value = eval;
             }else
             {
-                declarataion.Value = null;
+                declaration.Value = null;
             }
             
             await Task.FromResult(true);

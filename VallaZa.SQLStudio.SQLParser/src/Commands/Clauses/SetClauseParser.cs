@@ -34,7 +34,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                     {
                         // Removes SET on the first pass and the comma on later ones.
                         stack.RemoveAt(0);
-                        string attribureName = stack[0];
+                        string attributeName = stack[0];
                         stack.RemoveAt(0);//remove attribute name
                         // Both the equals sign and a following expression are required, otherwise
                         // a syntax error is raised.
@@ -49,7 +49,7 @@ namespace VallaZa.SQLStudio.SQLParser.Commands.Clauses
                         }
                         var expression = parser.Parse(this.ParserContext);
 
-                        this.Tokens.Add(new AttributeAssignmentToken() { Attribute = attribureName, Value = expression });
+                        this.Tokens.Add(new AttributeAssignmentToken() { Attribute = attributeName, Value = expression });
                     } while (stack.Count != 0 && stack[0] == ",");
                 }
             }
