@@ -17,15 +17,15 @@ namespace VallaZa.SQLStudio.SQLParser.Commands
             tokens.RemoveAt(0);
             engine = new ParseEngine();
             // The null entry lets the first target appear with no keyword before it.
-            EntityNameClauseParser entityNameIndent = new EntityNameClauseParser(new string[] { null, "FROM" },
+            EntityNameClauseParser entityNameParser = new EntityNameClauseParser(new string[] { null, "FROM" },
 
                 JoinTypes.INNER | JoinTypes.LEFT);
             engine.AddStep(new TopClauseParser());
-            engine.AddStep(entityNameIndent);
+            engine.AddStep(entityNameParser);
             engine.AddStep(new SetClauseParser(null));
             // The same parser instance runs again after SET to take a FROM clause that appears
             // after SET.
-            engine.AddStep(entityNameIndent);
+            engine.AddStep(entityNameParser);
             engine.AddStep(new WhereClauseParser());
             engine.AddStep(new OrderByClauseParser());
             engine.Parse(tokens);
