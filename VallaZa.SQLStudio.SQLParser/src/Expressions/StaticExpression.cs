@@ -110,9 +110,9 @@ namespace VallaZa.SQLStudio.SQLParser.Expressions
         /// <summary>
         /// Recognises variables, NULL, quoted text, numbers and boolean words.
         /// </summary>
-        public static bool IsStaticExpression(string txtDate)
+        public static bool IsStaticExpression(string text)
         {
-            return (txtDate.StartsWith("@") || txtDate.Is("NULL") || txtDate.IsQuoted() || IsInt32(txtDate) || IsInt64(txtDate) || IsDecimal(txtDate) || IsBool(txtDate));
+            return (text.StartsWith("@") || text.Is("NULL") || text.IsQuoted() || IsInt32(text) || IsInt64(text) || IsDecimal(text) || IsBool(text));
         }
 
         public static bool IsDateTime(string txtDate)
@@ -124,30 +124,30 @@ namespace VallaZa.SQLStudio.SQLParser.Expressions
                 return false;
         }
 
-        public static bool IsInt32(string txtDate)
+        public static bool IsInt32(string text)
         {
             int temp;
-            if (int.TryParse(txtDate, out temp))
+            if (int.TryParse(text, out temp))
             {
                 return true;
             }
             return false;
         }
 
-        public static bool IsGuid(string txtDate)
+        public static bool IsGuid(string text)
         {
             Guid temp;
-            if (Guid.TryParse(txtDate, out temp))
+            if (Guid.TryParse(text, out temp))
             {
                 return true;
             }
             return false;
         }
 
-        public static bool IsInt64(string txtDate)
+        public static bool IsInt64(string text)
         {
             long temp;
-            if (long.TryParse(txtDate, out temp))
+            if (long.TryParse(text, out temp))
             {
                 return true;
             }
@@ -157,20 +157,20 @@ namespace VallaZa.SQLStudio.SQLParser.Expressions
         /// <summary>
         /// "0" and "1" count as booleans, along with true and false in any casing.
         /// </summary>
-        public static bool IsBool(string txtDate)
+        public static bool IsBool(string text)
         {
             bool temp;
-            if (txtDate == "0" || txtDate == "1" || bool.TryParse(txtDate, out temp))
+            if (text == "0" || text == "1" || bool.TryParse(text, out temp))
             {
                 return true;
             }
             return false;
         }
 
-        public static bool IsDecimal(string txtDate)
+        public static bool IsDecimal(string text)
         {
             decimal temp;
-            if (decimal.TryParse(txtDate, out temp))
+            if (decimal.TryParse(text, out temp))
             {
                 return true;
             }
