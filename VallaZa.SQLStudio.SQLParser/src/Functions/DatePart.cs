@@ -25,8 +25,8 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
 
             // The amount must convert to an int; a null result is rejected with an error instead
             // of being treated as zero.
-            var aa = await this.args[0].Evaluate(context, VariableType.Int);
-            int? len = (int?)ImplicitConverter.Convert(VariableType.Int,aa);
+            var amount = await this.args[0].Evaluate(context, VariableType.Int);
+            int? len = (int?)ImplicitConverter.Convert(VariableType.Int,amount);
             if (!len.HasValue)
                 throw new InfoExcepion("DATEADD must be supplied with valid number");
 

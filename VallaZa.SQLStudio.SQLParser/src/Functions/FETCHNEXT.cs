@@ -26,14 +26,14 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             // form gives false.
             if (cursor is Expressions.StaticExpression)
             {
-                Expressions.StaticExpression vo = cursor as Expressions.StaticExpression;
-                if (context.Variables.Contains(vo.Value))
+                Expressions.StaticExpression nameExpression = cursor as Expressions.StaticExpression;
+                if (context.Variables.Contains(nameExpression.Value))
                 {
-                    ExecutionVariable var = context.Variables[vo.Value];
-                    if (var.Type == VariableType.CURSOR && var.Value is ICursor)
+                    ExecutionVariable variable = context.Variables[nameExpression.Value];
+                    if (variable.Type == VariableType.CURSOR && variable.Value is ICursor)
                     {
                         // Returns whatever the cursor reports for the next row.
-                        return await (var.Value as ICursor).ExecuteCursorRow(context);
+                        return await (variable.Value as ICursor).ExecuteCursorRow(context);
                     }
                 }
             }

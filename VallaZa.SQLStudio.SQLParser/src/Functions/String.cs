@@ -20,10 +20,10 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                 throw new InfoExcepion("Wrong Number of arguments for LEFT");
 
             // The string is evaluated before its length; a null string gives null.
-            var i = await this.args[0].Evaluate(context,VariableType.String);
-            if (i == null) { return null; }
+            var arg1 = await this.args[0].Evaluate(context,VariableType.String);
+            if (arg1 == null) { return null; }
 
-            string left = i.ToString();
+            string left = arg1.ToString();
 
             int? len = (int?)ImplicitConverter.Convert(VariableType.Int, await this.args[1].Evaluate(context, VariableType.Int));
             if (!len.HasValue)

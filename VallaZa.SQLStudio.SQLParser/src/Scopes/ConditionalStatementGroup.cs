@@ -76,8 +76,8 @@ namespace VallaZa.SQLStudio.SQLParser.Scopes
 
             // A null condition counts as false and runs the FALSE branch. Any other non-bool value
             // raises an error above.
-            bool T = result != null && (bool)result;
-            if (T)
+            bool isTrue = result != null && (bool)result;
+            if (isTrue)
             {
                 foreach (IStatement s in TRUE)
                 {
@@ -87,7 +87,7 @@ namespace VallaZa.SQLStudio.SQLParser.Scopes
                     await s.Execute(childContext);
                 }
             }
-            else if (!T)
+            else if (!isTrue)
             {
                 foreach (IStatement s in FALSE)
                 {
