@@ -229,9 +229,9 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                 this.value = arg;
             }
             else
-                if (this.length == null)
+                if (this.exponent == null)
             {
-                this.length = arg;
+                this.exponent = arg;
             }
             else
             {
@@ -242,7 +242,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         private IExpression value;
 
 
-        private IExpression length;
+        private IExpression exponent;
 
 
         /// <summary>
@@ -253,16 +253,16 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
         public async Task<object> Evaluate(IStatementContext context, VariableType? RequestedType)
         {
             // If either argument is missing, the result is null and no error is raised.
-            if (this.value != null && this.length != null)
+            if (this.value != null && this.exponent != null)
             {
                 // The exponent is converted to decimal and then to double, so 2 and 0.5 give
                 // Pow(2, 0.5) of about 1.414.
-                decimal decimals = (decimal)ImplicitConverter.Convert(VariableType.Decimal, await this.length.Evaluate(context, VariableType.Decimal));
+                decimal exponentValue = (decimal)ImplicitConverter.Convert(VariableType.Decimal, await this.exponent.Evaluate(context, VariableType.Decimal));
                 var v = await this.value.Evaluate(context);
 
                 if (v != null)
                 {
-                    var r = Convert.ToDecimal(System.Math.Pow(Convert.ToDouble(v), Convert.ToDouble(decimals)));
+                    var r = Convert.ToDecimal(System.Math.Pow(Convert.ToDouble(v), Convert.ToDouble(exponentValue)));
                     return ImplicitConverter.Convert(RequestedType, r);
                 }
             }
