@@ -32,8 +32,7 @@ namespace VallaZa.SQLStudio.SQLParser
         /// </summary>
         public T Parser<T>() where T : IParser
         {
-            var Matches = _Parsers.FirstOrDefault(g => g.GetType() == typeof(T));
-            return (T)Matches;
+            return (T)_Parsers.FirstOrDefault(g => g.GetType() == typeof(T));
         }
 
         public void Parse(List<string> tokens)

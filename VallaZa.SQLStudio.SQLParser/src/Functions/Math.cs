@@ -97,14 +97,12 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                     // from the requested conversion.
                     if (v.GetType() == typeof(Int32))
                     {
-                        var r = v;
-                        return ImplicitConverter.Convert(RequestedType, r);
+                        return ImplicitConverter.Convert(RequestedType, v);
                     }
                     else
                     if (v.GetType() == typeof(Int64))
                     {
-                        var r = v;
-                        return ImplicitConverter.Convert(RequestedType, r);
+                        return ImplicitConverter.Convert(RequestedType, v);
                     }
                     else
                    if (v.GetType() == typeof(decimal))
@@ -192,14 +190,12 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                 {
                     if (v.GetType() == typeof(Int32))
                     {
-                        var r = v;
-                        return ImplicitConverter.Convert(RequestedType, r);
+                        return ImplicitConverter.Convert(RequestedType, v);
                     }
                     else
                     if (v.GetType() == typeof(Int64))
                     {
-                        var r = v;
-                        return ImplicitConverter.Convert(RequestedType, r);
+                        return ImplicitConverter.Convert(RequestedType, v);
                     }
                     else
                    if (v.GetType() == typeof(decimal))

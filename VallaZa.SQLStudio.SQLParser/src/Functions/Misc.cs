@@ -41,10 +41,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
                         // The format text is wrapped into a composite placeholder, so "N2" becomes
                         // "{0:N2}" under the current culture. Braces inside the format text can
                         // make string.Format throw.
-                        string s =  string.Format(string.Format("{{0:{0}}}", ft.ToString()), v);
-                      
-
-                        return s;
+                        return string.Format(string.Format("{{0:{0}}}", ft.ToString()), v);
                     }
                 }
             }

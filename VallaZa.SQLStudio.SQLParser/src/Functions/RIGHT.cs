@@ -39,8 +39,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
             }
             // Takes the tail from the end: "abcdef" with 2 starts at index 4 and gives "ef"; a count
             // past the length gives the whole text.
-            var retValue = right.Substring(System.Math.Max(right.Length - length.Value, 0));
-            return retValue;
+            return right.Substring(System.Math.Max(right.Length - length.Value, 0));
 
         }
     }
