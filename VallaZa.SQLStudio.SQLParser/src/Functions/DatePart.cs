@@ -7,7 +7,7 @@ using VallaZa.SQLStudio.Connection;
 namespace VallaZa.SQLStudio.SQLParser.Functions
 {
     /// <summary>
-    /// The datepart unit is taken from the parser stack by PreEvaluatation, and the remaining two
+    /// The datepart unit is taken from the parser stack by PreEvaluation, and the remaining two
     /// arguments are the amount and then the date.
     /// </summary>
     public class DATEADD : DATEPARTEXPRESSION, IExpression
@@ -25,8 +25,8 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
 
             // The amount must convert to an int; a null result is rejected with an error instead
             // of being treated as zero.
-            var aa = await this.args[0].Evaluate(context, VariableType.Int);
-            int? len = (int?)ImplicitConverter.Convert(VariableType.Int,aa);
+            var amount = await this.args[0].Evaluate(context, VariableType.Int);
+            int? len = (int?)ImplicitConverter.Convert(VariableType.Int,amount);
             if (!len.HasValue)
                 throw new InfoException("DATEADD must be supplied with valid number");
 
@@ -94,7 +94,7 @@ namespace VallaZa.SQLStudio.SQLParser.Functions
 
         protected addmode mode = addmode.none;
 
-        public void PreEvaluatation(ParserContext context )
+        public void PreEvaluation(ParserContext context )
         {
 
             // The unit is read only once; if a unit is already set, the stack is left untouched.

@@ -17,10 +17,10 @@ namespace VallaZa.SQLStudio.Connection.SFDC.APIConversion.Execution
     {
         private string LogicalName;
         public List<KeyValuePair> Pairs { get; set; }
-        public AttributeValueManager(string LogicalName, List<AttributeAssignemntToken> tokens)
+        public AttributeValueManager(string LogicalName, List<AttributeAssignmentToken> tokens)
         {
             this.LogicalName = LogicalName;
-            Pairs = tokens.Select(g => new KeyValuePair(g.Atribute, g.Value)).ToList();
+            Pairs = tokens.Select(g => new KeyValuePair(g.Attribute, g.Value)).ToList();
         }
 
         private List<KeyValuePair> ConvertToPairs(string LogicalName, List<string> tokens)
