@@ -44,8 +44,8 @@ namespace VallaZa.SQLStudio.SQLParser.Tokens
                 int breaktoken = 0;
                 for (int i = 0; i < str.Length; i++)
                 {
-                    char cac = str[i];
-                    char? currentChar = cac;
+                    char c = str[i];
+                    char? currentChar = c;
                     char? nextChar = str.Length > i + 1 ? (char?)str[i + 1] : null;
                     char? prevChar = i > 0 ? (char?)str[i - 1] : null;
                     if (inComment != null)
@@ -53,18 +53,18 @@ namespace VallaZa.SQLStudio.SQLParser.Tokens
                         if (inComment.Value && currentChar == '\n') { inComment = null; } //a line comment ends at the line end
                         else if (!inComment.Value && currentChar == '*' && nextChar == '/') { i++; inComment = null; } //chop off nextchar as well
                     }
-                    else if (cac == '[' && !inquote) { if (word.Length > 0 && breaktoken == 0) { wordlist.Add(word); word = string.Empty; } breaktoken++; }
-                    else if (cac == ']' && !inquote) { breaktoken--; if (word.Length > 0 && breaktoken == 0) { wordlist.Add(word); word = string.Empty; } }
-                    else if (breaktoken > 0) word += cac.ToString();
+                    else if (c == '[' && !inquote) { if (word.Length > 0 && breaktoken == 0) { wordlist.Add(word); word = string.Empty; } breaktoken++; }
+                    else if (c == ']' && !inquote) { breaktoken--; if (word.Length > 0 && breaktoken == 0) { wordlist.Add(word); word = string.Empty; } }
+                    else if (breaktoken > 0) word += c.ToString();
                     else if (inquote) //if we are in scope of char, add all to buffer, so we can output it without tokenizing it
                     {
-                        if (cac == '\'')
+                        if (c == '\'')
                         {
                             // A doubled quote is an escaped quote and only one of the pair is
                             // kept: 'it''s' becomes 'it's'.
                             if (nextChar != null && nextChar == '\'') //skip this and the next
                             {
-                                word += cac.ToString();
+                                word += c.ToString();
                                 i++;
                             }
                             else
@@ -72,31 +72,31 @@ namespace VallaZa.SQLStudio.SQLParser.Tokens
                                 // The closing quote ends the token, even if letters follow it
                                 // directly.
                                 inquote = false;
-                                word += cac.ToString();
+                                word += c.ToString();
                                 wordlist.Add(word);
                                 word = string.Empty;
                             }
                         }
                         else
                         {
-                            word += cac.ToString();
+                            word += c.ToString();
                         }
                     }
-                    else if (!inquote && !char.IsWhiteSpace(cac))
+                    else if (!inquote && !char.IsWhiteSpace(c))
                     {
-                        if (cac == '-' && nextChar != null && nextChar == '-') //In line comment
+                        if (c == '-' && nextChar != null && nextChar == '-') //In line comment
                         {
                             // The pending word is flushed first so it does not merge with text
                             // after the comment.
                             if (word.Length > 0) { wordlist.Add(word); word = string.Empty; }
                             inComment = true;
                         }
-                        else if (cac == '/' && nextChar != null && nextChar == '*') //Start of block comment
+                        else if (c == '/' && nextChar != null && nextChar == '*') //Start of block comment
                         {
                             if (word.Length > 0) { wordlist.Add(word); word = string.Empty; }
                             inComment = false;
                         }
-                        else if (cac == ';')  //Statement termination character
+                        else if (c == ';')  //Statement termination character
                         {
                             if (word.Length > 0) { wordlist.Add(word); word = string.Empty; }
                             // A ';' outside quotes, brackets and comments ends the statement. ";;"
@@ -125,15 +125,15 @@ namespace VallaZa.SQLStudio.SQLParser.Tokens
                                 }
                             }
 
-                            if (cac == '\'')
+                            if (c == '\'')
                             {
                                 inquote = true;
-                                word += cac.ToString();
+                                word += c.ToString();
                             }
                             else
                             {
                                 // Two-character operators <>, !=, >= and <= are kept as one token.
-                                if (cac == '<' && nextChar != null && nextChar == '>')
+                                if (c == '<' && nextChar != null && nextChar == '>')
                                 {
                                     if (word.Length > 0)
                                     {
@@ -143,23 +143,23 @@ namespace VallaZa.SQLStudio.SQLParser.Tokens
                                     wordlist.Add("<>");
                                     i++;
                                 }
-                                else if ((cac == '!' || cac == '>' || cac == '<') && nextChar != null && nextChar == '=')
+                                else if ((c == '!' || c == '>' || c == '<') && nextChar != null && nextChar == '=')
                                 {
                                     if (word.Length > 0)
                                     {
                                         wordlist.Add(word);
                                         word = string.Empty;
                                     }
-                                    wordlist.Add(cac.ToString() + "=");
+                                    wordlist.Add(c.ToString() + "=");
                                     i++;
                                 }
-                                else if (cac == '(' || cac == ')' || cac == '=' || cac == '>' || cac == '<' || cac == ',' || (cac == '*' && prevChar != null && prevChar != '.') || cac == '/' || cac == '+' || cac == '-')
+                                else if (c == '(' || c == ')' || c == '=' || c == '>' || c == '<' || c == ',' || (c == '*' && prevChar != null && prevChar != '.') || c == '/' || c == '+' || c == '-')
                                 {
-                                    if (cac == '=')
+                                    if (c == '=')
                                     {
                                         if (word == "!" || word == ">" || word == "<")
                                         {
-                                            wordlist.Add(word + cac.ToString());
+                                            wordlist.Add(word + c.ToString());
                                             word = string.Empty;
                                             continue;
                                         }
@@ -179,25 +179,25 @@ namespace VallaZa.SQLStudio.SQLParser.Tokens
                                     // while "3 -5" and "@k - 5" give 3, -, 5 and @k, -, 5.
                                     if (wordlist.Count == 0 || SignFollows.Contains(wordlist[wordlist.Count - 1]))
                                     {
-                                        if (cac == '-')
+                                        if (c == '-')
                                         {
                                             var ahead = LookAhead(str, i + 1);
                                             if (char.IsNumber(ahead.GetValueOrDefault()))
                                             {
                                                 //if it's not the subtractor, but the negation token than please use it
-                                                word += cac.ToString();
+                                                word += c.ToString();
                                                 continue;
                                             }
                                         }
                                     }
 
-                                    wordlist.Add(cac.ToString());
+                                    wordlist.Add(c.ToString());
                                 }
                                 else
                                 {
                                     // Any other character extends the current word, which ends at
                                     // the next whitespace.
-                                    word += cac.ToString();
+                                    word += c.ToString();
                                     if (nextChar != null && (char.IsWhiteSpace(nextChar.Value) || nextChar == ';'))
                                     {
                                         // BEGIN, END or ELSE followed by whitespace or ';' gets a list of
