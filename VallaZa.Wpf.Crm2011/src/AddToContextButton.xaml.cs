@@ -124,7 +124,7 @@ namespace VallaZa.Wpf.Crm2011 {
         /// <summary>
         /// A left click opens the same context menu that a right click would.
         /// </summary>
-        private void Image_MouseLeftButtonUp_1(object sender, MouseButtonEventArgs e) {
+        private void Image_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
             var image = sender as Image;
             image.ContextMenu.IsOpen = true;
         }

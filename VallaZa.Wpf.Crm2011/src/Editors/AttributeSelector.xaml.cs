@@ -57,7 +57,7 @@ namespace VallaZa.Wpf.Crm2011.Editors
 			get { return dg.SelectedItem as AtributeMetadata; }
 		}
 
-		private void DataGrid_LoadingRow_1(object sender, DataGridRowEventArgs e)
+		private void DataGrid_LoadingRow(object sender, DataGridRowEventArgs e)
 		{
 			e.Row.MouseDoubleClick += new MouseButtonEventHandler(Row_MouseDoubleClick);
 		}
@@ -65,7 +65,7 @@ namespace VallaZa.Wpf.Crm2011.Editors
 		/// <summary>
 		/// The handler is removed when a row unloads, so reused rows never get it twice.
 		/// </summary>
-		private void DataGrid_UnloadingRow_1(object sender, DataGridRowEventArgs e)
+		private void DataGrid_UnloadingRow(object sender, DataGridRowEventArgs e)
 		{
 			e.Row.MouseDoubleClick -= new MouseButtonEventHandler(Row_MouseDoubleClick);
 		}
@@ -78,12 +78,12 @@ namespace VallaZa.Wpf.Crm2011.Editors
 			this.DialogResult = true;
 		}
 
-		private void Button_Click_1(object sender, RoutedEventArgs e)
+		private void OK_Click(object sender, RoutedEventArgs e)
 		{
 			this.DialogResult = true;
 		}
 
-		private void tbFilter_TextChanged_1(object sender, TextChangedEventArgs e)
+		private void tbFilter_TextChanged(object sender, TextChangedEventArgs e)
 		{
 			(dg.ItemsSource as ListCollectionView).Refresh();
 		}
